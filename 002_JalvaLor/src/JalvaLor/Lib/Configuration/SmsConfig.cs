@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+
+using JalvaLor.Lib.Cryptography;
+
+namespace JalvaLor.Lib.Configuration
+{
+    public class SmsConfig : IConfig
+    {
+
+        #region Members
+
+        #region Private
+        string _uri;      
+        string _mobileNumber;
+        string _message;
+        string _proxyUri;
+        Dictionary<string, string> _uriElementsDic;
+        #endregion
+
+        #region Public
+        public string Uri
+        {
+            set { _uri = value; }
+            get { return _uri; }
+        }
+
+        public string MobileNumber
+        {
+            get { return _mobileNumber; }
+            set { _mobileNumber = value; }
+        }
+
+        public string Message
+        {
+            get
+            {
+                return _message;
+            }
+            set
+            {
+                _message = value;
+            }
+        }
+
+        public string ProxyUri
+        {
+            get { return _proxyUri; }
+            set { _proxyUri = value; }
+        }
+
+        public Dictionary<string, string> UriElementsDic
+        {
+            get { return _uriElementsDic; }
+            set { _uriElementsDic = value; }
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Constructors
+        public SmsConfig(){ }
+
+        public SmsConfig(string settingsXml)
+        {
+            DeSerialize(settingsXml);
+        }
+        
+        #endregion
+
+        #region IConfig Members
+
+        public ConfigType Type
+        {
+            get
+            {
+                return ConfigType.Sms;
+            }
+        }
+
+        public bool DeSerialize(string settingsXml)
+        {
+            XmlDocument document = XmlProcessor.CreateXmlDocument(settingsXml);
+            if (document != null)
+            {
+                string value = string.Empty;
+
+                XmlProcessor.GetCDataSection(document.SelectSingleNode("//SETTING/URI"), ref value);
+                _uri = value;
+
+                XmlProcessor.GetNodeValue(document.SelectSingleNode("//SETTING/PROXYURI"), ref value);
+                _proxyUri = value;
+
+                XmlProcessor.GetCDataSection(document.SelectSingleNode("//SETTING/MESSAGE"), ref value);
+                _message = XmlProcessor.XmlSpecialFree(value);                
+            }
+
+            return true;
+        }
+
+        public string Serialize()
+        {
+            return string.Empty;
+        }
+
+        public bool Validate()
+        {
+            if (_uriElementsDic != null && _uriElementsDic.Count > 0)
+            {
+                string providerURL;
+                StringBuilder sb = new StringBuilder();
+
+                if (_uriElementsDic.TryGetValue("Provider Uri", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                {
+                    if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        sb.Append("http://");
+                    }
+
+                    sb.Append(providerURL).Append("?");
+
+                    _uriElementsDic.Remove("Provider Uri");
+                    providerURL = null;
+                }
+
+                if (_uriElementsDic.TryGetValue("Proxy Uri", out providerURL))
+                {
+                    if (!string.IsNullOrEmpty(providerURL))
+                    {
+                        if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            _proxyUri = "http://";
+                        }
+
+                        _proxyUri += providerURL;
+                    }
+
+                    _uriElementsDic.Remove("Proxy Uri");
+                    providerURL = null;
+                }
+
+                if (_uriElementsDic.TryGetValue("Recipient Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                {
+                    sb.Append(providerURL).Append("=").Append(_mobileNumber);
+
+                    _uriElementsDic.Remove("Recipient Tag");
+                    providerURL = null;
+                }
+
+                if (_uriElementsDic.TryGetValue("Message Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                {
+                    sb.Append("&").Append(providerURL).Append("=").Append(_message);
+
+                    _uriElementsDic.Remove("Message Tag");
+                    providerURL = null;
+                }
+
+                foreach (KeyValuePair<string, string> item in _uriElementsDic)
+                {
+                    sb.Append("&").Append(item.Key).Append("=").Append(item.Value);
+                }
+
+                _uri = sb.ToString();
+            }
+
+            return true;
+        }
+
+        #endregion
+    }
+}

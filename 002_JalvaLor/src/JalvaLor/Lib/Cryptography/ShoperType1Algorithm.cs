@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+
+namespace JalvaLor.Lib.Cryptography
+{
+    public class ShoperType1Algorithm
+    {
+
+        public static string Decrypt(string cipherText)
+        {
+            if (cipherText.StartsWith("#$1#"))
+            {
+                cipherText = cipherText.Substring(4);
+                var oKey = 0;
+                var nLen = cipherText.Length;
+                List<char> oChars = new List<char>();
+                for (int nCount = 1; nCount <= nLen; nCount++)
+                {
+                    string cText = cipherText.Substring(nCount - 1, 1);
+                    if ((nCount % 2) == 0)
+                    {
+                        oKey = nLen - nCount + 3;
+                    }
+                    else
+                    {
+                        oKey = nLen - nCount + 7;
+                    }                 
+                    oChars.Add(Convert.ToChar(Convert.ToChar(cText) - oKey));                       
+                }
+                oChars.Reverse();
+                cipherText = new string(oChars.ToArray());
+            }
+            return cipherText;
+        }
+
+        public static string Encrypt(string plainText)
+        {
+            if (!string.IsNullOrEmpty(plainText))
+            {
+                if (plainText.IndexOf("#$1#", 0) > 0)
+                    plainText = plainText.Substring(4);
+
+                char[] palinTextArray = plainText.ToUpper().ToCharArray();
+                Array.Reverse(palinTextArray);
+                int total = 0;
+                var len = palinTextArray.Length;
+                List<char> lstEncrypted = new List<char>();
+                for (int index = 1; index <= len; index++)
+                {
+                    if ((index % 2) == 0)
+                    {
+                        total = len - index + 3;
+                    }
+                    else
+                    {
+                        total = len - index + 7;
+                    }
+                    lstEncrypted.Add(Convert.ToChar(palinTextArray[index - 1] + total));
+                }
+
+                plainText = "#$1#" + new string(lstEncrypted.ToArray());
+            }
+            return plainText;
+        }                
+    }
+}
