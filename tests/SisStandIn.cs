@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests
+{
+    /// <summary>Runs the SIS stand-in (stubs/Sis) on a free port with its own folder under /tmp.</summary>
+    public sealed class SisStandIn : IDisposable
+    {
+        public readonly int Port;
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "sis-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _process;
+
+        public SisStandIn()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sis.exe");
+            _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " \"" + Folder + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            string line = _process.StandardOutput.ReadLine();
+            if (line == null || !line.Contains("listening"))
+            {
+                Dispose();
+                throw new InvalidOperationException("The SIS stand-in did not start: " + line);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                _process.StandardInput.WriteLine("quit");
+                if (!_process.WaitForExit(5000)) _process.Kill();
+            }
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+        }
+    }
+}
