@@ -100,7 +100,6 @@ namespace SisStandIn
                 case "UPLOAD":
                 case "DOWNLOAD":
                     string jobId = Guid.NewGuid().ToString("N").ToUpper();
-                    File.WriteAllText(JobFile(jobId), xml);
                     using (SqlConnection connection = new SqlConnection(new SQLConnection(shoperType).Connection.ConnectionString))
                     using (SqlCommand command = new SqlCommand("INSERT INTO SISJobList (JobId, JobName, Status) VALUES (@JobId, @JobName, 'WAIT')", connection))
                     {
@@ -109,6 +108,7 @@ namespace SisStandIn
                         connection.Open();
                         command.ExecuteNonQuery();
                     }
+                    File.WriteAllText(JobFile(jobId), xml);
                     return Success("<" + rule.Name + "><JOBID>" + jobId + "</JOBID></" + rule.Name + ">");
 
                 case "COMMAND":
