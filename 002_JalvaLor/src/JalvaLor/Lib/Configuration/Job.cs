@@ -181,9 +181,11 @@ namespace JalvaLor.Lib.Configuration
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/RETRYINTERVAL"), ref intValue);
             _retryInterval = intValue != null ? (Int32)intValue : _retryInterval;
             
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/MAXRETRY"), ref intValue);
             _maxRetry = intValue != null ? (Int32)intValue : _maxRetry;
             
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/TIMETOLIVE"), ref intValue);
             _timeToLive = intValue != null ? (Int32)intValue : _timeToLive;
                       
@@ -193,15 +195,19 @@ namespace JalvaLor.Lib.Configuration
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/LASTUPDATETIME"), ref strValue);
             _lastUpdateTime = !String.IsNullOrEmpty(strValue) ? Convert.ToDateTime(strValue) : DateTime.Now;
 
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/RETRYCOUNT"), ref intValue);
             _retryCount = intValue != null && intValue > 0 ? (Int32)intValue : _retryCount;
 
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/TASKCOUNTER"), ref intValue);
             _taskCounter = intValue != null && intValue > 0 ? (Int32)intValue : _taskCounter;
             
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/SUCCESSCOUNT"), ref intValue);
             _taskSuccessCount = intValue != null && intValue > 0 ? (Int32)intValue : _taskSuccessCount;
             
+            intValue = null;
             XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode(basePath + "/FAILCOUNT"), ref intValue);
             _taskFailCount = intValue != null && intValue > 0 ? (Int32)intValue : _taskFailCount;
 

@@ -112,8 +112,9 @@ namespace JalvaLor.Lib.Configuration
             {
                 string providerURL;
                 StringBuilder sb = new StringBuilder();
+                Dictionary<string, string> uriElementsDic = new Dictionary<string, string>(_uriElementsDic);
 
-                if (_uriElementsDic.TryGetValue("Provider Uri", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Provider Uri", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
                     if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -122,43 +123,43 @@ namespace JalvaLor.Lib.Configuration
 
                     sb.Append(providerURL).Append("?");
 
-                    _uriElementsDic.Remove("Provider Uri");
+                    uriElementsDic.Remove("Provider Uri");
                     providerURL = null;
                 }
 
-                if (_uriElementsDic.TryGetValue("Proxy Uri", out providerURL))
+                if (uriElementsDic.TryGetValue("Proxy Uri", out providerURL))
                 {
                     if (!string.IsNullOrEmpty(providerURL))
                     {
                         if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            _proxyUri = "http://";
+                            providerURL = "http://" + providerURL;
                         }
 
-                        _proxyUri += providerURL;
+                        _proxyUri = providerURL;
                     }
 
-                    _uriElementsDic.Remove("Proxy Uri");
+                    uriElementsDic.Remove("Proxy Uri");
                     providerURL = null;
                 }
 
-                if (_uriElementsDic.TryGetValue("Recipient Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Recipient Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
                     sb.Append(providerURL).Append("=").Append(_mobileNumber);
 
-                    _uriElementsDic.Remove("Recipient Tag");
+                    uriElementsDic.Remove("Recipient Tag");
                     providerURL = null;
                 }
 
-                if (_uriElementsDic.TryGetValue("Message Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Message Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
                     sb.Append("&").Append(providerURL).Append("=").Append(_message);
 
-                    _uriElementsDic.Remove("Message Tag");
+                    uriElementsDic.Remove("Message Tag");
                     providerURL = null;
                 }
 
-                foreach (KeyValuePair<string, string> item in _uriElementsDic)
+                foreach (KeyValuePair<string, string> item in uriElementsDic)
                 {
                     sb.Append("&").Append(item.Key).Append("=").Append(item.Value);
                 }

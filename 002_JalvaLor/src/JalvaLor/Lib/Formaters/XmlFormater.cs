@@ -257,6 +257,7 @@ namespace JalvaLor.Lib.Formaters
                 {
                     reader.Close();
                 }
+                File.Delete(outputXmlPath);
             }
 
         }
