@@ -188,13 +188,13 @@ namespace SqlServerStandIn
         void CreateTable(Session s, Stmt st, int i)
         {
             var d = TableDef.Parse(st, i);
-            using (var c = Open(s.Db))
+            using (var c = Open(d.Db ?? s.Db))
             {
                 if (Find(c, d.Name) != null) throw new SqlErr(2714, "There is already an object named '" + d.Name + "' in the database.");
                 foreach (var k in d.Cons.Where(k => k.Kind == "FK" && !TableDef.Eq(k.Ref, d.Name) && Find(c, k.Ref)?.Type != "U"))
                     throw new SqlErr(1767, "Foreign key '" + k.Name + "' references invalid table '" + k.Ref + "'.");
                 Exec(c, "BEGIN");
-                foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = s.Db })) Exec(c, ddl);
+                foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = d.Db ?? s.Db })) Exec(c, ddl);
                 AddObj(c, d.Name, "U", "USER_TABLE", st.Raw);
                 Exec(c, "COMMIT");
             }

@@ -32,7 +32,8 @@ namespace SqlServerStandIn
             var e = new Engine(args.Length > 1 ? args[1] : "sqlserver-data");
             if (args.Length > 2 && e.IsEmpty) e.RunScript(File.ReadAllText(args[2]));
             var l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
+            try { l.Start(); }
+            catch (SocketException x) { Console.Error.WriteLine("SqlServer stand-in: cannot listen on 127.0.0.1:" + port + ": " + x.Message); return 2; }
             Console.WriteLine("SqlServer stand-in listening on 127.0.0.1:" + port + ", data in " + e.Data);
             new Thread(() => Stdin(l)) { IsBackground = true }.Start();
             try

@@ -280,13 +280,13 @@ namespace SqlServerStandIn
 
     class TableDef
     {
-        public string Name; public List<Col> Cols = new List<Col>(); public List<Con> Cons = new List<Con>();
+        public string Name, Db; public List<Col> Cols = new List<Col>(); public List<Con> Cons = new List<Con>();
         string text;
 
         public static TableDef Parse(Stmt st, int i)
         {
             var t = st.T; var d = new TableDef { text = st.Text };
-            d.Name = Lexer.Name(t, ref i)[2];
+            var nm = Lexer.Name(t, ref i); d.Name = nm[2]; d.Db = nm[0];
             if (i >= t.Count || !t[i].Op("(")) throw new SqlErr(102, "Incorrect syntax near '" + d.Name + "'.");
             foreach (var r in Tr.Args(t, i + 1, Lexer.Close(t, i)))
             {
