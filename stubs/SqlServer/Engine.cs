@@ -7,421 +7,407 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
+using static SqlServerStandIn.Lexer;
 
-namespace SqlServerStandIn
+namespace SqlServerStandIn;
+
+class Result
 {
-    class Result
+    public List<string> Names, Decl; public List<object[]> Rows;
+    public long Count = -1; public string EnvDb; public SqlErr Err;
+}
+
+class Session { public string Db, LoginDb, User; }
+
+class Obj { public long Id; public string Name, Type, Def; }
+
+class Engine
+{
+    public const string Version = "Microsoft SQL Server stand-in 15.0 (TDS 7.4, SQLite storage)";
+    public readonly string Data, Files;
+    public readonly object Gate = new object();
+    public const string DefaultPassword = "Stand1n!Pass";
+
+    public Engine(string data)
     {
-        public List<string> Names, Decl; public List<object[]> Rows;
-        public long Count = -1; public string EnvDb; public SqlErr Err;
+        Data = Path.GetFullPath(data); Files = Path.Combine(Data, "files") + "/";
+        Directory.CreateDirectory(Files);
+        if (DbPath("master") == null) CreateDb("master");
     }
 
-    class Session { public string Db, LoginDb, User; }
+    public bool IsEmpty => Directory.GetFiles(Data, "*.db").Length <= 1;
 
-    class Obj { public long Id; public string Name, Type, Def; }
+    public string DbPath(string name) =>
+        string.IsNullOrEmpty(name) ? null : Directory.GetFiles(Data, "*.db").FirstOrDefault(f => Eq(Path.GetFileNameWithoutExtension(f), name));
 
-    class Engine
+    public string DbName(string name) { var p = DbPath(name); return p == null ? null : Path.GetFileNameWithoutExtension(p); }
+
+    SqliteConnection Open(string db)
     {
-        public const string Version = "Microsoft SQL Server stand-in 15.0 (TDS 7.4, SQLite storage)";
-        public readonly string Data, Files;
-        public readonly object Gate = new object();
-        public const string DefaultPassword = "Stand1n!Pass";
+        var p = DbPath(db) ?? throw new SqlErr(911, "Database '" + db + "' does not exist. Make sure that the name is entered correctly.");
+        var c = new SqliteConnection("Data Source=" + p); c.Open();
+        Exec(c, "PRAGMA foreign_keys = ON");
+        return c;
+    }
 
-        public Engine(string data)
+    static int Exec(SqliteConnection c, string sql, params object[] ps)
+    {
+        using (var cmd = Cmd(c, sql, ps)) return cmd.ExecuteNonQuery();
+    }
+
+    static SqliteCommand Cmd(SqliteConnection c, string sql, params object[] ps)
+    {
+        var cmd = c.CreateCommand(); cmd.CommandText = sql;
+        for (int i = 0; i < ps.Length; i++) cmd.Parameters.Add(new SqliteParameter("@p" + i, ps[i] ?? DBNull.Value));
+        return cmd;
+    }
+
+    static object Scalar(SqliteConnection c, string sql, params object[] ps) { using (var cmd = Cmd(c, sql, ps)) return cmd.ExecuteScalar(); }
+
+    void CreateDb(string name)
+    {
+        if (name.Length == 0 || name.Length > 128 || name.IndexOfAny("/\\\0".ToCharArray()) >= 0 || name.StartsWith("."))
+            throw new SqlErr(102, "Incorrect syntax near '" + name + "'.");
+        long id = name == "master" ? 1 : Math.Max(4, Dbs().Max(d => d.Value)) + 1;
+        using (var c = new SqliteConnection("Data Source=" + Path.Combine(Data, name + ".db")))
         {
-            Data = Path.GetFullPath(data); Files = Path.Combine(Data, "files") + "/";
-            Directory.CreateDirectory(Files);
-            if (DbPath("master") == null) CreateDb("master");
+            c.Open();
+            Exec(c, "CREATE TABLE __objects(object_id INTEGER PRIMARY KEY, name TEXT COLLATE NOCASE, type TEXT, type_desc TEXT, create_date DATETIME, definition TEXT)");
+            Exec(c, "PRAGMA user_version = " + id);
+            if (name != "master") return;
+            Exec(c, "CREATE TABLE __logins(name TEXT COLLATE NOCASE PRIMARY KEY, password TEXT)");
+            Exec(c, "INSERT INTO __logins VALUES('sa', @p0)", DefaultPassword);
         }
+    }
 
-        public bool IsEmpty => Directory.GetFiles(Data, "*.db").Length <= 1;
+    // Database name -> database_id (kept in the file's user_version, so a rename keeps it).
+    List<KeyValuePair<string, long>> Dbs()
+    {
+        var r = new List<KeyValuePair<string, long>>();
+        foreach (var f in Directory.GetFiles(Data, "*.db"))
+            using (var c = new SqliteConnection("Data Source=" + f)) { c.Open(); r.Add(new KeyValuePair<string, long>(Path.GetFileNameWithoutExtension(f), (long)Scalar(c, "PRAGMA user_version"))); }
+        return r.OrderBy(x => x.Value).ToList();
+    }
 
-        public string DbPath(string name) =>
-            string.IsNullOrEmpty(name) ? null : Directory.GetFiles(Data, "*.db").FirstOrDefault(f => TableDef.Eq(Path.GetFileNameWithoutExtension(f), name));
+    public bool Login(string user, string password)
+    {
+        lock (Gate) using (var c = Open("master")) return password != null && password == Scalar(c, "SELECT password FROM __logins WHERE name = @p0", user) as string;
+    }
 
-        public string DbName(string name) { var p = DbPath(name); return p == null ? null : Path.GetFileNameWithoutExtension(p); }
+    public List<Result> RunBatch(Session s, string text)
+    {
+        var res = new List<Result>();
+        lock (Gate)
+            try { foreach (var st in Split(text)) Exec(s, st, res); }
+            catch (SqlErr e) { res.Add(new Result { Err = e }); }
+            catch (SqliteException e) { res.Add(new Result { Err = Map(e) }); }
+            catch (Exception e) { res.Add(new Result { Err = new SqlErr(50000, e.Message) }); }
+        return res;
+    }
 
-        SqliteConnection Open(string db)
+    // The seed: batches separated by GO lines, run as a client would send them.
+    public void RunScript(string text)
+    {
+        var s = new Session { Db = "master", LoginDb = "master", User = "sa" };
+        foreach (var batch in Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+            foreach (var r in RunBatch(s, batch).Where(r => r.Err != null))
+                throw new Exception("seed failed (" + r.Err.No + "): " + r.Err.Message + "\n" + batch.Trim());
+    }
+
+    // SQLite's message -> SQL Server's number and text ({1}, {2}: the message's captures).
+    static readonly string[][] Errors = {
+        new[] { "^no such table: (.*)", "208", "Invalid object name '{1}'." },
+        new[] { "^no such column: (.*)", "207", "Invalid column name '{1}'." },
+        new[] { "^near \"(.*)\": syntax error", "102", "Incorrect syntax near '{1}'." },
+        new[] { "^no such function: (.*)", "195", "'{1}' is not a recognized built-in function name." },
+        new[] { @"^NOT NULL constraint failed: (\w+)\.(\w+)", "515", "Cannot insert the value NULL into column '{2}', table '{1}'; column does not allow nulls. INSERT fails." },
+        new[] { "^UNIQUE constraint failed", "2627", "Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key ({0})." },
+        new[] { "FOREIGN KEY constraint failed|^CHECK constraint failed", "547", "The statement conflicted with a constraint ({0})." },
+        new[] { "values were supplied|columns but", "213", "Column name or number of supplied values does not match table definition." },
+        new[] { "^ambiguous column name: (.*)", "209", "Ambiguous column name '{1}'." } };
+
+    static SqlErr Map(SqliteException e)
+    {
+        string m = e.Message.Split('\n').Last().Trim();
+        foreach (var x in Errors)
         {
-            var p = DbPath(db) ?? throw new SqlErr(911, "Database '" + db + "' does not exist. Make sure that the name is entered correctly.");
-            var c = new SqliteConnection("Data Source=" + p); c.Open();
-            Exec(c, "PRAGMA foreign_keys = ON");
-            return c;
+            var g = Regex.Match(m, x[0]).Groups;
+            if (g[0].Success) return new SqlErr(int.Parse(x[1]), string.Format(x[2], m, g[1].Value, g[2].Value));
         }
+        return new SqlErr(50000, m);
+    }
 
-        static int Exec(SqliteConnection c, string sql, params object[] ps)
+    public static SqlErr Invalid(string name) => new SqlErr(208, "Invalid object name '" + name + "'.");
+
+    static string U(List<T> t, int i) => i < t.Count && t[i].K == K.W ? t[i].S.ToUpperInvariant() : "";
+
+    void Exec(Session s, Stmt st, List<Result> res)
+    {
+        var t = st.T; string w0 = U(t, 0), w1 = U(t, 1);
+        switch (w0)
         {
-            using (var cmd = Cmd(c, sql, ps)) return cmd.ExecuteNonQuery();
+            case "USE":
+                { int i = 1; string n = Name(t, ref i)[2], db = DbName(n);
+                  s.Db = db ?? throw new SqlErr(911, "Database '" + n + "' does not exist. Make sure that the name is entered correctly.");
+                  res.Add(new Result { EnvDb = db }); return; }
+            case "SET": case "PRINT": case "COMMIT": case "ROLLBACK": return;
+            case "BEGIN": if (w1 == "TRAN" || w1 == "TRANSACTION") return; break;
+            case "CREATE": case "ALTER": Create(s, st, res); return;
+            case "DROP": Drop(s, st); return;
+            case "EXEC": case "EXECUTE": Proc(s, st, 1, res); return;
+            case "TRUNCATE": Sql(s, new Stmt { T = new[] { new T { K = K.W, S = "DELETE" }, new T { K = K.W, S = "FROM" } }.Concat(t.Skip(2)).ToList(), Text = st.Text }, res); return;
+            case "SELECT": case "INSERT": case "UPDATE": case "DELETE": case "WITH": case "VALUES": Sql(s, st, res); return;
         }
+        if (t[0].Name && !t[0].Is("BEGIN") && !t[0].Is("IF")) { Proc(s, st, 0, res); return; }
+        throw new SqlErr(102, "Incorrect syntax near '" + t[0].S + "'.", 15);
+    }
 
-        static SqliteCommand Cmd(SqliteConnection c, string sql, params object[] ps)
+    void Create(Session s, Stmt st, List<Result> res)
+    {
+        var t = st.T; int i = 1; bool alter = t[0].Is("ALTER");
+        if (t[1].Is("OR")) { i = 3; alter = true; }
+        string what = U(t, i), mod = ModuleType(what); int j = i + 1;
+        if (mod != null) { Module(s, st, j, mod, t[0].Is("ALTER") ? 2 : alter ? 1 : 0); return; }
+        if (what == "DATABASE")
         {
-            var cmd = c.CreateCommand(); cmd.CommandText = sql;
-            for (int i = 0; i < ps.Length; i++) cmd.Parameters.Add(new SqliteParameter("@p" + i, ps[i] ?? DBNull.Value));
-            return cmd;
+            string n = Name(t, ref j)[2];
+            if (alter) { if (DbPath(n) == null) throw new SqlErr(5011, "User does not have permission to alter database '" + n + "', the database does not exist, or the database is not in a state that allows access checks.", 14); return; }
+            if (DbPath(n) != null) throw new SqlErr(1801, "Database '" + n + "' already exists. Choose a different database name.");
+            CreateDb(n); return;
         }
-
-        static object Scalar(SqliteConnection c, string sql, params object[] ps) { using (var cmd = Cmd(c, sql, ps)) return cmd.ExecuteScalar(); }
-
-        void CreateDb(string name)
+        if (what == "LOGIN")
         {
-            if (name.Length == 0 || name.Length > 128 || name.IndexOfAny("/\\\0".ToCharArray()) >= 0 || name.StartsWith("."))
-                throw new SqlErr(102, "Incorrect syntax near '" + name + "'.");
-            long id = name == "master" ? 1 : Math.Max(4, Dbs().Max(d => d.Value)) + 1;
-            using (var c = new SqliteConnection("Data Source=" + Path.Combine(Data, name + ".db")))
+            string n = Name(t, ref j)[2]; int k = t.FindIndex(x => x.Is("PASSWORD"));
+            if (k < 0 || k + 2 >= t.Count || t[k + 2].K != K.S) throw new SqlErr(102, "Incorrect syntax near '" + n + "'.", 15);
+            using (var c = Open("master"))
             {
-                c.Open();
-                Exec(c, "CREATE TABLE __objects(object_id INTEGER PRIMARY KEY, name TEXT COLLATE NOCASE, type TEXT, type_desc TEXT, create_date DATETIME, definition TEXT)");
-                Exec(c, "PRAGMA user_version = " + id);
-                if (name != "master") return;
-                Exec(c, "CREATE TABLE __logins(name TEXT COLLATE NOCASE PRIMARY KEY, password TEXT)");
-                Exec(c, "INSERT INTO __logins VALUES('sa', @p0)", DefaultPassword);
+                bool exists = Scalar(c, "SELECT 1 FROM __logins WHERE name = @p0", n) != null;
+                if (exists != alter) throw alter ? new SqlErr(15151, "Cannot alter the login '" + n + "', because it does not exist or you do not have permission.")
+                                                 : new SqlErr(15025, "The server principal '" + n + "' already exists.");
+                Exec(c, "INSERT OR REPLACE INTO __logins VALUES(@p0, @p1)", n, t[k + 2].S);
             }
+            return;
         }
+        if (what == "TABLE" && !alter) { CreateTable(s, st, j); return; }
+        throw new SqlErr(50000, "The stand-in does not support " + w(t[0]) + " " + what + ".");
+    }
 
-        // Database name -> database_id (kept in the file's user_version, so a rename keeps it).
-        List<KeyValuePair<string, long>> Dbs()
+    static string w(T x) => x.S.ToUpperInvariant();
+
+    void CreateTable(Session s, Stmt st, int i)
+    {
+        var d = TableDef.Parse(st, i);
+        using (var c = Open(d.Db ?? s.Db))
         {
-            var r = new List<KeyValuePair<string, long>>();
-            foreach (var f in Directory.GetFiles(Data, "*.db"))
-                using (var c = new SqliteConnection("Data Source=" + f)) { c.Open(); r.Add(new KeyValuePair<string, long>(Path.GetFileNameWithoutExtension(f), (long)Scalar(c, "PRAGMA user_version"))); }
-            return r.OrderBy(x => x.Value).ToList();
+            if (Find(c, d.Name) != null) throw new SqlErr(2714, "There is already an object named '" + d.Name + "' in the database.");
+            foreach (var k in d.Cons.Where(k => k.Kind == "FK" && !Eq(k.Ref, d.Name) && Find(c, k.Ref)?.Type != "U"))
+                throw new SqlErr(1767, "Foreign key '" + k.Name + "' references invalid table '" + k.Ref + "'.");
+            Exec(c, "BEGIN");
+            foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = d.Db ?? s.Db })) Exec(c, ddl);
+            AddObj(c, d.Name, "U", "USER_TABLE", st.Raw);
+            Exec(c, "COMMIT");
         }
+    }
 
-        public bool Login(string user, string password)
+    // Views become SQLite views; procedures, functions and triggers are kept as text only.
+    // replace: 0 CREATE, 1 CREATE OR ALTER, 2 ALTER.
+    void Module(Session s, Stmt st, int i, string type, int replace)
+    {
+        var t = st.T; int j = i; string name = Name(t, ref j)[2];
+        using (var c = Open(s.Db))
         {
-            lock (Gate) using (var c = Open("master")) return password != null && password == Scalar(c, "SELECT password FROM __logins WHERE name = @p0", user) as string;
-        }
-
-        public List<Result> RunBatch(Session s, string text)
-        {
-            var res = new List<Result>();
-            lock (Gate)
-                try { foreach (var st in Lexer.Split(text)) Exec(s, st, res); }
-                catch (SqlErr e) { res.Add(new Result { Err = e }); }
-                catch (SqliteException e) { res.Add(new Result { Err = Map(e) }); }
-                catch (Exception e) { res.Add(new Result { Err = new SqlErr(50000, e.Message) }); }
-            return res;
-        }
-
-        // The seed: batches separated by GO lines, run as a client would send them.
-        public void RunScript(string text)
-        {
-            var s = new Session { Db = "master", LoginDb = "master", User = "sa" };
-            foreach (var batch in Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
-                foreach (var r in RunBatch(s, batch).Where(r => r.Err != null))
-                    throw new Exception("seed failed (" + r.Err.No + "): " + r.Err.Message + "\n" + batch.Trim());
-        }
-
-        static SqlErr Map(SqliteException e)
-        {
-            string m = e.Message.Split('\n').Last().Trim(); Match x;
-            if ((x = Regex.Match(m, "^no such table: (.*)")).Success) return new SqlErr(208, "Invalid object name '" + x.Groups[1].Value + "'.");
-            if ((x = Regex.Match(m, "^no such column: (.*)")).Success) return new SqlErr(207, "Invalid column name '" + x.Groups[1].Value + "'.");
-            if ((x = Regex.Match(m, "^near \"(.*)\": syntax error")).Success) return new SqlErr(102, "Incorrect syntax near '" + x.Groups[1].Value + "'.", 15);
-            if ((x = Regex.Match(m, "^no such function: (.*)")).Success) return new SqlErr(195, "'" + x.Groups[1].Value + "' is not a recognized built-in function name.", 15);
-            if ((x = Regex.Match(m, @"^NOT NULL constraint failed: (\w+)\.(\w+)")).Success)
-                return new SqlErr(515, "Cannot insert the value NULL into column '" + x.Groups[2].Value + "', table '" + x.Groups[1].Value + "'; column does not allow nulls. INSERT fails.");
-            if (m.StartsWith("UNIQUE constraint failed")) return new SqlErr(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key (" + m + ").", 14);
-            if (m.Contains("FOREIGN KEY constraint failed") || m.StartsWith("CHECK constraint failed")) return new SqlErr(547, "The statement conflicted with a constraint (" + m + ").");
-            if (m.Contains("values were supplied") || m.Contains("columns but")) return new SqlErr(213, "Column name or number of supplied values does not match table definition.");
-            if (m.StartsWith("ambiguous column name")) return new SqlErr(209, "Ambiguous column name '" + m.Substring(23) + "'.");
-            return new SqlErr(50000, m);
-        }
-
-        static string U(List<T> t, int i) => i < t.Count && t[i].K == K.W ? t[i].S.ToUpperInvariant() : "";
-
-        void Exec(Session s, Stmt st, List<Result> res)
-        {
-            var t = st.T; string w0 = U(t, 0), w1 = U(t, 1);
-            switch (w0)
+            var old = Find(c, name);
+            if (old != null && replace == 0) throw new SqlErr(2714, "There is already an object named '" + name + "' in the database.");
+            if (old == null && replace == 2) throw Invalid(name);
+            Exec(c, "BEGIN");
+            if (old != null) Remove(c, old);
+            string desc = type == "P" ? "SQL_STORED_PROCEDURE" : type == "V" ? "VIEW" : type == "TR" ? "SQL_TRIGGER" : "SQL_SCALAR_FUNCTION";
+            if (type == "V")
             {
-                case "USE":
-                    { int i = 1; string n = Lexer.Name(t, ref i)[2], db = DbName(n);
-                      s.Db = db ?? throw new SqlErr(911, "Database '" + n + "' does not exist. Make sure that the name is entered correctly.");
-                      res.Add(new Result { EnvDb = db }); return; }
-                case "SET": case "PRINT": case "COMMIT": case "ROLLBACK": return;
-                case "BEGIN": if (w1 == "TRAN" || w1 == "TRANSACTION") return; break;
-                case "CREATE": case "ALTER": Create(s, st, res); return;
-                case "DROP": Drop(s, st); return;
-                case "EXEC": case "EXECUTE": Proc(s, st, 1, res); return;
-                case "TRUNCATE": Sql(s, new Stmt { T = new[] { new T { K = K.W, S = "DELETE" }, new T { K = K.W, S = "FROM" } }.Concat(t.Skip(2)).ToList(), Text = st.Text }, res); return;
-                case "SELECT": case "INSERT": case "UPDATE": case "DELETE": case "WITH": case "VALUES": Sql(s, st, res); return;
+                int a = t.FindIndex(j, x => x.Is("AS"));
+                Exec(c, "CREATE VIEW " + Q(name) + " AS " + new Tr { E = this, Db = s.Db }.Run(t, a + 1, t.Count));
+                Exec(c, "SELECT * FROM " + Q(name) + " LIMIT 0"); // SQL Server checks the names at creation
             }
-            if (t[0].Name && !t[0].Is("BEGIN") && !t[0].Is("IF")) { Proc(s, st, 0, res); return; }
-            throw new SqlErr(102, "Incorrect syntax near '" + t[0].S + "'.", 15);
+            AddObj(c, name, type, desc, st.Raw);
+            Exec(c, "COMMIT");
         }
+    }
 
-        void Create(Session s, Stmt st, List<Result> res)
+    static void AddObj(SqliteConnection c, string name, string type, string desc, string def) =>
+        Exec(c, "INSERT INTO __objects(name, type, type_desc, create_date, definition) VALUES(@p0, @p1, @p2, datetime('now','localtime'), @p3)", name, type, desc, def);
+
+    static void Remove(SqliteConnection c, Obj o)
+    {
+        if (o.Type == "U") Exec(c, "DROP TABLE " + Q(o.Name));
+        if (o.Type == "V") Exec(c, "DROP VIEW " + Q(o.Name));
+        Exec(c, "DELETE FROM __objects WHERE object_id = @p0", o.Id);
+    }
+
+    static Obj Find(SqliteConnection c, string name)
+    {
+        using (var cmd = Cmd(c, "SELECT object_id, name, type, definition FROM __objects WHERE name = @p0", name))
+        using (var r = cmd.ExecuteReader())
+            return r.Read() ? new Obj { Id = r.GetInt64(0), Name = r.GetString(1), Type = r.GetString(2), Def = r.GetString(3) } : null;
+    }
+
+    static TableDef Def(Obj o) => TableDef.Parse(Split(o.Def)[0], 2);
+
+    void Drop(Session s, Stmt st)
+    {
+        var t = st.T; string what = U(t, 1); int i = 2; bool ifExists = t.Count > 3 && t[2].Is("IF") && t[3].Is("EXISTS");
+        if (ifExists) i = 4;
+        if (what == "DATABASE")
         {
-            var t = st.T; int i = 1; bool alter = t[0].Is("ALTER");
-            if (t[1].Is("OR")) { i = 3; alter = true; }
-            string what = U(t, i), mod = Lexer.ModuleType(what); int j = i + 1;
-            if (mod != null) { Module(s, st, j, mod, t[0].Is("ALTER") ? 2 : alter ? 1 : 0); return; }
-            if (what == "DATABASE")
+            string n = Name(t, ref i)[2], p = DbPath(n);
+            if (p == null && !ifExists || Eq(n, "master")) throw new SqlErr(3701, "Cannot drop the database '" + n + "', because it does not exist or you do not have permission.", 11);
+            if (p != null) File.Delete(p);
+            return;
+        }
+        var types = what == "TABLE" ? new[] { "U" } : what == "VIEW" ? new[] { "V" } : what == "FUNCTION" ? new[] { "FN" }
+                  : what == "TRIGGER" ? new[] { "TR" } : what == "PROC" || what == "PROCEDURE" ? new[] { "P" } : null;
+        if (types == null) throw new SqlErr(50000, "The stand-in does not support DROP " + what + ".");
+        using (var c = Open(s.Db))
+            while (i < t.Count)
             {
-                string n = Lexer.Name(t, ref j)[2];
-                if (alter) { if (DbPath(n) == null) throw new SqlErr(5011, "User does not have permission to alter database '" + n + "', the database does not exist, or the database is not in a state that allows access checks.", 14); return; }
-                if (DbPath(n) != null) throw new SqlErr(1801, "Database '" + n + "' already exists. Choose a different database name.");
-                CreateDb(n); return;
+                string n = Name(t, ref i)[2]; var o = Find(c, n);
+                if (o != null && types.Contains(o.Type)) Remove(c, o);
+                else if (!ifExists) throw new SqlErr(3701, "Cannot drop the " + (types[0] == "P" ? "procedure" : what.ToLowerInvariant()) + " '" + n + "', because it does not exist or you do not have permission.", 11);
+                if (i < t.Count && t[i].Op(",")) i++; else break;
             }
-            if (what == "LOGIN")
+    }
+
+    void Proc(Session s, Stmt st, int i, List<Result> res)
+    {
+        var t = st.T; string name = Name(t, ref i)[2];
+        var args = new List<string>();
+        foreach (var a in Tr.Args(t, i, t.Count).Where(a => a.Value > a.Key))
+        {
+            int k = a.Key; if (t[k].K == K.V && k + 1 < a.Value && t[k + 1].Op("=")) k += 2;
+            args.Add(t[k].Is("NULL") ? null : t[k].Op("-") ? "-" + t[k + 1].S : t[k].S);
+        }
+        string Arg(int n) => n < args.Count ? args[n] : null;
+        switch (name.ToLowerInvariant())
+        {
+            case "sp_helptext": HelpText(s, Arg(0), res); return;
+            case "sp_renamedb": RenameDb(Arg(0), Arg(1)); return;
+        }
+        Obj o; using (var c = Open(s.Db)) o = Find(c, name);
+        if (o == null || o.Type != "P") throw new SqlErr(2812, "Could not find stored procedure '" + name + "'.");
+        if (!Eq(o.Name, "CreateTableScript")) throw new SqlErr(50000, "The stand-in keeps procedure '" + name + "' as text only.");
+        CreateTableScript(s, Arg(0), res);
+    }
+
+    // The procedure the form installs (dataTransfer.cs, StoredProcedureForScripting): the
+    // same rows, computed from the catalogue instead of SQL Server's system views.
+    void CreateTableScript(Session s, string table, List<Result> res)
+    {
+        var nt = Lexer.Lex(table ?? ""); int i = 0; Obj o;
+        using (var c = Open(s.Db)) o = nt.Count == 0 ? null : Find(c, Name(nt, ref i)[2]);
+        if (o == null || o.Type != "U") throw Invalid(table);
+        res.Add(Rows("FieldValue", Def(o).Script()));
+    }
+
+    static Result Rows(string col, IEnumerable<string> rows) =>
+        new Result { Names = new List<string> { col }, Decl = new List<string> { "TEXT" }, Rows = rows.Select(x => new object[] { x }).ToList() };
+
+    void HelpText(Session s, string name, List<Result> res)
+    {
+        var nt = Lexer.Lex(name ?? ""); int i = 0; Obj o;
+        using (var c = Open(s.Db)) o = nt.Count == 0 ? null : Find(c, Name(nt, ref i)[2]);
+        if (o == null) throw new SqlErr(15009, "The object '" + name + "' does not exist in database '" + s.Db + "' or is invalid for this operation.");
+        if (o.Type == "U") throw new SqlErr(15197, "There is no text for object '" + name + "'.");
+        var lines = new List<string>();
+        foreach (Match m in Regex.Matches(o.Def, @"[^\n]*\n|[^\n]+"))
+            for (int k = 0; k < m.Value.Length; k += 255) lines.Add(m.Value.Substring(k, Math.Min(255, m.Value.Length - k)));
+        res.Add(Rows("Text", lines));
+    }
+
+    void RenameDb(string a, string b)
+    {
+        string p = DbPath(a);
+        if (p == null || Eq(a, "master")) throw new SqlErr(15010, "The database '" + a + "' does not exist. Supply a valid database name. To see available databases, use sys.databases.");
+        if (string.IsNullOrEmpty(b)) throw new SqlErr(15004, "Name cannot be NULL.");
+        if (DbPath(b) != null && !Eq(a, b)) throw new SqlErr(1801, "Database '" + b + "' already exists. Choose a different database name.");
+        if (b.IndexOfAny("/\\\0".ToCharArray()) >= 0) throw new SqlErr(102, "Incorrect syntax near '" + b + "'.");
+        File.Move(p, Path.Combine(Data, b + ".db"));
+    }
+
+    // SELECT / INSERT / UPDATE / DELETE, rewritten and run by SQLite.
+    void Sql(Session s, Stmt st, List<Result> res)
+    {
+        var t = st.T; var tr = new Tr { E = this, Db = s.Db }; string w0 = U(t, 0), sql;
+        using (var c = Open(s.Db))
+        {
+            if (w0 == "INSERT")
             {
-                string n = Lexer.Name(t, ref j)[2]; int k = t.FindIndex(x => x.Is("PASSWORD"));
-                if (k < 0 || k + 2 >= t.Count || t[k + 2].K != K.S) throw new SqlErr(102, "Incorrect syntax near '" + n + "'.", 15);
-                using (var c = Open("master"))
+                int i = t[1].Is("INTO") ? 2 : 1, j = i; var p = Name(t, ref j); string cols = "";
+                if (j < t.Count && !t[j].Op("(") && (p[0] == null || Eq(p[0], s.Db)) && Find(c, p[2]) is Obj o && o.Type == "U")
                 {
-                    bool exists = Scalar(c, "SELECT 1 FROM __logins WHERE name = @p0", n) != null;
-                    if (exists != alter) throw alter ? new SqlErr(15151, "Cannot alter the login '" + n + "', because it does not exist or you do not have permission.")
-                                                     : new SqlErr(15025, "The server principal '" + n + "' already exists.");
-                    Exec(c, "INSERT OR REPLACE INTO __logins VALUES(@p0, @p1)", n, t[k + 2].S);
+                    var d = Def(o); // SQL Server fills identity columns itself
+                    if (d.Cols.Any(x => x.Ident)) cols = "(" + string.Join(",", d.Cols.Where(x => !x.Ident).Select(x => Q(x.Name))) + ") ";
                 }
-                return;
+                sql = "INSERT INTO " + tr.Run(t, i, j) + " " + cols + tr.Run(t, j, t.Count);
             }
-            if (what == "TABLE" && !alter) { CreateTable(s, st, j); return; }
-            if (!alter && (what == "INDEX" || what == "UNIQUE" || what == "CLUSTERED" || what == "NONCLUSTERED")) { Index(s, st); return; }
-            throw new SqlErr(50000, "The stand-in does not support " + w(t[0]) + " " + what + ".");
-        }
-
-        static string w(T x) => x.S.ToUpperInvariant();
-
-        void CreateTable(Session s, Stmt st, int i)
-        {
-            var d = TableDef.Parse(st, i);
-            using (var c = Open(d.Db ?? s.Db))
-            {
-                if (Find(c, d.Name) != null) throw new SqlErr(2714, "There is already an object named '" + d.Name + "' in the database.");
-                foreach (var k in d.Cons.Where(k => k.Kind == "FK" && !TableDef.Eq(k.Ref, d.Name) && Find(c, k.Ref)?.Type != "U"))
-                    throw new SqlErr(1767, "Foreign key '" + k.Name + "' references invalid table '" + k.Ref + "'.");
-                Exec(c, "BEGIN");
-                foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = d.Db ?? s.Db })) Exec(c, ddl);
-                AddObj(c, d.Name, "U", "USER_TABLE", st.Raw);
-                Exec(c, "COMMIT");
-            }
-        }
-
-        void Index(Session s, Stmt st)
-        {
-            var t = st.T; int on = t.FindIndex(x => x.Is("ON")), i = on + 1, k = t.FindIndex(x => x.Is("INDEX"));
-            string tab = Lexer.Name(t, ref i)[2], name = t[k + 1].S; int close = Lexer.Close(t, i);
-            using (var c = Open(s.Db))
-            {
-                if (Find(c, tab)?.Type != "U") throw new SqlErr(1088, "Cannot find the object \"" + tab + "\" because it does not exist or you do not have permissions.");
-                Exec(c, "CREATE " + (t[1].Is("UNIQUE") ? "UNIQUE " : "") + "INDEX " + Lexer.Q(tab + "_" + name) + " ON " + Lexer.Q(tab) + " " + new Tr { E = this, Db = s.Db }.Run(t, i, close + 1));
-            }
-        }
-
-        // Views become SQLite views; procedures, functions and triggers are kept as text only.
-        // replace: 0 CREATE, 1 CREATE OR ALTER, 2 ALTER.
-        void Module(Session s, Stmt st, int i, string type, int replace)
-        {
-            var t = st.T; int j = i; string name = Lexer.Name(t, ref j)[2];
-            using (var c = Open(s.Db))
-            {
-                var old = Find(c, name);
-                if (old != null && replace == 0) throw new SqlErr(2714, "There is already an object named '" + name + "' in the database.");
-                if (old == null && replace == 2) throw new SqlErr(208, "Invalid object name '" + name + "'.");
-                Exec(c, "BEGIN");
-                if (old != null) Remove(c, old);
-                string desc = type == "P" ? "SQL_STORED_PROCEDURE" : type == "V" ? "VIEW" : type == "TR" ? "SQL_TRIGGER" : "SQL_SCALAR_FUNCTION";
-                if (type == "FN")
-                {
-                    int r = t.FindIndex(x => x.Is("RETURNS"));
-                    if (r > 0 && t[r + 1].Is("TABLE")) { type = "IF"; desc = "SQL_INLINE_TABLE_VALUED_FUNCTION"; }
-                    else if (r > 0 && t[r + 1].K == K.V) { type = "TF"; desc = "SQL_TABLE_VALUED_FUNCTION"; }
-                }
-                if (type == "V")
-                {
-                    int a = t.FindIndex(j, x => x.Is("AS"));
-                    Exec(c, "CREATE VIEW " + Lexer.Q(name) + " AS " + new Tr { E = this, Db = s.Db }.Run(t, a + 1, t.Count));
-                    Exec(c, "SELECT * FROM " + Lexer.Q(name) + " LIMIT 0"); // SQL Server checks the names at creation
-                }
-                AddObj(c, name, type, desc, st.Raw);
-                Exec(c, "COMMIT");
-            }
-        }
-
-        static void AddObj(SqliteConnection c, string name, string type, string desc, string def) =>
-            Exec(c, "INSERT INTO __objects(name, type, type_desc, create_date, definition) VALUES(@p0, @p1, @p2, datetime('now','localtime'), @p3)", name, type, desc, def);
-
-        static void Remove(SqliteConnection c, Obj o)
-        {
-            if (o.Type == "U") Exec(c, "DROP TABLE " + Lexer.Q(o.Name));
-            if (o.Type == "V") Exec(c, "DROP VIEW " + Lexer.Q(o.Name));
-            Exec(c, "DELETE FROM __objects WHERE object_id = @p0", o.Id);
-        }
-
-        static Obj Find(SqliteConnection c, string name, string schema = null)
-        {
-            using (var cmd = Cmd(c, "SELECT object_id, name, type, definition FROM " + (schema == null ? "" : Lexer.Q(schema) + ".") + "__objects WHERE name = @p0", name))
+            else if (w0 == "DELETE" && !t[1].Is("FROM")) sql = "DELETE FROM " + tr.Run(t, 1, t.Count);
+            else sql = tr.Run(t, 0, t.Count);
+            foreach (var db in tr.Attach) Exec(c, "ATTACH DATABASE " + Lit(DbPath(db)) + " AS " + Q(db));
+            foreach (var n in tr.Need.Select(n => n == "columns" ? "tables" : n).Distinct()) Server(c, n, tr.ColsDb, s);
+            using (var cmd = Cmd(c, sql))
             using (var r = cmd.ExecuteReader())
-                return r.Read() ? new Obj { Id = r.GetInt64(0), Name = r.GetString(1), Type = r.GetString(2), Def = r.GetString(3) } : null;
-        }
-
-        static TableDef Def(Obj o) => TableDef.Parse(Lexer.Split(o.Def)[0], 2);
-
-        void Drop(Session s, Stmt st)
-        {
-            var t = st.T; string what = U(t, 1); int i = 2; bool ifExists = t.Count > 3 && t[2].Is("IF") && t[3].Is("EXISTS");
-            if (ifExists) i = 4;
-            if (what == "DATABASE")
             {
-                string n = Lexer.Name(t, ref i)[2], p = DbPath(n);
-                if (p == null && !ifExists || TableDef.Eq(n, "master")) throw new SqlErr(3701, "Cannot drop the database '" + n + "', because it does not exist or you do not have permission.", 11);
-                if (p != null) File.Delete(p);
-                return;
-            }
-            var types = what == "TABLE" ? new[] { "U" } : what == "VIEW" ? new[] { "V" } : what == "FUNCTION" ? new[] { "FN", "IF", "TF" }
-                      : what == "TRIGGER" ? new[] { "TR" } : what == "PROC" || what == "PROCEDURE" ? new[] { "P" } : null;
-            if (types == null) throw new SqlErr(50000, "The stand-in does not support DROP " + what + ".");
-            using (var c = Open(s.Db))
-                while (i < t.Count)
+                if (r.FieldCount == 0) { res.Add(new Result { Count = w0 == "INSERT" || w0 == "UPDATE" || w0 == "DELETE" ? r.RecordsAffected : -1 }); return; }
+                var x = new Result { Names = new List<string>(), Decl = new List<string>(), Rows = new List<object[]>() };
+                for (int i = 0; i < r.FieldCount; i++) { x.Names.Add(Regex.IsMatch(r.GetName(i), @"^[\d.]*$|[('""]") ? "" : r.GetName(i)); x.Decl.Add(r.GetDataTypeName(i)); }
+                while (r.Read())
                 {
-                    string n = Lexer.Name(t, ref i)[2]; var o = Find(c, n);
-                    if (o != null && types.Contains(o.Type)) Remove(c, o);
-                    else if (!ifExists) throw new SqlErr(3701, "Cannot drop the " + (types[0] == "P" ? "procedure" : what.ToLowerInvariant()) + " '" + n + "', because it does not exist or you do not have permission.", 11);
-                    if (i < t.Count && t[i].Op(",")) i++; else break;
+                    var row = new object[r.FieldCount];
+                    for (int i = 0; i < row.Length; i++) row[i] = r.IsDBNull(i) ? null : Val(r, i);
+                    x.Rows.Add(row);
                 }
-        }
-
-        void Proc(Session s, Stmt st, int i, List<Result> res)
-        {
-            var t = st.T; string name = Lexer.Name(t, ref i)[2];
-            var args = new List<string>();
-            foreach (var a in Tr.Args(t, i, t.Count).Where(a => a.Value > a.Key))
-            {
-                int k = a.Key; if (t[k].K == K.V && k + 1 < a.Value && t[k + 1].Op("=")) k += 2;
-                args.Add(t[k].Is("NULL") ? null : t[k].Op("-") ? "-" + t[k + 1].S : t[k].S);
-            }
-            string Arg(int n) => n < args.Count ? args[n] : null;
-            switch (name.ToLowerInvariant())
-            {
-                case "sp_helptext": HelpText(s, Arg(0), res); return;
-                case "sp_renamedb": RenameDb(Arg(0), Arg(1)); return;
-            }
-            Obj o; using (var c = Open(s.Db)) o = Find(c, name);
-            if (o == null || o.Type != "P") throw new SqlErr(2812, "Could not find stored procedure '" + name + "'.");
-            if (TableDef.Eq(o.Name, "CreateTableScript")) { CreateTableScript(s, Arg(0), res); return; }
-            // Other procedures: a body without parameters is run statement by statement.
-            var pt = Lexer.Lex(o.Def); int asAt = pt.FindIndex(x => x.Is("AS"));
-            if (asAt < 0 || pt.Take(asAt).Any(x => x.K == K.V)) throw new SqlErr(50000, "The stand-in runs only procedures without parameters.");
-            string body = o.Def.Substring(pt[asAt].E).Trim();
-            if (Regex.IsMatch(body, @"^BEGIN\b", RegexOptions.IgnoreCase) && Regex.IsMatch(body, @"\bEND$", RegexOptions.IgnoreCase)) body = body.Substring(5, body.Length - 8);
-            foreach (var b in Lexer.Split(body)) Exec(s, b, res);
-        }
-
-        // The procedure the form installs (dataTransfer.cs, StoredProcedureForScripting): the
-        // same rows, computed from the catalogue instead of SQL Server's system views.
-        void CreateTableScript(Session s, string table, List<Result> res)
-        {
-            var nt = Lexer.Lex(table ?? ""); int i = 0; Obj o;
-            using (var c = Open(s.Db)) o = nt.Count == 0 ? null : Find(c, Lexer.Name(nt, ref i)[2]);
-            if (o == null || o.Type != "U") throw new SqlErr(208, "Invalid object name '" + table + "'.");
-            res.Add(Rows("FieldValue", Def(o).Script()));
-        }
-
-        static Result Rows(string col, IEnumerable<string> rows) =>
-            new Result { Names = new List<string> { col }, Decl = new List<string> { "TEXT" }, Rows = rows.Select(x => new object[] { x }).ToList() };
-
-        void HelpText(Session s, string name, List<Result> res)
-        {
-            var nt = Lexer.Lex(name ?? ""); int i = 0; Obj o;
-            using (var c = Open(s.Db)) o = nt.Count == 0 ? null : Find(c, Lexer.Name(nt, ref i)[2]);
-            if (o == null) throw new SqlErr(15009, "The object '" + name + "' does not exist in database '" + s.Db + "' or is invalid for this operation.");
-            if (o.Type == "U") throw new SqlErr(15197, "There is no text for object '" + name + "'.");
-            var lines = new List<string>();
-            foreach (Match m in Regex.Matches(o.Def, @"[^\n]*\n|[^\n]+"))
-                for (int k = 0; k < m.Value.Length; k += 255) lines.Add(m.Value.Substring(k, Math.Min(255, m.Value.Length - k)));
-            res.Add(Rows("Text", lines));
-        }
-
-        void RenameDb(string a, string b)
-        {
-            string p = DbPath(a);
-            if (p == null || TableDef.Eq(a, "master")) throw new SqlErr(15010, "The database '" + a + "' does not exist. Supply a valid database name. To see available databases, use sys.databases.");
-            if (string.IsNullOrEmpty(b)) throw new SqlErr(15004, "Name cannot be NULL.");
-            if (DbPath(b) != null && !TableDef.Eq(a, b)) throw new SqlErr(1801, "Database '" + b + "' already exists. Choose a different database name.");
-            if (b.IndexOfAny("/\\\0".ToCharArray()) >= 0) throw new SqlErr(102, "Incorrect syntax near '" + b + "'.");
-            File.Move(p, Path.Combine(Data, b + ".db"));
-        }
-
-        // SELECT / INSERT / UPDATE / DELETE, rewritten and run by SQLite.
-        void Sql(Session s, Stmt st, List<Result> res)
-        {
-            var t = st.T; var tr = new Tr { E = this, Db = s.Db }; string w0 = U(t, 0), sql;
-            using (var c = Open(s.Db))
-            {
-                if (w0 == "INSERT")
-                {
-                    int i = t[1].Is("INTO") ? 2 : 1, j = i; var p = Lexer.Name(t, ref j); string cols = "";
-                    if (j < t.Count && !t[j].Op("(") && (p[0] == null || TableDef.Eq(p[0], s.Db)) && Find(c, p[2]) is Obj o && o.Type == "U")
-                    {
-                        var d = Def(o); // SQL Server fills identity columns itself
-                        if (d.Cols.Any(x => x.Ident)) cols = "(" + string.Join(",", d.Cols.Where(x => !x.Ident).Select(x => Lexer.Q(x.Name))) + ") ";
-                    }
-                    sql = "INSERT INTO " + tr.Run(t, i, j) + " " + cols + tr.Run(t, j, t.Count);
-                }
-                else if (w0 == "DELETE" && !t[1].Is("FROM")) sql = "DELETE FROM " + tr.Run(t, 1, t.Count);
-                else sql = tr.Run(t, 0, t.Count);
-                foreach (var db in tr.Attach) Exec(c, "ATTACH DATABASE " + Lexer.Lit(DbPath(db)) + " AS " + Lexer.Q(db));
-                foreach (var n in tr.Need.Select(n => n == "columns" ? "tables" : n).Distinct()) Server(c, n, tr.ColsDb, s);
-                using (var cmd = Cmd(c, sql))
-                using (var r = cmd.ExecuteReader())
-                {
-                    if (r.FieldCount == 0) { res.Add(new Result { Count = w0 == "INSERT" || w0 == "UPDATE" || w0 == "DELETE" ? r.RecordsAffected : -1 }); return; }
-                    var x = new Result { Names = new List<string>(), Decl = new List<string>(), Rows = new List<object[]>() };
-                    for (int i = 0; i < r.FieldCount; i++) { x.Names.Add(Regex.IsMatch(r.GetName(i), @"^[\d.]*$|[('""]") ? "" : r.GetName(i)); x.Decl.Add(r.GetDataTypeName(i)); }
-                    while (r.Read())
-                    {
-                        var row = new object[r.FieldCount];
-                        for (int i = 0; i < row.Length; i++) row[i] = r.IsDBNull(i) ? null : Val(r, i);
-                        x.Rows.Add(row);
-                    }
-                    res.Add(x);
-                }
+                res.Add(x);
             }
         }
+    }
 
-        static object Val(SqliteDataReader r, int i)
+    static object Val(SqliteDataReader r, int i)
+    {
+        try { return r.GetValue(i); }
+        catch (FormatException) { return r.GetString(i); }
+    }
+
+    // Server-level views, made as temp tables of the statement's connection.
+    void Server(SqliteConnection c, string what, string colsDb, Session s)
+    {
+        if (what == "databases")
         {
-            try { return r.GetValue(i); }
-            catch (FormatException) { return r.GetString(i); }
+            Exec(c, "CREATE TEMP TABLE __databases(name TEXT COLLATE NOCASE, database_id INT, dbid INT, state_desc TEXT, user_access_desc TEXT, filename TEXT)");
+            foreach (var d in Dbs()) Exec(c, "INSERT INTO __databases VALUES(@p0, @p1, @p1, 'ONLINE', 'MULTI_USER', @p2)", d.Key, d.Value, Files + d.Key + ".mdf");
         }
-
-        // Server-level views, made as temp tables of the statement's connection.
-        void Server(SqliteConnection c, string what, string colsDb, Session s)
+        else if (what == "master_files")
         {
-            if (what == "databases")
+            Exec(c, "CREATE TEMP TABLE __master_files(database_id INT, file_id INT, type_desc TEXT, name TEXT COLLATE NOCASE, physical_name TEXT)");
+            foreach (var d in Dbs())
             {
-                Exec(c, "CREATE TEMP TABLE __databases(name TEXT COLLATE NOCASE, database_id INT, dbid INT, state_desc TEXT, user_access_desc TEXT, filename TEXT)");
-                foreach (var d in Dbs()) Exec(c, "INSERT INTO __databases VALUES(@p0, @p1, @p1, 'ONLINE', 'MULTI_USER', @p2)", d.Key, d.Value, Files + d.Key + ".mdf");
+                Exec(c, "INSERT INTO __master_files VALUES(@p0, 1, 'ROWS', @p1, @p2)", d.Value, d.Key, Files + d.Key + ".mdf");
+                Exec(c, "INSERT INTO __master_files VALUES(@p0, 2, 'LOG', @p1, @p2)", d.Value, d.Key + "_log", Files + d.Key + "_log.ldf");
             }
-            else if (what == "master_files")
+        }
+        else
+        {
+            string pre = Eq(colsDb, s.Db) ? null : colsDb, db = DbName(colsDb);
+            Exec(c, "CREATE TEMP TABLE __tables(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, TABLE_TYPE TEXT)");
+            Exec(c, "CREATE TEMP TABLE __columns(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, COLUMN_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INT, COLUMN_DEFAULT TEXT, IS_NULLABLE TEXT, DATA_TYPE TEXT, CHARACTER_MAXIMUM_LENGTH INT)");
+            var objs = new List<Obj>();
+            using (var cmd = Cmd(c, "SELECT name, type, definition FROM " + (pre == null ? "" : Q(pre) + ".") + "__objects WHERE type IN ('U','V') ORDER BY object_id"))
+            using (var r = cmd.ExecuteReader()) while (r.Read()) objs.Add(new Obj { Name = r.GetString(0), Type = r.GetString(1), Def = r.GetString(2) });
+            foreach (var o in objs)
             {
-                Exec(c, "CREATE TEMP TABLE __master_files(database_id INT, file_id INT, type_desc TEXT, name TEXT COLLATE NOCASE, physical_name TEXT)");
-                foreach (var d in Dbs())
-                {
-                    Exec(c, "INSERT INTO __master_files VALUES(@p0, 1, 'ROWS', @p1, @p2)", d.Value, d.Key, Files + d.Key + ".mdf");
-                    Exec(c, "INSERT INTO __master_files VALUES(@p0, 2, 'LOG', @p1, @p2)", d.Value, d.Key + "_log", Files + d.Key + "_log.ldf");
-                }
-            }
-            else
-            {
-                string pre = TableDef.Eq(colsDb, s.Db) ? null : colsDb, db = DbName(colsDb);
-                Exec(c, "CREATE TEMP TABLE __tables(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, TABLE_TYPE TEXT)");
-                Exec(c, "CREATE TEMP TABLE __columns(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, COLUMN_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INT, COLUMN_DEFAULT TEXT, IS_NULLABLE TEXT, DATA_TYPE TEXT, CHARACTER_MAXIMUM_LENGTH INT)");
-                var objs = new List<Obj>();
-                using (var cmd = Cmd(c, "SELECT name, type, definition FROM " + (pre == null ? "" : Lexer.Q(pre) + ".") + "__objects WHERE type IN ('U','V') ORDER BY object_id"))
-                using (var r = cmd.ExecuteReader()) while (r.Read()) objs.Add(new Obj { Name = r.GetString(0), Type = r.GetString(1), Def = r.GetString(2) });
-                foreach (var o in objs)
-                {
-                    Exec(c, "INSERT INTO __tables VALUES(@p0, 'dbo', @p1, @p2)", db, o.Name, o.Type == "U" ? "BASE TABLE" : "VIEW");
-                    if (o.Type != "U") continue;
-                    int n = 0;
-                    foreach (var col in Def(o).Cols)
-                        Exec(c, "INSERT INTO __columns VALUES(@p0, 'dbo', @p1, @p2, @p3, @p4, @p5, @p6, @p7)", db, o.Name, col.Name, ++n,
-                            TableDef.StoredDefault(col), col.NotNull ? "NO" : "YES", col.DataType, col.Len);
-                }
+                Exec(c, "INSERT INTO __tables VALUES(@p0, 'dbo', @p1, @p2)", db, o.Name, o.Type == "U" ? "BASE TABLE" : "VIEW");
+                if (o.Type != "U") continue;
+                int n = 0;
+                foreach (var col in Def(o).Cols)
+                    Exec(c, "INSERT INTO __columns VALUES(@p0, 'dbo', @p1, @p2, @p3, @p4, @p5, @p6, @p7)", db, o.Name, col.Name, ++n,
+                        TableDef.StoredDefault(col), col.NotNull ? "NO" : "YES", col.DataType, col.Len);
             }
         }
     }

@@ -21,260 +21,249 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Mono.Unix.Native;
+using static SqlServerStandIn.Lexer;
 
-namespace SqlServerStandIn
+namespace SqlServerStandIn;
+
+static class Program
 {
-    static class Program
+    static int Main(string[] args)
     {
-        static int Main(string[] args)
+        int port = args.Length > 0 ? int.Parse(args[0]) : 1433;
+        var e = new Engine(args.Length > 1 ? args[1] : "sqlserver-data");
+        if (args.Length > 2 && e.IsEmpty) e.RunScript(File.ReadAllText(args[2]));
+        var l = new TcpListener(IPAddress.Loopback, port);
+        try { l.Start(); }
+        catch (SocketException x) { Console.Error.WriteLine("SqlServer stand-in: cannot listen on 127.0.0.1:" + port + ": " + x.Message); return 2; }
+        Console.WriteLine("SqlServer stand-in listening on 127.0.0.1:" + port + ", data in " + e.Data);
+        new Thread(() => Stdin(l)) { IsBackground = true }.Start();
+        try
         {
-            int port = args.Length > 0 ? int.Parse(args[0]) : 1433;
-            var e = new Engine(args.Length > 1 ? args[1] : "sqlserver-data");
-            if (args.Length > 2 && e.IsEmpty) e.RunScript(File.ReadAllText(args[2]));
-            var l = new TcpListener(IPAddress.Loopback, port);
-            try { l.Start(); }
-            catch (SocketException x) { Console.Error.WriteLine("SqlServer stand-in: cannot listen on 127.0.0.1:" + port + ": " + x.Message); return 2; }
-            Console.WriteLine("SqlServer stand-in listening on 127.0.0.1:" + port + ", data in " + e.Data);
-            new Thread(() => Stdin(l)) { IsBackground = true }.Start();
-            try
-            {
-                while (true)
-                {
-                    var c = l.AcceptTcpClient();
-                    new Thread(() => new Tds(e, c).Run()) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-            return 0;
-        }
-
-        static void Stdin(TcpListener l)
-        {
-            bool pipe = Syscall.fstat(0, out Stat st) == 0 && (st.st_mode & FilePermissions.S_IFMT) == FilePermissions.S_IFIFO;
-            string line;
-            while ((line = Console.ReadLine()) != null && line.Trim() != "quit") { }
-            if (line == null && !pipe) return; // /dev/null or a terminal: keep serving
-            Console.WriteLine("SqlServer stand-in stopping");
-            l.Stop();
-            Environment.Exit(0);
-        }
-    }
-
-    // Token writer (little-endian, UTF-16 strings).
-    class W
-    {
-        public MemoryStream M = new MemoryStream();
-        public void B(int x) => M.WriteByte((byte)x);
-        public void U16(int x) { B(x); B(x >> 8); }
-        public void U32(long x) { U16((int)x); U16((int)(x >> 16)); }
-        public void U64(long x) { U32(x); U32(x >> 32); }
-        public void Bytes(byte[] b) => M.Write(b, 0, b.Length);
-        public void BStr(string s) { B(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
-        public void UsStr(string s) { U16(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
-        public void Done(int status, int cmd, long count) { B(0xFD); U16(status); U16(cmd); U64(count); }
-        public void Env(int type, string nv, string ov) { B(0xE3); U16(3 + 2 * (nv.Length + ov.Length)); B(type); BStr(nv); BStr(ov); }
-        public void Error(int no, int cls, string msg)
-        {
-            B(0xAA); U16(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * Tds.Server.Length + 1 + 4);
-            U32(no); B(1); B(cls); UsStr(msg); BStr(Tds.Server); B(0); U32(1);
-        }
-    }
-
-    class Tds
-    {
-        public const string Server = "STANDIN";
-        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
-        readonly Engine E; readonly TcpClient C; NetworkStream N; readonly Session S = new Session(); byte packetId;
-
-        public Tds(Engine e, TcpClient c) { E = e; C = c; }
-
-        public void Run()
-        {
-            try
-            {
-                using (C)
-                {
-                    N = C.GetStream();
-                    while (true)
-                    {
-                        var m = Read(out byte type, out byte status);
-                        if (m == null || !Handle(type, status, m)) return;
-                    }
-                }
-            }
-            catch (IOException) { }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-            catch (Exception ex) { Console.Error.WriteLine(ex); }
-        }
-
-        byte[] Read(out byte type, out byte status)
-        {
-            var ms = new MemoryStream(); var h = new byte[8]; type = status = 0; bool first = true;
             while (true)
             {
-                if (!Fill(h)) return null;
-                if (first) { type = h[0]; status = h[1]; first = false; }
-                var b = new byte[((h[2] << 8) | h[3]) - 8];
-                if (!Fill(b)) return null;
-                ms.Write(b, 0, b.Length);
-                if ((h[1] & 1) != 0) return ms.ToArray();
+                var c = l.AcceptTcpClient();
+                new Thread(() => new Tds(e, c).Run()) { IsBackground = true }.Start();
             }
         }
-
-        bool Fill(byte[] b)
-        {
-            for (int o = 0; o < b.Length;) { int k = N.Read(b, o, b.Length - o); if (k <= 0) return false; o += k; }
-            return true;
-        }
-
-        void Send(W w)
-        {
-            var d = w.M.ToArray(); int o = 0;
-            do
-            {
-                int n = Math.Min(4088, d.Length - o); var p = new byte[n + 8];
-                p[0] = 0x04; p[1] = (byte)(o + n == d.Length ? 1 : 0); p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8);
-                p[6] = ++packetId; Array.Copy(d, o, p, 8, n); N.Write(p, 0, p.Length); o += n;
-            } while (o < d.Length);
-        }
-
-        bool Handle(byte type, byte status, byte[] m)
-        {
-            var w = new W();
-            switch (type)
-            {
-                case 0x12: // PRELOGIN: VERSION, ENCRYPTION=NOT_SUP, INSTOPT, MARS
-                    w.Bytes(new byte[] { 0, 0, 21, 0, 6, 1, 0, 27, 0, 1, 2, 0, 28, 0, 1, 4, 0, 29, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2, 0, 0 });
-                    break;
-                case 0x10: if (!Login(m, w)) { Send(w); return false; } break;
-                case 0x01: // SQL batch: ALL_HEADERS, then the text
-                    if ((status & 0x18) != 0) S.Db = S.LoginDb;
-                    int hl = m.Length >= 4 ? BitConverter.ToInt32(m, 0) : 0;
-                    if (hl < 0 || hl > m.Length) hl = 0;
-                    Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
-                    break;
-                case 0x06: w.Done(0x20, 0, 0); break; // ATTENTION: the batch already ended
-                default:
-                    w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (RPC, bulk load and transactions are not implemented).");
-                    w.Done(0x02, 0, 0); break;
-            }
-            Send(w);
-            return true;
-        }
-
-        static string Str(byte[] m, int at) => Encoding.Unicode.GetString(m, m[at] | m[at + 1] << 8, 2 * (m[at + 2] | m[at + 3] << 8));
-
-        bool Login(byte[] m, W w)
-        {
-            string user = Str(m, 40), db = Str(m, 68);
-            int po = m[44] | m[45] << 8, pl = 2 * (m[46] | m[47] << 8);
-            var pw = new byte[pl];
-            for (int i = 0; i < pl; i++) { int b = m[po + i] ^ 0xA5; pw[i] = (byte)((b << 4 | b >> 4) & 0xFF); }
-            if ((m[80] | m[81] << 8) > 0 || user.Length == 0)
-            { w.Error(18452, 14, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication."); w.Done(2, 0, 0); return false; }
-            if (!E.Login(user, Encoding.Unicode.GetString(pw)))
-            { w.Error(18456, 14, "Login failed for user '" + user + "'."); w.Done(2, 0, 0); return false; }
-            string name = E.DbName(db.Length == 0 ? "master" : db);
-            if (name == null)
-            {
-                w.Error(4060, 11, "Cannot open database \"" + db + "\" requested by the login. The login failed.");
-                w.Error(18456, 14, "Login failed for user '" + user + "'."); w.Done(2, 0, 0); return false;
-            }
-            S.Db = S.LoginDb = name; S.User = user;
-            w.Env(1, name, "master");
-            w.B(0xE3); w.U16(8); w.B(7); w.B(5); w.Bytes(Collation); w.B(0);
-            w.Env(2, "us_english", "");
-            w.Env(4, BitConverter.ToUInt32(m, 8).ToString(CultureInfo.InvariantCulture), "4096");
-            const string prog = "Microsoft SQL Server";
-            w.B(0xAD); w.U16(1 + 4 + 1 + 2 * prog.Length + 4); w.B(1); w.Bytes(new byte[] { 0x74, 0, 0, 4 }); w.BStr(prog); w.Bytes(new byte[] { 15, 0, 0x07, 0xD0 });
-            w.Done(0, 0, 0);
-            return true;
-        }
-
-        enum Ty { NVarChar, Int4, Int8, Float, Bit, DateTime, Binary }
-
-        static void Results(List<Result> rs, W w)
-        {
-            if (rs.Count == 0) w.Done(0, 0, 0);
-            for (int k = 0; k < rs.Count; k++)
-            {
-                var r = rs[k]; int more = k < rs.Count - 1 ? 1 : 0;
-                if (r.Err != null) { w.Error(r.Err.No, r.Err.Cls, r.Err.Message); w.Done(2 | more, 0, 0); }
-                else if (r.EnvDb != null) { w.Env(1, r.EnvDb, "master"); w.Done(more, 0, 0); }
-                else if (r.Names == null) w.Done((r.Count >= 0 ? 0x10 : 0) | more, 0, Math.Max(0, r.Count));
-                else { Rows(r, w); w.Done(0x10 | more, 0xC1, r.Rows.Count); }
-            }
-        }
-
-        // Column types follow the values (SQLite types are per value): text -> NVARCHAR, whole
-        // numbers -> INT or BIGINT, real -> FLOAT, bit, datetime, blob -> VARBINARY.
-        static void Rows(Result r, W w)
-        {
-            int n = r.Names.Count; var ty = new Ty[n]; var max = new bool[n];
-            for (int i = 0; i < n; i++)
-            {
-                var kinds = new HashSet<Ty>(); bool big = false;
-                foreach (var v in r.Rows.Select(x => x[i]).Where(v => v != null))
-                {
-                    var t = v is long || v is int || v is short || v is byte ? Ty.Int4 : v is double || v is float || v is decimal ? Ty.Float
-                          : v is bool ? Ty.Bit : v is DateTime ? Ty.DateTime : v is byte[] ? Ty.Binary : Ty.NVarChar;
-                    if (t == Ty.Int4 && Convert.ToInt64(v) != (int)Convert.ToInt64(v)) big = true;
-                    kinds.Add(t);
-                    if (t == Ty.NVarChar && Text(v).Length > 4000 || t == Ty.Binary && ((byte[])v).Length > 8000) max[i] = true;
-                }
-                if (kinds.Count == 2 && kinds.Contains(Ty.Int4) && kinds.Contains(Ty.Float)) kinds.Remove(Ty.Int4);
-                string d = (r.Decl[i] ?? "").ToUpperInvariant();
-                ty[i] = kinds.Count > 1 ? Ty.NVarChar : kinds.Count == 1 ? kinds.First()
-                      : d == "INTEGER" || d == "INT" ? Ty.Int4 : d == "DOUBLE" ? Ty.Float : d == "BIT" ? Ty.Bit : d == "DATETIME" ? Ty.DateTime : d == "BLOB" ? Ty.Binary : Ty.NVarChar;
-                if (ty[i] == Ty.Int4 && big) ty[i] = Ty.Int8;
-                if (ty[i] == Ty.NVarChar && r.Rows.Any(x => x[i] != null && Text(x[i]).Length > 4000)) max[i] = true;
-            }
-            w.B(0x81); w.U16(n);
-            for (int i = 0; i < n; i++)
-            {
-                w.U32(0); w.U16(1);
-                switch (ty[i])
-                {
-                    case Ty.NVarChar: w.B(0xE7); w.U16(max[i] ? 0xFFFF : 8000); w.Bytes(Collation); break;
-                    case Ty.Binary: w.B(0xA5); w.U16(max[i] ? 0xFFFF : 8000); break;
-                    case Ty.Int4: w.B(0x26); w.B(4); break;
-                    case Ty.Int8: w.B(0x26); w.B(8); break;
-                    case Ty.Float: w.B(0x6D); w.B(8); break;
-                    case Ty.Bit: w.B(0x68); w.B(1); break;
-                    case Ty.DateTime: w.B(0x6F); w.B(8); break;
-                }
-                w.BStr(r.Names[i]);
-            }
-            foreach (var row in r.Rows)
-            {
-                w.B(0xD1);
-                for (int i = 0; i < n; i++)
-                {
-                    var v = row[i];
-                    if (ty[i] == Ty.NVarChar || ty[i] == Ty.Binary)
-                    {
-                        var b = v == null ? null : v is byte[] bb ? bb : Encoding.Unicode.GetBytes(Text(v));
-                        if (max[i]) { if (b == null) w.U64(-1); else { w.U64(b.Length); if (b.Length > 0) { w.U32(b.Length); w.Bytes(b); } w.U32(0); } }
-                        else if (b == null) w.U16(0xFFFF); else { w.U16(b.Length); w.Bytes(b); }
-                    }
-                    else if (v == null) w.B(0);
-                    else if (ty[i] == Ty.Int4) { w.B(4); w.U32(Convert.ToInt64(v)); }
-                    else if (ty[i] == Ty.Int8) { w.B(8); w.U64(Convert.ToInt64(v)); }
-                    else if (ty[i] == Ty.Float) { w.B(8); w.Bytes(BitConverter.GetBytes(Convert.ToDouble(v))); }
-                    else if (ty[i] == Ty.Bit) { w.B(1); w.B((bool)v ? 1 : 0); }
-                    else
-                    {
-                        var dt = (DateTime)v; long days = (long)(dt.Date - new DateTime(1900, 1, 1)).TotalDays, ticks = (long)Math.Round(dt.TimeOfDay.TotalMilliseconds * 0.3);
-                        if (ticks >= 25920000) { days++; ticks = 0; }
-                        w.B(8); w.U32(days); w.U32(ticks);
-                    }
-                }
-            }
-        }
-
-        static string Text(object v) => v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
-            : v is bool b ? (b ? "1" : "0") : v is byte[] x ? "0x" + BitConverter.ToString(x).Replace("-", "") : Convert.ToString(v, CultureInfo.InvariantCulture);
+        catch (SocketException) { }
+        catch (ObjectDisposedException) { }
+        return 0;
     }
+
+    static void Stdin(TcpListener l)
+    {
+        bool pipe = Syscall.fstat(0, out Stat st) == 0 && (st.st_mode & FilePermissions.S_IFMT) == FilePermissions.S_IFIFO;
+        string line;
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit") { }
+        if (line == null && !pipe) return; // /dev/null or a terminal: keep serving
+        Console.WriteLine("SqlServer stand-in stopping");
+        l.Stop();
+        Environment.Exit(0);
+    }
+}
+
+// Token writer (little-endian, UTF-16 strings).
+class W
+{
+    public MemoryStream M = new MemoryStream();
+    public void B(int x) => M.WriteByte((byte)x);
+    public void U16(int x) { B(x); B(x >> 8); }
+    public void U32(long x) { U16((int)x); U16((int)(x >> 16)); }
+    public void U64(long x) { U32(x); U32(x >> 32); }
+    public void Bytes(byte[] b) => M.Write(b, 0, b.Length);
+    public void BStr(string s) { B(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
+    public void UsStr(string s) { U16(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
+    public void Done(int status, int cmd, long count) { B(0xFD); U16(status); U16(cmd); U64(count); }
+    public void Env(int type, string nv, string ov) { B(0xE3); U16(3 + 2 * (nv.Length + ov.Length)); B(type); BStr(nv); BStr(ov); }
+    public void Error(int no, int cls, string msg)
+    {
+        B(0xAA); U16(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * Tds.Server.Length + 1 + 4);
+        U32(no); B(1); B(cls); UsStr(msg); BStr(Tds.Server); B(0); U32(1);
+    }
+}
+
+class Tds
+{
+    public const string Server = "STANDIN";
+    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
+    readonly Engine E; readonly TcpClient C; NetworkStream N; readonly Session S = new Session(); byte packetId;
+
+    public Tds(Engine e, TcpClient c) { E = e; C = c; }
+
+    public void Run()
+    {
+        try
+        {
+            using (C)
+            {
+                N = C.GetStream();
+                while (true)
+                {
+                    var m = Read(out byte type, out byte status);
+                    if (m == null || !Handle(type, status, m)) return;
+                }
+            }
+        }
+        catch (IOException) { }
+        catch (SocketException) { }
+        catch (ObjectDisposedException) { }
+        catch (Exception ex) { Console.Error.WriteLine(ex); }
+    }
+
+    byte[] Read(out byte type, out byte status)
+    {
+        var ms = new MemoryStream(); var h = new byte[8]; type = status = 0; bool first = true;
+        while (true)
+        {
+            if (!Fill(h)) return null;
+            if (first) { type = h[0]; status = h[1]; first = false; }
+            var b = new byte[((h[2] << 8) | h[3]) - 8];
+            if (!Fill(b)) return null;
+            ms.Write(b, 0, b.Length);
+            if ((h[1] & 1) != 0) return ms.ToArray();
+        }
+    }
+
+    bool Fill(byte[] b)
+    {
+        for (int o = 0; o < b.Length;) { int k = N.Read(b, o, b.Length - o); if (k <= 0) return false; o += k; }
+        return true;
+    }
+
+    void Send(W w)
+    {
+        var d = w.M.ToArray(); int o = 0;
+        do
+        {
+            int n = Math.Min(4088, d.Length - o); var p = new byte[n + 8];
+            p[0] = 0x04; p[1] = (byte)(o + n == d.Length ? 1 : 0); p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8);
+            p[6] = ++packetId; Array.Copy(d, o, p, 8, n); N.Write(p, 0, p.Length); o += n;
+        } while (o < d.Length);
+    }
+
+    bool Handle(byte type, byte status, byte[] m)
+    {
+        var w = new W();
+        switch (type)
+        {
+            case 0x12: // PRELOGIN: VERSION, ENCRYPTION=NOT_SUP, INSTOPT, MARS
+                w.Bytes(new byte[] { 0, 0, 21, 0, 6, 1, 0, 27, 0, 1, 2, 0, 28, 0, 1, 4, 0, 29, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2, 0, 0 });
+                break;
+            case 0x10: if (!Login(m, w)) { Send(w); return false; } break;
+            case 0x01: // SQL batch: ALL_HEADERS, then the text
+                if ((status & 0x18) != 0) S.Db = S.LoginDb;
+                int hl = m.Length >= 4 ? BitConverter.ToInt32(m, 0) : 0;
+                if (hl < 0 || hl > m.Length) hl = 0;
+                Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
+                break;
+            case 0x06: w.Done(0x20, 0, 0); break; // ATTENTION: the batch already ended
+            default:
+                w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (RPC, bulk load and transactions are not implemented).");
+                w.Done(0x02, 0, 0); break;
+        }
+        Send(w);
+        return true;
+    }
+
+    static string Str(byte[] m, int at) => Encoding.Unicode.GetString(m, m[at] | m[at + 1] << 8, 2 * (m[at + 2] | m[at + 3] << 8));
+
+    bool Login(byte[] m, W w)
+    {
+        string user = Str(m, 40), db = Str(m, 68);
+        int po = m[44] | m[45] << 8, pl = 2 * (m[46] | m[47] << 8);
+        var pw = new byte[pl];
+        for (int i = 0; i < pl; i++) { int b = m[po + i] ^ 0xA5; pw[i] = (byte)((b << 4 | b >> 4) & 0xFF); }
+        if ((m[80] | m[81] << 8) > 0 || user.Length == 0)
+        { w.Error(18452, 14, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication."); w.Done(2, 0, 0); return false; }
+        if (!E.Login(user, Encoding.Unicode.GetString(pw)))
+        { w.Error(18456, 14, "Login failed for user '" + user + "'."); w.Done(2, 0, 0); return false; }
+        string name = E.DbName(db.Length == 0 ? "master" : db);
+        if (name == null)
+        {
+            w.Error(4060, 11, "Cannot open database \"" + db + "\" requested by the login. The login failed.");
+            w.Error(18456, 14, "Login failed for user '" + user + "'."); w.Done(2, 0, 0); return false;
+        }
+        S.Db = S.LoginDb = name; S.User = user;
+        w.Env(1, name, "master");
+        w.B(0xE3); w.U16(8); w.B(7); w.B(5); w.Bytes(Collation); w.B(0);
+        w.Env(2, "us_english", "");
+        w.Env(4, BitConverter.ToUInt32(m, 8).ToString(CultureInfo.InvariantCulture), "4096");
+        const string prog = "Microsoft SQL Server";
+        w.B(0xAD); w.U16(1 + 4 + 1 + 2 * prog.Length + 4); w.B(1); w.Bytes(new byte[] { 0x74, 0, 0, 4 }); w.BStr(prog); w.Bytes(new byte[] { 15, 0, 0x07, 0xD0 });
+        w.Done(0, 0, 0);
+        return true;
+    }
+
+    // Type codes: 0 NVARCHAR, 1 INT, 2 BIGINT, 3 FLOAT, 4 BIT, 5 DATETIME, 6 VARBINARY.
+    static readonly byte[][] Meta = { new byte[] { 0xE7, 0x40, 0x1F, 9, 4, 0xD0, 0, 0x34 }, new byte[] { 0x26, 4 }, new byte[] { 0x26, 8 },
+        new byte[] { 0x6D, 8 }, new byte[] { 0x68, 1 }, new byte[] { 0x6F, 8 }, new byte[] { 0xA5, 0x40, 0x1F } };
+    static readonly string[] Decls = { "TEXT", "INTEGER", "", "DOUBLE", "BIT", "DATETIME", "BLOB" };
+
+    static int Kind(object v) => v is long || v is int ? 1 : v is double || v is float ? 3 : v is bool ? 4 : v is DateTime ? 5 : v is byte[] ? 6 : 0;
+
+    static void Results(List<Result> rs, W w)
+    {
+        if (rs.Count == 0) w.Done(0, 0, 0);
+        for (int k = 0; k < rs.Count; k++)
+        {
+            var r = rs[k]; int more = k < rs.Count - 1 ? 1 : 0;
+            if (r.Err != null) { w.Error(r.Err.No, r.Err.Cls, r.Err.Message); w.Done(2 | more, 0, 0); }
+            else if (r.EnvDb != null) { w.Env(1, r.EnvDb, "master"); w.Done(more, 0, 0); }
+            else if (r.Names == null) w.Done((r.Count >= 0 ? 0x10 : 0) | more, 0, Math.Max(0, r.Count));
+            else { Rows(r, w); w.Done(0x10 | more, 0xC1, r.Rows.Count); }
+        }
+    }
+
+    // Column types follow the values (SQLite's types are per value); a column without values
+    // takes its declared type.
+    static void Rows(Result r, W w)
+    {
+        int n = r.Names.Count; var ty = new int[n]; var max = new bool[n];
+        for (int i = 0; i < n; i++)
+        {
+            var vs = r.Rows.Select(x => x[i]).Where(v => v != null).ToList(); var k = vs.Select(Kind).Distinct().ToList();
+            if (k.Count == 2 && k.Contains(1) && k.Contains(3)) k.Remove(1);
+            string d = (r.Decl[i] ?? "").ToUpperInvariant();
+            ty[i] = k.Count > 1 ? 0 : k.Count == 1 ? k[0] : Math.Max(0, Array.IndexOf(Decls, d == "INT" ? "INTEGER" : d));
+            if (ty[i] == 1 && vs.Any(v => Convert.ToInt64(v) != (int)Convert.ToInt64(v))) ty[i] = 2;
+            max[i] = ty[i] == 0 && vs.Any(v => Text(v).Length > 4000) || ty[i] == 6 && vs.Any(v => ((byte[])v).Length > 8000);
+        }
+        w.B(0x81); w.U16(n);
+        for (int i = 0; i < n; i++)
+        {
+            w.U32(0); w.U16(1); var m = Meta[ty[i]];
+            if (max[i]) { w.B(m[0]); w.U16(0xFFFF); w.Bytes(m.Skip(3).ToArray()); } else w.Bytes(m);
+            w.BStr(r.Names[i]);
+        }
+        foreach (var row in r.Rows)
+        {
+            w.B(0xD1);
+            for (int i = 0; i < n; i++)
+            {
+                var v = row[i]; int t = ty[i];
+                if (t == 0 || t == 6)
+                {
+                    var b = v == null ? null : v is byte[] bb ? bb : Encoding.Unicode.GetBytes(Text(v));
+                    if (max[i]) { if (b == null) w.U64(-1); else { w.U64(b.Length); if (b.Length > 0) { w.U32(b.Length); w.Bytes(b); } w.U32(0); } }
+                    else if (b == null) w.U16(0xFFFF); else { w.U16(b.Length); w.Bytes(b); }
+                    continue;
+                }
+                w.B(v == null ? 0 : Meta[t][1]);
+                if (v == null) continue;
+                if (t == 1) w.U32(Convert.ToInt64(v));
+                else if (t == 2) w.U64(Convert.ToInt64(v));
+                else if (t == 3) w.Bytes(BitConverter.GetBytes(Convert.ToDouble(v)));
+                else if (t == 4) w.B((bool)v ? 1 : 0);
+                else
+                {
+                    var dt = (DateTime)v; long days = (long)(dt.Date - new DateTime(1900, 1, 1)).TotalDays, ticks = (long)Math.Round(dt.TimeOfDay.TotalMilliseconds * 0.3);
+                    if (ticks >= 25920000) { days++; ticks = 0; }
+                    w.U32(days); w.U32(ticks);
+                }
+            }
+        }
+    }
+
+    static string Text(object v) => v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
+        : v is bool b ? (b ? "1" : "0") : v is byte[] x ? "0x" + BitConverter.ToString(x).Replace("-", "") : Convert.ToString(v, CultureInfo.InvariantCulture);
 }
