@@ -17,7 +17,7 @@ class Result
     public long Count = -1; public string EnvDb; public SqlErr Err;
 }
 
-class Session { public string Db, LoginDb, User; }
+class Session { public string Db, LoginDb, User; public object Identity; }
 
 class Obj { public long Id; public string Name, Type, Def; }
 
@@ -335,16 +335,16 @@ class Engine
     // SELECT / INSERT / UPDATE / DELETE, rewritten and run by SQLite.
     void Sql(Session s, Stmt st, List<Result> res)
     {
-        var t = st.T; var tr = new Tr { E = this, Db = s.Db }; string w0 = U(t, 0), sql;
+        var t = st.T; var tr = new Tr { E = this, Db = s.Db, Id = Convert.ToString(s.Identity ?? "NULL") }; string w0 = U(t, 0), sql; Col ident = null; Obj o = null;
         using (var c = Open(s.Db))
         {
             if (w0 == "INSERT")
             {
                 int i = t[1].Is("INTO") ? 2 : 1, j = i; var p = Name(t, ref j); string cols = "";
-                if (j < t.Count && !t[j].Op("(") && (p[0] == null || Eq(p[0], s.Db)) && Find(c, p[2]) is Obj o && o.Type == "U")
+                if ((p[0] == null || Eq(p[0], s.Db)) && (o = Find(c, p[2]))?.Type == "U")
                 {
-                    var d = Def(o); // SQL Server fills identity columns itself
-                    if (d.Cols.Any(x => x.Ident)) cols = "(" + string.Join(",", d.Cols.Where(x => !x.Ident).Select(x => Q(x.Name))) + ") ";
+                    var d = Def(o); ident = d.Cols.FirstOrDefault(x => x.Ident); // SQL Server fills identity columns itself
+                    if (ident != null && j < t.Count && !t[j].Op("(")) cols = "(" + string.Join(",", d.Cols.Where(x => !x.Ident).Select(x => Q(x.Name))) + ") ";
                 }
                 sql = "INSERT INTO " + tr.Run(t, i, j) + " " + cols + tr.Run(t, j, t.Count);
             }
@@ -355,6 +355,7 @@ class Engine
             using (var cmd = Cmd(c, sql))
             using (var r = cmd.ExecuteReader())
             {
+                if (ident != null) s.Identity = Scalar(c, "SELECT MAX(" + Q(ident.Name) + ") FROM " + Q(o.Name));
                 if (r.FieldCount == 0) { res.Add(new Result { Count = w0 == "INSERT" || w0 == "UPDATE" || w0 == "DELETE" ? r.RecordsAffected : -1 }); return; }
                 var x = new Result { Names = new List<string>(), Decl = new List<string>(), Rows = new List<object[]>() };
                 for (int i = 0; i < r.FieldCount; i++) { x.Names.Add(Regex.IsMatch(r.GetName(i), @"^[\d.]*$|[('""]") ? "" : r.GetName(i)); x.Decl.Add(r.GetDataTypeName(i)); }

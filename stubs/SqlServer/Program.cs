@@ -197,7 +197,7 @@ class Tds
     // Type codes: 0 NVARCHAR, 1 INT, 2 BIGINT, 3 FLOAT, 4 BIT, 5 DATETIME, 6 VARBINARY.
     static readonly byte[][] Meta = { new byte[] { 0xE7, 0x40, 0x1F, 9, 4, 0xD0, 0, 0x34 }, new byte[] { 0x26, 4 }, new byte[] { 0x26, 8 },
         new byte[] { 0x6D, 8 }, new byte[] { 0x68, 1 }, new byte[] { 0x6F, 8 }, new byte[] { 0xA5, 0x40, 0x1F } };
-    static readonly string[] Decls = { "TEXT", "INTEGER", "", "DOUBLE", "BIT", "DATETIME", "BLOB" };
+    static readonly string[] Decls = { "TEXT", "INTEGER", "-", "DOUBLE", "BIT", "DATETIME", "BLOB" };
 
     static int Kind(object v) => v is long || v is int ? 1 : v is double || v is float ? 3 : v is bool ? 4 : v is DateTime ? 5 : v is byte[] ? 6 : 0;
 

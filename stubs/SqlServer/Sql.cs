@@ -124,7 +124,7 @@ static class Lexer
 // it names other than the current one are collected in Attach, server views in Need.
 class Tr
 {
-    public Engine E; public string Db;
+    public Engine E; public string Db, Id;
     public HashSet<string> Attach = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     public HashSet<string> Need = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     public string ColsDb;
@@ -140,7 +140,7 @@ class Tr
             if (k.K == K.S) o = Lit(k.S);
             else if (k.K == K.N) o = k.S;
             else if (k.K == K.V)
-                o = Eq(k.S, "@@IDENTITY") ? "last_insert_rowid()"
+                o = Eq(k.S, "@@IDENTITY") ? Id
                   : Eq(k.S, "@@VERSION") ? Lit(Engine.Version) : k.S;
             else if (k.K == K.O)
             {
@@ -176,6 +176,7 @@ class Tr
                 if (Funcs.Contains(w) && (!call || t[i + 2].Op(")"))) { o = "datetime('now','localtime')"; if (call) i += 2; }
                 else if (w == "ISNULL" && call) o = "IFNULL";
                 else if (w == "LEN" && call) o = "LENGTH";
+                else if (w == "SCOPE_IDENTITY" && call) { o = Id; i += 2; }
                 else if (w == "NEWID" && call) { o = "lower(hex(randomblob(16)))"; i += 2; }
                 else if (w == "DB_NAME" && call) { int c = Close(t, i + 1); o = Lit(Db); i = c; }
                 else if (w == "CHARINDEX" && call)
