@@ -10,7 +10,9 @@
 //
 // The seed script runs only when the data folder holds no database but master. Login: sa with
 // password Stand1n!Pass (CREATE LOGIN / ALTER LOGIN ... WITH PASSWORD change the list). Stops on
-// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe.
+// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Not implemented: RPC
+// requests (parameterised commands, stored-procedure calls), bulk copy, transactions, ALTER
+// TABLE, indexes; procedures other than CreateTableScript, functions and triggers are kept as text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
