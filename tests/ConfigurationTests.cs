@@ -178,5 +178,38 @@ namespace Tests
         {
             Assert.Throws(error, () => new DownloadJob("<RULE><DOWNLOAD>" + fields + "</DOWNLOAD></RULE>"));
         }
+
+        static CommunicationConfig Profiles()
+        {
+            return new CommunicationConfig(new SQLConnection(SqlServerStandIn.Shared.ConnectionString("ShoperSecurity")), "01");
+        }
+
+        [Fact]
+        public void NamedActiveProfilesGiveFtpSmtpAndSmsConfigs()
+        {
+            CommunicationConfig profiles = Profiles();
+            Assert.Equal(new[] { "HeadOffice" }, profiles.GetProfileList(ConfigType.Ftp));
+            Assert.True(profiles.IsSmtpConfigured && profiles.IsSmsConfigured);
+            FtpConfig ftp = (FtpConfig)profiles.GetConfigSettings(ConfigType.Ftp, "HeadOffice");
+            Assert.Equal(new object[] { "127.0.0.1", 2121, "shoper", "ftp!pass", "upload/pos01", false, true, false },
+                new object[] { ftp.Server, ftp.PortNumber, ftp.UserName, ftp.Password, ftp.DestinationDirectory, ftp.IsPassive, ftp.IsBinary, ftp.IsSecureMode });
+            Assert.Equal("127.0.0.1", ((FtpConfig)profiles.GetConfigSettings(ConfigType.Ftp, null)).Server);
+            SmtpConfig smtp = (SmtpConfig)profiles.GetConfigSettings(ConfigType.Smtp, "StoreMail");
+            Assert.Equal(new object[] { "127.0.0.1", 2525, "store", "mail!pass", "store01@shop.example", true, false },
+                new object[] { smtp.Server, smtp.PortNumber, smtp.UserName, smtp.Password, smtp.FromAddress, smtp.IsBodyHtml, smtp.IsSecureMode });
+            SmsConfig sms = (SmsConfig)profiles.GetConfigSettings(ConfigType.Sms, "Gateway");
+            sms.MobileNumber = "9876";
+            sms.Message = "hi";
+            sms.Validate();
+            Assert.Equal("http://127.0.0.1:8080/sms?to=9876&text=hi&user=shoper", sms.Uri);
+        }
+
+        [Theory]
+        [InlineData("OldBackup")]
+        [InlineData("Nowhere")]
+        public void InactiveOrUnknownProfileIsNotFound(string profile)
+        {
+            Assert.Contains("not found", Assert.Throws<LibException>(() => Profiles().GetConfigSettings(ConfigType.Ftp, profile)).Message);
+        }
     }
 }
