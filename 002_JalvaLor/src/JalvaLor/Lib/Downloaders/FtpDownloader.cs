@@ -111,7 +111,7 @@ namespace JalvaLor.Lib.Downloaders
         public long GetFileSize(string fileName)
         {
             long size = 0;
-            _uri = "ftp://" + Settings.Server + ":" + Settings.PortNumber + fileName;
+            _uri = "ftp://" + Settings.Server + ":" + Settings.PortNumber + "/" + fileName;
 
             FtpWebRequest request = FtpConfig.GetFtpRequest(_settings, _uri);
             request.Method = WebRequestMethods.Ftp.GetFileSize;

@@ -94,8 +94,8 @@ namespace JalvaLor.Lib.Uploaders
             try
             {
                 // Idle pooled connections close after 2 milliseconds, so the connection does not
-                // remain open after the send.
-                smtpClient.ServicePoint.MaxIdleTime = 2;
+                // remain open after the send. Mono has no ServicePoint here and throws; the default applies.
+                try { smtpClient.ServicePoint.MaxIdleTime = 2; } catch (NotImplementedException) { }
                 smtpClient.Send(message);
             }
             catch (InvalidOperationException invalidOpExp)

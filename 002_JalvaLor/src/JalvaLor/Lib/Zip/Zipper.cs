@@ -50,12 +50,12 @@ namespace JalvaLor.Lib.Zip
             if (string.IsNullOrEmpty(directoryPath)) { throw new LibException("Parameter: directoryPath cannot be null or empty."); }
             if (string.IsNullOrEmpty(zipFile)) { throw new LibException("Parameter: zipFile cannot be null or empty."); }
 
-            if (directoryPath.EndsWith("\\")) { directoryPath = Path.GetDirectoryName(directoryPath); }
+            if (directoryPath.EndsWith("\\") || directoryPath.EndsWith("/")) { directoryPath = Path.GetDirectoryName(directoryPath); }
 
             if (!zipFile.ToUpper().EndsWith(".ZIP")) { zipFile = zipFile + ".zip"; }
             if (Path.GetFileName(zipFile) == zipFile)
             {
-                string parentDirectory = directoryPath.Substring(0, directoryPath.LastIndexOf("\\"));
+                string parentDirectory = Path.GetDirectoryName(directoryPath);
                 zipFile = Path.Combine(parentDirectory, zipFile);
             }
             
