@@ -10,8 +10,9 @@
 //
 // The seed script runs only when the data folder holds no database but master. Login: sa with
 // password Stand1n!Pass (CREATE LOGIN / ALTER LOGIN ... WITH PASSWORD change the list). Stops on
-// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Not implemented: RPC
-// requests (parameterised commands, stored-procedure calls), bulk copy, transactions, ALTER
+// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Parameterised commands
+// (RPC sp_executesql with NVARCHAR and INT values) run with their values put in as literals. Not
+// implemented: other RPC requests (stored-procedure calls), bulk copy, transactions, ALTER
 // TABLE, indexes; procedures other than CreateTableScript, functions and triggers are kept as text.
 using System;
 using System.Collections.Generic;
@@ -158,6 +159,12 @@ class Tds
                 if (hl < 0 || hl > m.Length) hl = 0;
                 Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
                 break;
+            case 0x03: // RPC: sp_executesql only, its parameters put in as literals
+                if ((status & 0x18) != 0) S.Db = S.LoginDb;
+                string sql = ExecuteSql(m);
+                if (sql == null) { w.Error(2812, 16, "The SQL Server stand-in runs no RPC request but sp_executesql with NVARCHAR and INT parameters."); w.Done(2, 0, 0); }
+                else Results(E.RunBatch(S, sql), w);
+                break;
             case 0x06: w.Done(0x20, 0, 0); break; // ATTENTION: the batch already ended
             default:
                 w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (RPC, bulk load and transactions are not implemented).");
@@ -165,6 +172,37 @@ class Tds
         }
         Send(w);
         return true;
+    }
+
+    // sp_executesql (ProcID 10): @stmt, @params, then the values; null for anything else.
+    static string ExecuteSql(byte[] m)
+    {
+        int o = BitConverter.ToInt32(m, 0);
+        if (BitConverter.ToUInt16(m, o) != 0xFFFF || BitConverter.ToUInt16(m, o + 2) != 10) return null;
+        o += 6; var ps = new List<KeyValuePair<string, object>>();
+        while (o < m.Length)
+        {
+            string name = Encoding.Unicode.GetString(m, o + 1, 2 * m[o]); o += 1 + 2 * m[o] + 1;
+            byte type = m[o++]; object v = null; int n;
+            if (type == 0x26) { n = m[++o]; o++; if (n > 0) v = n == 4 ? BitConverter.ToInt32(m, o) : BitConverter.ToInt64(m, o); o += n; }
+            else if (type == 0xE7 && BitConverter.ToUInt16(m, o) == 0xFFFF) // NVARCHAR(MAX): chunks
+            {
+                o += 7; bool nul = BitConverter.ToInt64(m, o) == -1; var b = new MemoryStream();
+                for (o += 8; !nul && (n = BitConverter.ToInt32(m, o)) > 0; o += n) { o += 4; b.Write(m, o, n); }
+                if (!nul) { o += 4; v = Encoding.Unicode.GetString(b.ToArray()); }
+            }
+            else if (type == 0xE7 || type == 0x63) // NVARCHAR, NTEXT
+            {
+                o += type == 0xE7 ? 7 : 9; n = type == 0xE7 ? BitConverter.ToUInt16(m, o) : BitConverter.ToInt32(m, o); o += type == 0xE7 ? 2 : 4;
+                if (n != 0xFFFF && n != -1) { v = Encoding.Unicode.GetString(m, o, n); o += n; }
+            }
+            else return null;
+            ps.Add(new KeyValuePair<string, object>(name, v));
+        }
+        if (ps.Count == 0 || !(ps[0].Value is string stmt)) return null;
+        var args = ps.Skip(2).ToDictionary(p => p.Key, p => p.Value is string t ? "N'" + t.Replace("'", "''") + "'"
+            : Convert.ToString(p.Value ?? "NULL", CultureInfo.InvariantCulture), StringComparer.OrdinalIgnoreCase);
+        return System.Text.RegularExpressions.Regex.Replace(stmt, "'(?:[^']|'')*'|@\\w+", x => args.TryGetValue(x.Value, out var lit) ? lit : x.Value);
     }
 
     static string Str(byte[] m, int at) => Encoding.Unicode.GetString(m, m[at] | m[at + 1] << 8, 2 * (m[at + 2] | m[at + 3] << 8));
