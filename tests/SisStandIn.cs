@@ -1,8 +1,10 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using JalvaLor.Lib;
 
 namespace Tests
 {
@@ -31,6 +33,27 @@ namespace Tests
             {
                 Dispose();
                 throw new InvalidOperationException("The SIS stand-in did not start: " + line);
+            }
+        }
+
+        /// <summary>A SISManager as the program makes it, pointed at this stand-in.</summary>
+        public SISManager Manager()
+        {
+            SqlServerStandIn server = SqlServerStandIn.Shared;
+            SISManager manager = new SISManager(ShoperType.POS, true);
+            manager.SISSysParams.Port = Port;
+            return manager;
+        }
+
+        /// <summary>Runs one statement on the SQL Server stand-in, values bound as @p0, @p1 ...</summary>
+        public static int Sql(string database, string statement, params object[] values)
+        {
+            using (SqlConnection connection = new SqlConnection(SqlServerStandIn.Shared.ConnectionString(database)))
+            using (SqlCommand command = new SqlCommand(statement, connection))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteNonQuery();
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using JalvaLor.Lib;
 using JalvaLor.Lib.Configuration;
 using JalvaLor.Lib.Uploaders;
@@ -9,19 +11,100 @@ namespace Tests
 {
     public class SisTests
     {
+        private readonly SqlServerStandIn _server = SqlServerStandIn.Shared;
+
+        [Fact]
+        public void NewSISManagerLoadsSISSysParam()
+        {
+            SISParams all = new SISManager(ShoperType.POS, true).SISSysParams;
+            SISParams some = new SISManager(ShoperType.POS, false).SISSysParams;
+
+            Assert.Equal(new object[] { "127.0.0.1", 9526, "ShoperSIS", 5, 9.4, "/tmp/shoper-sis/log" },
+                new object[] { all.Server, all.Port, all.ServiceName, all.JcSleepTime, all.ScriptVersion, all.LogFilePath });
+            Assert.Equal(new object[] { "127.0.0.1", 9526, null, 0 }, new object[] { some.Server, some.Port, some.ServiceName, some.JcSleepTime });
+        }
+
         [Fact]
         public void PingSISServerIsTrueWhileTheSisRunsAndFalseAfter()
         {
-            SisStandIn sis = new SisStandIn();
-            try
+            using (SisStandIn sis = new SisStandIn())
             {
+                SISManager manager = sis.Manager();
+                Assert.True(manager.PingSISServer());
                 Assert.True(SISManager.PingSISServer("127.0.0.1", sis.Port));
-            }
-            finally
-            {
+
                 sis.Dispose();
+
+                Assert.False(manager.PingSISServer());
+                Assert.False(SISManager.PingSISServer("127.0.0.1", sis.Port));
             }
-            Assert.False(SISManager.PingSISServer("127.0.0.1", sis.Port));
+        }
+
+        [Theory]
+        [InlineData(JobType.UPLOAD)]
+        [InlineData(JobType.DOWNLOAD)]
+        public void SendJobQueuesTheJobAndExecuteJobReturnsTrueWhileItWaits(JobType type)
+        {
+            Job job = type == JobType.UPLOAD ? (Job)new UploadJob(ConfigType.Ftp) : new DownloadJob(ConfigType.Http);
+            job.Name = "Nightly " + type;
+            using (SisStandIn sis = new SisStandIn())
+            {
+                SISManager manager = sis.Manager();
+
+                string jobId = manager.SendJob(job);
+
+                Assert.StartsWith("<RULE><" + type + ">", File.ReadAllText(Path.Combine(sis.Folder, jobId + ".xml")));
+                Assert.True(manager.ExecuteJob(job, 10));
+            }
+        }
+
+        [Theory]
+        [InlineData("COMPLETED", true)]
+        [InlineData("FAILED", false)]
+        [InlineData("DELETED", false)]
+        [InlineData("INPROCESS", false)] // never final: ExecuteJob runs into its timeout
+        public async System.Threading.Tasks.Task ExecuteJobReturnsByTheStatusInSISJobList(string status, bool expected)
+        {
+            UploadJob job = new UploadJob(ConfigType.Ftp) { Name = Guid.NewGuid().ToString("N") };
+            using (SisStandIn sis = new SisStandIn())
+            {
+                var run = System.Threading.Tasks.Task.Run(() => sis.Manager().ExecuteJob(job, 3));
+                // ExecuteJob waits 2 s after sending before it reads the status.
+                for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(20))
+                {
+                    if (SisStandIn.Sql("ShoperSecurity", "UPDATE SISJobList SET Status = @p0 WHERE JobName = @p1", status, job.Name) > 0) break;
+                }
+
+                Assert.Equal(expected, await run);
+            }
+        }
+
+        [Fact]
+        public void CommandsReachASentJobAndAnUnknownIdGetsTheSisError()
+        {
+            using (SisStandIn sis = new SisStandIn())
+            {
+                SISManager manager = sis.Manager();
+                string jobId = manager.SendJob(new UploadJob(ConfigType.Ftp) { Name = "Upload sales" });
+
+                Assert.True(manager.ExecuteUpdateCommand(jobId, "<UPLOAD><NAME>Upload stock</NAME></UPLOAD>"));
+                Assert.Equal("<UPLOAD><NAME>Upload stock</NAME></UPLOAD>", File.ReadAllText(Path.Combine(sis.Folder, jobId + ".xml")));
+                Assert.True(manager.ExecuteCommand(JobCommand.UPDATE, new List<string> { jobId }));
+                LibException error = Assert.Throws<LibException>(() => manager.ExecuteCommand(JobCommand.UPDATE, new List<string> { jobId, "NOSUCHJOB" }));
+                Assert.Equal("Error response was received from SIS: Job 'NOSUCHJOB' does not exist.", error.Message);
+            }
+        }
+
+        [Fact]
+        public void ExecuteWebExtensionReturnsTheExtensionOutputOfTheCompanysWebService()
+        {
+            using (WebServiceStandIn web = new WebServiceStandIn())
+            using (SisStandIn sis = new SisStandIn())
+            {
+                SisStandIn.Sql("Comp01", "UPDATE SysParam SET Txt = @p0 WHERE Id = 'SR1-0901-0000458'", web.Uri);
+
+                Assert.Equal("42 apples\n", sis.Manager().ExecuteWebExtension("01", "ECHO", "42 apples"));
+            }
         }
 
         [Fact]
@@ -62,6 +145,24 @@ namespace Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheSISPortRowNoRequestReachesTheSis()
+        {
+            SisStandIn.Sql("ShoperSecurity", "UPDATE SISSysParam SET Code = @p0 WHERE Code = @p1", "SISPort-off", "SISPort");
+            try
+            {
+                SISManager manager = new SISManager(ShoperType.POS, true);
+
+                Assert.Equal(0, manager.SISSysParams.Port);
+                Assert.False(manager.PingSISServer());
+                Assert.Equal("Parameter: port must be with in 1-65535.", Assert.Throws<LibException>(() => manager.SendJob(new UploadJob(ConfigType.Ftp))).Message);
+            }
+            finally
+            {
+                SisStandIn.Sql("ShoperSecurity", "UPDATE SISSysParam SET Code = @p0 WHERE Code = @p1", "SISPort", "SISPort-off");
             }
         }
     }
