@@ -1467,7 +1467,8 @@ namespace DataTransferUtility
         {
             try
             {
-                Process.Start(TempDataPath + strDetLogFileName);
+                // xdg-open starts the desktop's viewer for the file; GetFullPath gives it '/' separators.
+                Process.Start("xdg-open", "\"" + Path.GetFullPath(TempDataPath + strDetLogFileName) + "\"");
             }
             catch (Exception ex)
             {
