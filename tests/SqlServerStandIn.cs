@@ -72,12 +72,13 @@ namespace Tests
             return "server=" + Server + ";uid=" + User + ";pwd=" + Password + ";database=" + database;
         }
 
-        private SqlServerStandIn()
+        /// <summary>Starts a further stand-in with a fresh, seeded data folder, on the given port or a free one.</summary>
+        public SqlServerStandIn(int port = 0)
         {
             string stub = Path.Combine(RepoRoot, "stubs", "SqlServer");
             string exe = Directory.GetFiles(Path.Combine(stub, "bin"), "SqlServer.exe", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            Port = FreePort();
+            Port = port == 0 ? FreePort() : port;
             DataFolder = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " \"" + DataFolder + "\" \"" + Path.Combine(stub, "seed.sql") + "\"");
             info.UseShellExecute = false;
@@ -105,7 +106,7 @@ namespace Tests
             }
         }
 
-        private void Stop()
+        public void Stop()
         {
             try
             {
