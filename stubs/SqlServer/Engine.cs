@@ -17,7 +17,7 @@ class Result
     public long Count = -1; public string EnvDb; public SqlErr Err;
 }
 
-class Session { public string Db, LoginDb, User; public object Identity; }
+class Session { public string Db, LoginDb, User; public object Identity; public Dictionary<string, object> Params; }
 
 class Obj { public long Id; public string Name, Type, Def; }
 
@@ -58,7 +58,7 @@ class Engine
     static SqliteCommand Cmd(SqliteConnection c, string sql, params object[] ps)
     {
         var cmd = c.CreateCommand(); cmd.CommandText = sql;
-        for (int i = 0; i < ps.Length; i++) cmd.Parameters.Add(new SqliteParameter("@p" + i, ps[i] ?? DBNull.Value));
+        for (int i = 0; i < ps.Length; i++) cmd.Parameters.Add(ps[i] as SqliteParameter ?? new SqliteParameter("@p" + i, ps[i] ?? DBNull.Value));
         return cmd;
     }
 
@@ -94,11 +94,12 @@ class Engine
         lock (Gate) using (var c = Open("master")) return password != null && password == Scalar(c, "SELECT password FROM __logins WHERE name = @p0", user) as string;
     }
 
-    public List<Result> RunBatch(Session s, string text)
+    // ps: an RPC's parameters (lower-case names with '@'), bound by every statement of the text.
+    public List<Result> RunBatch(Session s, string text, Dictionary<string, object> ps = null)
     {
         var res = new List<Result>();
         lock (Gate)
-            try { foreach (var st in Split(text)) Exec(s, st, res); }
+            try { s.Params = ps; foreach (var st in Split(text)) Exec(s, st, res); }
             catch (SqlErr e) { res.Add(new Result { Err = e }); }
             catch (SqliteException e) { res.Add(new Result { Err = Map(e) }); }
             catch (Exception e) { res.Add(new Result { Err = new SqlErr(50000, e.Message) }); }
@@ -352,13 +353,13 @@ class Engine
             else sql = tr.Run(t, 0, t.Count);
             foreach (var db in tr.Attach) Exec(c, "ATTACH DATABASE " + Lit(DbPath(db)) + " AS " + Q(db));
             foreach (var n in tr.Need.Select(n => n == "columns" ? "tables" : n).Distinct()) Server(c, n, tr.ColsDb, s);
-            using (var cmd = Cmd(c, sql))
+            using (var cmd = Cmd(c, sql, (s.Params ?? new Dictionary<string, object>()).Select(p => new SqliteParameter(p.Key, p.Value ?? DBNull.Value)).ToArray()))
             using (var r = cmd.ExecuteReader())
             {
                 if (ident != null) s.Identity = Scalar(c, "SELECT MAX(" + Q(ident.Name) + ") FROM " + Q(o.Name));
                 if (r.FieldCount == 0) { res.Add(new Result { Count = w0 == "INSERT" || w0 == "UPDATE" || w0 == "DELETE" ? r.RecordsAffected : -1 }); return; }
                 var x = new Result { Names = new List<string>(), Decl = new List<string>(), Rows = new List<object[]>() };
-                for (int i = 0; i < r.FieldCount; i++) { x.Names.Add(Regex.IsMatch(r.GetName(i), @"^[\d.]*$|[('""]") ? "" : r.GetName(i)); x.Decl.Add(r.GetDataTypeName(i)); }
+                for (int i = 0; i < r.FieldCount; i++) { x.Names.Add(Regex.IsMatch(r.GetName(i), @"^[\d.]*$|[('""]|^@") ? "" : r.GetName(i)); x.Decl.Add(r.GetDataTypeName(i)); }
                 while (r.Read())
                 {
                     var row = new object[r.FieldCount];

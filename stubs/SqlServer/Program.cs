@@ -1,18 +1,20 @@
 // A stand-in for Microsoft SQL Server, for this project's tests and runs on Linux: it is NOT a
 // database server. It speaks just enough TDS 7.4 on 127.0.0.1 for Mono's System.Data.SqlClient
-// (PRELOGIN without TLS, LOGIN7 with SQL logins, SQL batches, RESETCONNECTION, ATTENTION) and
-// answers the statements the project sends: plain SELECT/INSERT/UPDATE/DELETE/CREATE TABLE/VIEW
-// rewritten for SQLite, plus the catalogue queries and procedures the DataTransfer form uses
-// (sys.objects, sys.databases, master_files, CreateTableScript, sp_helptext, sp_renamedb ...).
-// Each database is one SQLite file (Mono.Data.Sqlite) in the data folder.
+// (PRELOGIN without TLS, LOGIN7 with SQL logins, SQL batches, parameterised commands as RPC of
+// sp_executesql, RESETCONNECTION, ATTENTION) and answers the statements the project sends: plain
+// SELECT/INSERT/UPDATE/DELETE/CREATE TABLE/VIEW rewritten for SQLite, plus the catalogue queries
+// and procedures the DataTransfer form uses (sys.objects, sys.databases, master_files,
+// CreateTableScript, sp_helptext, sp_renamedb ...). Each database is one SQLite file
+// (Mono.Data.Sqlite) in the data folder.
 //
 //   mono SqlServer.exe [port=1433] [dataFolder=./sqlserver-data] [seed.sql]
 //
 // The seed script runs only when the data folder holds no database but master. Login: sa with
 // password Stand1n!Pass (CREATE LOGIN / ALTER LOGIN ... WITH PASSWORD change the list). Stops on
-// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Not implemented: RPC
-// requests (parameterised commands, stored-procedure calls), bulk copy, transactions, ALTER
-// TABLE, indexes; procedures other than CreateTableScript, functions and triggers are kept as text.
+// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Not implemented: other RPC
+// requests (stored-procedure calls, Prepare's sp_prepexec), output parameters, bulk copy,
+// transactions, ALTER TABLE, indexes; procedures other than CreateTableScript, functions and
+// triggers are kept as text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -75,7 +77,7 @@ class W
     public void Bytes(byte[] b) => M.Write(b, 0, b.Length);
     public void BStr(string s) { B(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
     public void UsStr(string s) { U16(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
-    public void Done(int status, int cmd, long count) { B(0xFD); U16(status); U16(cmd); U64(count); }
+    public void Done(int status, int cmd, long count, int token = 0xFD) { B(token); U16(status); U16(cmd); U64(count); }
     public void Env(int type, string nv, string ov) { B(0xE3); U16(3 + 2 * (nv.Length + ov.Length)); B(type); BStr(nv); BStr(ov); }
     public void Error(int no, int cls, string msg)
     {
@@ -152,20 +154,89 @@ class Tds
                 w.Bytes(new byte[] { 0, 0, 21, 0, 6, 1, 0, 27, 0, 1, 2, 0, 28, 0, 1, 4, 0, 29, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2, 0, 0 });
                 break;
             case 0x10: if (!Login(m, w)) { Send(w); return false; } break;
-            case 0x01: // SQL batch: ALL_HEADERS, then the text
+            case 0x01: case 0x03: // SQL batch or RPC: ALL_HEADERS, then the text or the call
                 if ((status & 0x18) != 0) S.Db = S.LoginDb;
                 int hl = m.Length >= 4 ? BitConverter.ToInt32(m, 0) : 0;
                 if (hl < 0 || hl > m.Length) hl = 0;
-                Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
+                if (type == 0x03) Rpc(m, hl, w);
+                else Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
                 break;
             case 0x06: w.Done(0x20, 0, 0); break; // ATTENTION: the batch already ended
             default:
-                w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (RPC, bulk load and transactions are not implemented).");
+                w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (bulk load and transactions are not implemented).");
                 w.Done(0x02, 0, 0); break;
         }
         Send(w);
         return true;
     }
+
+    // RPC: sp_executesql only (ProcID 10 or its name): @stmt, @params (the declarations, not needed),
+    // then each value; the statement runs as a batch with the values bound by their names.
+    void Rpc(byte[] m, int p, W w)
+    {
+        int nl = m[p] | m[p + 1] << 8;
+        string proc = nl == 0xFFFF ? (m[p + 2] | m[p + 3] << 8) == 10 ? "sp_executesql" : "#" + (m[p + 2] | m[p + 3] << 8) : Encoding.Unicode.GetString(m, p + 2, 2 * nl);
+        p += nl == 0xFFFF ? 6 : 4 + 2 * nl; // name or ProcID, option flags
+        var ps = new List<KeyValuePair<string, object>>();
+        try
+        {
+            if (!Eq(proc, "sp_executesql")) throw new SqlErr(50000, "The SQL Server stand-in runs no RPC but sp_executesql (called: " + proc + ").");
+            while (p < m.Length) // name, status flags, TYPE_INFO, value
+            {
+                string name = Encoding.Unicode.GetString(m, p + 1, 2 * m[p]).ToLowerInvariant(); p += 2 + 2 * m[p];
+                ps.Add(new KeyValuePair<string, object>(name, Value(m, ref p)));
+            }
+        }
+        catch (SqlErr e) { w.Error(e.No, e.Cls, e.Message); w.Done(2, 0, 0, 0xFE); return; }
+        var rs = E.RunBatch(S, (string)ps.FirstOrDefault().Value, ps.Skip(2).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.Last().Value));
+        Results(rs, w, 0xFF);
+        w.B(0x79); w.U32(0); w.Done(rs.Any(r => r.Err != null) ? 2 : 0, 0xE0, 0, 0xFE); // RETURNSTATUS, DONEPROC
+    }
+
+    // One parameter's TYPE_INFO and value, as SqlClient sends them; NULL gives null. Dates go as
+    // text (as SQLite keeps them), decimals as double (as the DECIMAL columns are kept).
+    static object Value(byte[] m, ref int p)
+    {
+        int ty = m[p++], scale = 0, max = 0;
+        if (Array.IndexOf(new[] { 0xE7, 0xEF, 0xA7, 0xAF, 0x63, 0x23, 0x26, 0x68, 0x6D, 0x6A, 0x6C, 0x6F, 0x28, 0x2A, 0xA5, 0xAD, 0x22 }, ty) < 0)
+            throw new SqlErr(50000, "The SQL Server stand-in does not support RPC parameters of TDS type 0x" + ty.ToString("X2") + ".");
+        bool chars = ty == 0xE7 || ty == 0xEF || ty == 0xA7 || ty == 0xAF, bin = ty == 0xA5 || ty == 0xAD, text = ty == 0x63 || ty == 0x23 || ty == 0x22;
+        if (chars || bin) { max = m[p] | m[p + 1] << 8; p += chars ? 7 : 2; } // max length (0xFFFF: PLP), collation
+        else if (text) p += ty == 0x22 ? 4 : 9;                                 // NTEXT, TEXT, IMAGE
+        else if (ty == 0x6A || ty == 0x6C) { scale = m[p + 2]; p += 3; }      // DECIMALN, NUMERICN: length, precision, scale
+        else if (ty != 0x28) scale = m[p++];                                   // INTN, BITN, FLTN, DATETIMEN: length; DATETIME2N: scale
+        var b = new MemoryStream();
+        if (max == 0xFFFF)
+        {
+            if (BitConverter.ToInt64(m, p) == -1) { p += 8; return null; }
+            for (p += 8; BitConverter.ToInt32(m, p) > 0; p += 4 + BitConverter.ToInt32(m, p)) b.Write(m, p + 4, BitConverter.ToInt32(m, p));
+            p += 4;
+        }
+        else
+        {
+            int n = text ? BitConverter.ToInt32(m, p) : chars || bin ? m[p] | m[p + 1] << 8 : m[p];
+            p += text ? 4 : chars || bin ? 2 : 1;
+            if (text ? n == -1 : chars || bin ? n == 0xFFFF : n == 0) return null;
+            b.Write(m, p, n); p += n;
+        }
+        var v = b.ToArray(); var x = new byte[16]; Array.Copy(v, x, Math.Min(16, v.Length));
+        switch (ty)
+        {
+            case 0xE7: case 0xEF: case 0x63: return Encoding.Unicode.GetString(v);
+            case 0xA7: case 0xAF: case 0x23: return Encoding.GetEncoding(1252).GetString(v);
+            case 0x26: return v.Length == 1 ? v[0] : v.Length == 2 ? BitConverter.ToInt16(v, 0) : v.Length == 4 ? BitConverter.ToInt32(v, 0) : BitConverter.ToInt64(v, 0);
+            case 0x68: return v[0] != 0;
+            case 0x6D: return v.Length == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
+            case 0x6A: case 0x6C: Array.Copy(v, 1, x, 0, v.Length - 1); return (double)new decimal(BitConverter.ToInt32(x, 0), BitConverter.ToInt32(x, 4), BitConverter.ToInt32(x, 8), v[0] == 0, (byte)scale);
+            case 0x6F: return Date(new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3)));
+            case 0x28: case 0x2A: // DATEN, DATETIME2N: time in 10^-scale s (length - 3 bytes), then days since 0001-01-01
+                Array.Clear(x, 0, 16); Array.Copy(v, x, v.Length - 3);
+                return Date(new DateTime(1, 1, 1).AddDays(v[v.Length - 3] | v[v.Length - 2] << 8 | v[v.Length - 1] << 16).AddTicks(BitConverter.ToInt64(x, 0) * (long)Math.Pow(10, 7 - scale)));
+            default: return v; // BIGVARBINARY, BIGBINARY, IMAGE
+        }
+    }
+
+    static string Date(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
 
     static string Str(byte[] m, int at) => Encoding.Unicode.GetString(m, m[at] | m[at + 1] << 8, 2 * (m[at + 2] | m[at + 3] << 8));
 
@@ -203,16 +274,17 @@ class Tds
 
     static int Kind(object v) => v is long || v is int ? 1 : v is double || v is float ? 3 : v is bool ? 4 : v is DateTime ? 5 : v is byte[] ? 6 : 0;
 
-    static void Results(List<Result> rs, W w)
+    // A batch's results end with DONE (0xFD); an RPC's with DONEINPROC (0xFF), more following.
+    static void Results(List<Result> rs, W w, int done = 0xFD)
     {
-        if (rs.Count == 0) w.Done(0, 0, 0);
+        if (rs.Count == 0 && done == 0xFD) w.Done(0, 0, 0);
         for (int k = 0; k < rs.Count; k++)
         {
-            var r = rs[k]; int more = k < rs.Count - 1 ? 1 : 0;
-            if (r.Err != null) { w.Error(r.Err.No, r.Err.Cls, r.Err.Message); w.Done(2 | more, 0, 0); }
-            else if (r.EnvDb != null) { w.Env(1, r.EnvDb, "master"); w.Done(more, 0, 0); }
-            else if (r.Names == null) w.Done((r.Count >= 0 ? 0x10 : 0) | more, 0, Math.Max(0, r.Count));
-            else { Rows(r, w); w.Done(0x10 | more, 0xC1, r.Rows.Count); }
+            var r = rs[k]; int more = k < rs.Count - 1 || done == 0xFF ? 1 : 0;
+            if (r.Err != null) { w.Error(r.Err.No, r.Err.Cls, r.Err.Message); w.Done(2 | more, 0, 0, done); }
+            else if (r.EnvDb != null) { w.Env(1, r.EnvDb, "master"); w.Done(more, 0, 0, done); }
+            else if (r.Names == null) w.Done((r.Count >= 0 ? 0x10 : 0) | more, 0, Math.Max(0, r.Count), done);
+            else { Rows(r, w); w.Done(0x10 | more, 0xC1, r.Rows.Count, done); }
         }
     }
 

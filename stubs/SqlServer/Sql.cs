@@ -141,7 +141,7 @@ class Tr
             else if (k.K == K.N) o = k.S;
             else if (k.K == K.V)
                 o = Eq(k.S, "@@IDENTITY") ? Id
-                  : Eq(k.S, "@@VERSION") ? Lit(Engine.Version) : k.S;
+                  : Eq(k.S, "@@VERSION") ? Lit(Engine.Version) : k.S.ToLowerInvariant();
             else if (k.K == K.O)
             {
                 if (k.S == "(" && i + 2 < b && t[i + 1].Is("MAX") && t[i + 2].Op(")")) { i += 2; continue; }
