@@ -1467,8 +1467,12 @@ namespace DataTransferUtility
         {
             try
             {
-                // xdg-open starts the desktop's viewer for the file; GetFullPath gives it '/' separators.
-                Process.Start("xdg-open", "\"" + Path.GetFullPath(TempDataPath + strDetLogFileName) + "\"");
+                // Mono's shell execute fails for a log file, so on Unix xdg-open starts the desktop's
+                // viewer; GetFullPath gives it '/' separators.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + Path.GetFullPath(TempDataPath + strDetLogFileName) + "\"");
+                else
+                    Process.Start(TempDataPath + strDetLogFileName);
             }
             catch (Exception ex)
             {
