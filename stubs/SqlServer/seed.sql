@@ -107,7 +107,7 @@ CREATE TABLE SysParam (
     Txt       NVARCHAR(500) NULL
 );
 INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000001', 'CompanyCode', '01');
-INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000458', 'WebServiceLink', 'http://127.0.0.1:8080/IntegrationService.asmx');
+INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000458', 'WebServiceLink', 'http://127.0.0.1:8080/Service.asmx');
 
 CREATE TABLE ItemGroup (
     GroupCode VARCHAR(10)  NOT NULL CONSTRAINT PK_ItemGroup PRIMARY KEY,
@@ -174,7 +174,7 @@ CREATE TABLE SysParam (
     Txt       NVARCHAR(500) NULL
 );
 INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000001', 'CompanyCode', '02');
-INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000458', 'WebServiceLink', 'http://127.0.0.1:8080/IntegrationService.asmx');
+INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000458', 'WebServiceLink', 'http://127.0.0.1:8080/Service.asmx');
 
 CREATE TABLE ItemGroup (
     GroupCode VARCHAR(10)  NOT NULL CONSTRAINT PK_ItemGroup PRIMARY KEY,
