@@ -293,11 +293,11 @@ namespace JalvaLor.Lib
             // not from tally's call.
             try
             {
-                // Splits the executable path at its last backslash. For example, "C:\App\Run.exe"
-                // gives fileName "Run.exe" and _applicationPath "C:\App\", which keeps its
-                // trailing backslash.
-                string fileName = Application.ExecutablePath.Substring(Application.ExecutablePath.LastIndexOf('\\') + 1,
-                    Application.ExecutablePath.Length - Application.ExecutablePath.LastIndexOf('\\') - 1);
+                // Splits the executable path at its last directory separator. For example,
+                // "C:\App\Run.exe" gives fileName "Run.exe" and _applicationPath "C:\App\", which
+                // keeps its trailing separator.
+                string fileName = Application.ExecutablePath.Substring(Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar) + 1,
+                    Application.ExecutablePath.Length - Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar) - 1);
                 _applicationPath = Application.ExecutablePath.Substring(0,
                     Application.ExecutablePath.Length - fileName.Length);
                 string envCommand = Environment.CommandLine;
@@ -491,7 +491,7 @@ namespace JalvaLor.Lib
                         // For Access, the stored name becomes the full file path (folder + "\" +
                         // name), and ApplicationDbName and the others return that path.
                         multiDBDtls[i].MuDBDbname = multiDBDtls[i].MuDBDbpath + "\\" + multiDBDtls[i].MuDBDbname;
-                        multiDBDtls[i].MuDConString = "Provider=" + multiDBDtls[i].MuDBProvider + "Data Source=" + multiDBDtls[i].MuDBDbname + ";Jet OLEDB:Database Password=" + multiDBDtls[i].MuDBDbPwd + ";";
+                        multiDBDtls[i].MuDConString = "Provider=" + multiDBDtls[i].MuDBProvider + ";Data Source=" + multiDBDtls[i].MuDBDbname + ";Jet OLEDB:Database Password=" + multiDBDtls[i].MuDBDbPwd + ";";
                     }
                 }
                 // The single-value properties are reset to the first database's values, so they no
