@@ -995,9 +995,9 @@ namespace JalvaLor.Lib
                 throw new LibException("Parameter: data cannot be null.");
             }
 
-            // Environment.NewLine is "\r\n" on Windows, which is the terminator ReadLine expects
-            // when crossOSSupport is false.
-            data = data + Environment.NewLine;
+            // Lines end with "\r\n" on every platform, the terminator ReadLine expects when
+            // crossOSSupport is false.
+            data = data + "\r\n";
 
             Write(writer, data);
         }
