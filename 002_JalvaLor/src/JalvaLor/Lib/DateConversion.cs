@@ -151,17 +151,17 @@ namespace JalvaLor.Lib
                 }
                 else if (dateShift == 3)
                 {
-                    // Only the month is moved back, not the year, so January becomes December of
-                    // the same year.
-                    AsonDate = new DateTime(AsonDate.Year, (AsonDate.AddMonths(-1)).Month, referenceDate.Day);
+                    // Month and year are moved back together, so January becomes December of
+                    // the year before.
+                    AsonDate = new DateTime((AsonDate.AddMonths(-1)).Year, (AsonDate.AddMonths(-1)).Month, referenceDate.Day);
                     TransDate = AsonDate.ToString("dd-MMM-yyyy");
                 }
                 else if (dateShift == 4)
                 {
-                    // Only the month is moved forward, so for December this gives the first of
-                    // January of the same year, and the result after subtracting a day is 31
-                    // December of the year before.
-                    temp = new DateTime(AsonDate.Year, (AsonDate.AddMonths(1)).Month, 1);
+                    // Month and year are moved forward together, so for December this gives the
+                    // first of January of the next year, and the result after subtracting a day is
+                    // 31 December.
+                    temp = new DateTime((AsonDate.AddMonths(1)).Year, (AsonDate.AddMonths(1)).Month, 1);
                     AsonDate = temp.AddDays(-1);
                     TransDate = AsonDate.ToString("dd-MMM-yyyy");
                 }
