@@ -37,7 +37,7 @@ namespace JalvaLor.Lib.Cryptography
         {
             if (!string.IsNullOrEmpty(plainText))
             {
-                if (plainText.IndexOf("#$1#", 0) > 0)
+                if (plainText.IndexOf("#$1#", 0) == 0)
                     plainText = plainText.Substring(4);
 
                 char[] palinTextArray = plainText.ToUpper().ToCharArray();
