@@ -126,11 +126,12 @@ namespace JalvaLor.Lib.ThreadPooling
             if (!isWorkAssigned && _threadList.Count < _maxThreads)
             {
                 // Each new thread receives the shared queue and thread list along with the idle
-                // timeout and minimum count.
-                WorkerThread workerThread = new WorkerThread(_workQueue, _threadList,
-                    _idleThresholdTime, _minThreads);
+                // timeout and minimum count. It is created under the list lock, so a thread that
+                // ends at once cannot leave the list before it is added.
                 lock (_threadList)
                 {
+                    WorkerThread workerThread = new WorkerThread(_workQueue, _threadList,
+                        _idleThresholdTime, _minThreads);
                     _threadList.Add(workerThread);
                 }
             }

@@ -84,12 +84,11 @@ namespace JalvaLor.Lib.ThreadPooling
             _isBusy = true;
             if (_workerThread != null)
             {
-                if (_workerThread.ThreadState == 
-                    System.Threading.ThreadState.WaitSleepJoin)
+                // The Worker loop checks the queue and waits under this same lock, so the pulse
+                // cannot fall between its check and its wait (the same holds for Dispose).
+                lock (this)
                 {
-                    // Interrupts only a thread that is sleeping, where the Worker loop catches the
-                    // interrupt. An interrupt sent at another point is delivered at its next wait.
-                    _workerThread.Interrupt();
+                    Monitor.Pulse(this);
                 }
                 return true;
             }
@@ -175,7 +174,17 @@ namespace JalvaLor.Lib.ThreadPooling
                 {
                     if (_keepRunning)
                     {
-                        Thread.Sleep(_threadSleepTime);
+                        _isBusy = false;
+                        lock (this)
+                        {
+                            // A pulse from WakeUp or Dispose, work queued since the check above, or a
+                            // stop goes back to the top of the loop; only an idle timeout goes on to
+                            // retire.
+                            if (_workQueue.Count > 0 || !_keepRunning || Monitor.Wait(this, _threadSleepTime))
+                            {
+                                continue;
+                            }
+                        }
                         // Marked busy while deciding whether to retire, so the pool does not wake
                         // this thread in the meantime.
                         _isBusy = true;
@@ -192,6 +201,16 @@ namespace JalvaLor.Lib.ThreadPooling
                 catch (ThreadInterruptedException)
                 {
                     //if the thread gets interrupted(wake up) just go back to top of while loop.
+                }
+            }
+
+            // A work item that cleared the run flag ends the thread here, so it leaves the pool's
+            // list; a retired thread has already left it.
+            if (_threadList != null)
+            {
+                lock (_threadList)
+                {
+                    _threadList.Remove(this);
                 }
             }
         }
@@ -244,10 +263,9 @@ namespace JalvaLor.Lib.ThreadPooling
                     // stop the thread which is sleeping
                     _keepRunning = false;
                     _isBusy = false;
-                    if (_workerThread.ThreadState ==
-                    System.Threading.ThreadState.WaitSleepJoin)
+                    lock (this)
                     {
-                        _workerThread.Interrupt();
+                        Monitor.Pulse(this);
                     }
                     _workerThread.Join();
                     _workerThread = null;
