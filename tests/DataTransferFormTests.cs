@@ -19,6 +19,7 @@ namespace Tests
     /// stand-in. A WinForms timer on the form's thread closes Mono's message boxes and answers the
     /// folder picker, recording what they showed.
     /// </summary>
+    [Collection("Windows Forms")]
     public class DataTransferFormTests
     {
         // The rows compared before and after a transfer; BillId is an identity column, so it is

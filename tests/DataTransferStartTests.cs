@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Windows Forms")]
     public class DataTransferStartTests
     {
         [Fact]
