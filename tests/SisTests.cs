@@ -128,6 +128,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SisPathGivesTheSisFilesMatchingTheWildcard()
+        {
+            using (SisStandIn sis = new SisStandIn())
+            {
+                foreach (string name in new[] { "sales1.xml", "sales2.xml", "stock.xml" })
+                {
+                    File.WriteAllText(Path.Combine(sis.Folder, name), "<A/>");
+                }
+                SisConfig config = new SisConfig { Server = "127.0.0.1", PortNumber = sis.Port };
+                string[] files = ResolvePattern.SISPath(@"\out\sales*.xml", config);
+                Array.Sort(files);
+                Assert.Equal(new[] { "sales1.xml", "sales2.xml" }, files);
+                Assert.Equal(new[] { "stock.xml" }, ResolvePattern.SISPath("stock.xml", config));
+            }
+        }
+
+        [Fact]
         public void UploadFileRaisesTheSisErrorMessage()
         {
             string file = Path.GetTempFileName();

@@ -8,6 +8,7 @@
 //   settings name (the one SISManager reads). Nothing works the queue off: a test or a user moves
 //   a job on by changing its Status;
 // - <RULE><COMMAND> for jobs it keeps: UPDATE replaces the kept XML with the command's DATA;
+// - <RULE><LISTDIRECTORY>: the names of the files in its folder that match each PATTERN;
 // - <RULE><WEBEXTENSION>: calls the web service at SERVICEURI through ShoperSync.WebExtensionHandler
 //   (with its built-in credentials) and returns the result.
 // Errors are answered as <RESPONSE><STATUS>ERROR</STATUS><ERROR><DESCRIPTION>..</DESCRIPTION></ERROR>
@@ -124,6 +125,14 @@ namespace SisStandIn
                         foreach (XmlNode id in ids) File.WriteAllText(JobFile(id.InnerText), data);
                     }
                     return Success("");
+
+                case "LISTDIRECTORY":
+                    StringBuilder names = new StringBuilder();
+                    foreach (XmlNode pattern in rule.SelectNodes("PATTERN.LIST/PATTERN"))
+                    {
+                        foreach (string file in Directory.GetFiles(folder, pattern.InnerText)) names.Append("<FILENAME>" + Escape(Path.GetFileName(file)) + "</FILENAME>");
+                    }
+                    return Success("<LISTDIRECTORY><FILENAME.LIST>" + names + "</FILENAME.LIST></LISTDIRECTORY>");
 
                 case "WEBEXTENSION":
                     string result = new WebExtensionHandler(Text(rule, "SETTING/SERVICEURI"), null, null).ExecuteExtension(
