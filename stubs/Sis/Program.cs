@@ -1,7 +1,7 @@
-// A stand-in for the Shoper Integration Server (SIS), for this project's tests and runs: it is NOT
+// A stand-in for the SIS integration server, for this project's tests and runs: it is NOT
 // the integration server. An HTTP listener on 127.0.0.1 answering the requests that SISManager and
 // SisUploader send:
-// - an empty POST: a banner naming "Shoper Integration Server (SIS)";
+// - an empty POST: the banner text that SISManager.PingSISServer looks for;
 // - an upload stream (headers UPLOAD-STREAM: True and FILENAME): the body is saved in its folder;
 // - <RULE><UPLOAD> or <RULE><DOWNLOAD>: the job gets a new id, its XML is kept in the folder as
 //   <id>.xml and it is queued as WAIT in SISJobList of the security database that the ShoperParams
