@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
-        public readonly int Port = FreePort();
+        public readonly int Port = SqlServerStandIn.FreePort();
         Process _process;
         HttpListener _listener;
 
@@ -37,10 +37,8 @@ namespace Tests
 
         public static LocalServer Sms(string folder)
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "DataTransfer.sln"))) { dir = Path.GetDirectoryName(dir.TrimEnd('/')); }
             var s = new LocalServer();
-            return s.Start("python3", Path.Combine(dir, "stubs/SmsGateway/sms_gateway.py") + " " + folder + " " + s.Port);
+            return s.Start("python3", Path.Combine(SqlServerStandIn.RepoRoot, "stubs/SmsGateway/sms_gateway.py") + " " + folder + " " + s.Port);
         }
 
         public static LocalServer Http(string root, string user, string password)
@@ -80,15 +78,6 @@ namespace Tests
                 catch (SocketException) when (i < 100 && !_process.HasExited) { Thread.Sleep(100); }
                 catch (Exception) { Dispose(); throw; }
             }
-        }
-
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         public void Dispose()

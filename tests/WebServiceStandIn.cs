@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 
 namespace Tests
 {
@@ -20,11 +17,8 @@ namespace Tests
         public WebServiceStandIn()
         {
             Directory.CreateDirectory(Work);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string exe = Path.Combine(SourceFolder(), "..", "stubs", "WebService", "bin", "WebService.exe");
+            int port = SqlServerStandIn.FreePort();
+            string exe = Path.Combine(SqlServerStandIn.RepoRoot, "stubs", "WebService", "bin", "WebService.exe");
             _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + Storage + "\"")
             {
                 UseShellExecute = false,
@@ -51,11 +45,6 @@ namespace Tests
             if (!_process.WaitForExit(10000))
                 _process.Kill();
             Directory.Delete(Root, true);
-        }
-
-        private static string SourceFolder([CallerFilePath] string path = "")
-        {
-            return Path.GetDirectoryName(path);
         }
     }
 }
