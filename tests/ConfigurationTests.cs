@@ -201,7 +201,7 @@ namespace Tests
             sms.MobileNumber = "9876";
             sms.Message = "hi";
             sms.Validate();
-            Assert.Equal("http://127.0.0.1:8080/sms?to=9876&text=hi&user=shoper", sms.Uri);
+            Assert.Equal("http://127.0.0.1:8090/sms?to=9876&text=hi&user=shoper", sms.Uri);
         }
 
         [Theory]

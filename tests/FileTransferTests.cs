@@ -97,7 +97,7 @@ namespace Tests
                 var config = new SmtpConfig
                 {
                     Server = "127.0.0.1", PortNumber = smtp.Port, FromAddress = "shop@example.com",
-                    ToAddress = "ho@example.com,it@example.com", CcAddress = "cc@example.com", BccAddress = "audit@example.com",
+                    ToAddress = "ho@example.com;it@example.com", CcAddress = "cc@example.com", BccAddress = "audit@example.com",
                     Subject = "Daily files", Message = "<b>Files attached</b>", IsBodyHtml = true
                 };
                 Assert.True(new SmtpUploader { Settings = config }.SendMail(files));
@@ -119,7 +119,7 @@ namespace Tests
             {
                 var config = new SmsConfig
                 {
-                    MobileNumber = "9876543210", Message = "Stock file ready",
+                    MobileNumber = "9876543210", Message = "Sales 1200 & returns 3",
                     UriElementsDic = new Dictionary<string, string>
                     {
                         { "Provider Uri", "127.0.0.1:" + sms.Port + "/send" }, { "Recipient Tag", "to" },
@@ -127,7 +127,7 @@ namespace Tests
                     }
                 };
                 string id = new SmsUploader { Settings = config }.PostMessage();
-                Assert.Equal("to: 9876543210\ntext: Stock file ready\nbody: Stock file ready\n", File.ReadAllText(P("sms/" + id + ".txt")));
+                Assert.Equal("to: 9876543210\ntext: Sales 1200 & returns 3\nbody: Sales 1200 & returns 3\n", File.ReadAllText(P("sms/" + id + ".txt")));
             }
         }
 

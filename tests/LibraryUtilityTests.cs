@@ -250,6 +250,8 @@ namespace Tests
         [Theory]
         [InlineData("15-Mar-2024#5-2#1", "01-Feb-2024", true)]
         [InlineData("15-Mar-2024#5-2#2", "15-Feb-2024", true)]
+        [InlineData("31-Mar-2024#5-2#2", "29-Feb-2024", true)]
+        [InlineData("31-Mar-2024#5-3#3", "29-Feb-2024", true)]
         [InlineData("15-Mar-2024#feb#0", "15-Feb-2024", true)]
         [InlineData("15-Mar-2024#12jan2024#0", "12-Jan-2024", true)]
         [InlineData("15-Mar-2024# #1", "15-Mar-2024", true)]

@@ -96,14 +96,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ExecuteWebExtensionReturnsTheExtensionOutputOfTheCompanysWebService()
+        public void ExecuteWebExtensionReturnsTheExtensionOutputOfTheCompanysWebServiceAlsoAfterAFailedOne()
         {
             using (WebServiceStandIn web = new WebServiceStandIn())
             using (SisStandIn sis = new SisStandIn())
             {
                 SisStandIn.Sql("Comp01", "UPDATE SysParam SET Txt = @p0 WHERE Id = 'SR1-0901-0000458'", web.Uri);
 
-                Assert.Equal("42 apples\n", sis.Manager().ExecuteWebExtension("01", "ECHO", "42 apples"));
+                SISManager manager = sis.Manager();
+                Assert.Throws<LibException>(() => manager.ExecuteWebExtension("01", "NOSUCH", ""));
+                Assert.Equal("42 apples\n", manager.ExecuteWebExtension("01", "ECHO", "42 apples"));
             }
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.Threading.Tasks;
 using JalvaLor.Lib;
 using Xunit;
 
@@ -24,6 +26,23 @@ namespace Tests
             connection.BuildConnection();
             SQLException error = Assert.Throws<SQLException>(() => connection.ExecuteQueryReturnDataTable("SELECT Nm,DbName FROM vaCompany "));
             Assert.Equal(208, error.Number);
+        }
+
+        [Fact]
+        public void ADuplicateKeyIsRethrownAtOnceAsSqlExceptionWithNumber2627()
+        {
+            SQLConnection connection = new SQLConnection(SqlServerStandIn.Shared.ConnectionString("Comp01"));
+            connection.BuildConnection();
+            SQLException error = Assert.IsType<SQLException>(Bounded(() => connection.ExecuteNonQuery("INSERT INTO SysParam (Id, ParamCode, Txt) VALUES ('SR1-0901-0000458', 'WebServiceLink', 'x')")));
+            Assert.Equal(2627, error.Number);
+        }
+
+        /// <summary>Runs the call and gives the exception it ended with, or null; fails if it has not ended within 20 s.</summary>
+        static Exception Bounded(Action call)
+        {
+            Task task = Task.Run(call);
+            Assert.True(((IAsyncResult)task).AsyncWaitHandle.WaitOne(20000), "the call did not return within 20 s");
+            return task.Exception == null ? null : task.Exception.InnerException;
         }
 
         /// <summary>

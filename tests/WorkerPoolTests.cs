@@ -133,6 +133,48 @@ namespace Tests
         }
 
         [Fact]
+        public void ShortItemsWithAShortIdleTimeAllRunAndThreadsRetiringTogetherKeepTheMinimum()
+        {
+            // Items queued just as idle threads retire must still run, with no later Add to rescue them.
+            WorkerPool pool = new WorkerPool(0, 4) { IdleThresholdTime = 20 };
+            CountdownEvent done = new CountdownEvent(150);
+            try
+            {
+                for (int i = 0; i < 150; i++)
+                {
+                    pool.AddWorkToQueue((ref bool run, object s) => done.Signal());
+                    Thread.Sleep(i % 25);
+                }
+                Assert.True(done.Wait(5000), done.CurrentCount + " items were left waiting");
+            }
+            finally
+            {
+                pool.Shutdown();
+            }
+
+            pool = new WorkerPool(1, 4) { IdleThresholdTime = 20 };
+            List<Thread> threads = new List<Thread>();
+            ManualResetEvent gate = new ManualResetEvent(false);
+            try
+            {
+                for (int i = 1; i <= 4; i++)
+                {
+                    // Each item holds its thread, so the next item needs a new thread.
+                    pool.AddWorkToQueue((ref bool run, object s) => { lock (threads) threads.Add(Thread.CurrentThread); gate.WaitOne(); });
+                    Assert.True(SpinWait.SpinUntil(() => threads.Count == i, 5000));
+                }
+                gate.Set(); // all four reach their idle timeout together
+                Thread.Sleep(300);
+                Assert.Equal(1, threads.Count(t => t.IsAlive));
+            }
+            finally
+            {
+                gate.Set();
+                pool.Shutdown();
+            }
+        }
+
+        [Fact]
         public void WorkWithoutADelegateIsRefused()
         {
             WorkerPool pool = new WorkerPool(1, 1);

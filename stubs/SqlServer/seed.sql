@@ -51,7 +51,7 @@ INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, 
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'FromAddress', 'store01@shop.example', 1, '2024-03-02 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'IsHtml', 'true', 1, '2024-03-02 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'SecureMode', 'false', 1, '2024-03-02 09:00:00');
-INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('Gateway', 'SMS', 'Provider Uri', '127.0.0.1:8080/sms', 1, '2024-03-03 09:00:00');
+INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('Gateway', 'SMS', 'Provider Uri', '127.0.0.1:8090/sms', 1, '2024-03-03 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('Gateway', 'SMS', 'Proxy Uri', '', 1, '2024-03-03 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('Gateway', 'SMS', 'Recipient Tag', 'to', 1, '2024-03-03 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('Gateway', 'SMS', 'Message Tag', 'text', 1, '2024-03-03 09:00:00');

@@ -137,8 +137,8 @@ namespace JalvaLor.Lib
                 AsonDate = DateTime.Parse(TransDate);
                 // Shift 1 moves to the first of the month, 2 to the reference day, 3 to the
                 // reference day of the previous month, 4 to the last of the month. Shifts 2 and 3
-                // throw when that day does not exist in the target month, for example the 31st in
-                // April.
+                // take the last day of the target month when the reference day does not exist in
+                // it, for example the 31st in April.
                 if (dateShift == 1)
                 {
                     AsonDate = new DateTime(AsonDate.Year, AsonDate.Month, 1);
@@ -146,14 +146,14 @@ namespace JalvaLor.Lib
                 }
                 else if (dateShift == 2)
                 {
-                    AsonDate = new DateTime(AsonDate.Year, AsonDate.Month, referenceDate.Day);
+                    AsonDate = new DateTime(AsonDate.Year, AsonDate.Month, Math.Min(referenceDate.Day, DateTime.DaysInMonth(AsonDate.Year, AsonDate.Month)));
                     TransDate = AsonDate.ToString("dd-MMM-yyyy");
                 }
                 else if (dateShift == 3)
                 {
                     // Month and year are moved back together, so January becomes December of
                     // the year before.
-                    AsonDate = new DateTime((AsonDate.AddMonths(-1)).Year, (AsonDate.AddMonths(-1)).Month, referenceDate.Day);
+                    AsonDate = new DateTime((AsonDate.AddMonths(-1)).Year, (AsonDate.AddMonths(-1)).Month, Math.Min(referenceDate.Day, DateTime.DaysInMonth((AsonDate.AddMonths(-1)).Year, (AsonDate.AddMonths(-1)).Month)));
                     TransDate = AsonDate.ToString("dd-MMM-yyyy");
                 }
                 else if (dateShift == 4)

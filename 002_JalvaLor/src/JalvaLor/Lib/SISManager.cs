@@ -691,12 +691,15 @@ namespace JalvaLor.Lib
                 if (!String.IsNullOrEmpty(dbName))
                 {
                     String currentDbName = _connection.Connection.Database;
-                    // If the call below throws, the connection is left on the company database,
-                    // because the switch back is skipped.
                     _connection.ChangeDatabase(dbName);
-                    String xmlResult = this.ExecuteWebExtension(_connection, programId, parameter);
-                    _connection.ChangeDatabase(currentDbName);
-                    return xmlResult;
+                    try
+                    {
+                        return this.ExecuteWebExtension(_connection, programId, parameter);
+                    }
+                    finally
+                    {
+                        _connection.ChangeDatabase(currentDbName);
+                    }
                 }
                 else
                 {

@@ -1255,8 +1255,6 @@ namespace JalvaLor.Lib
 		/// <param name="exception">The SQL exception.</param>
 		private void SqlExceptionHandler(SqlException exception)
 		{
-			// Error numbers not listed fall to the default branch and retry like connection
-			// failures, so an ordinary syntax or constraint error also enters the retry wait loop.
 			switch (exception.Number)
 			{
 				///
@@ -1277,9 +1275,10 @@ namespace JalvaLor.Lib
 						break;
 					}
 
-				// These two numbers are rethrown at once and never retried.
+				// These numbers, and any not listed, are rethrown at once and never retried.
 				case 208:
 				case 911:
+				default:
 					{
 						throw new SQLException(exception.Message, exception);
 					}
@@ -1305,12 +1304,6 @@ namespace JalvaLor.Lib
 								throw newException;
 							}
 
-						break;
-					}
-
-				default:
-					{
-						WaitAndConnect();
 						break;
 					}
 			}

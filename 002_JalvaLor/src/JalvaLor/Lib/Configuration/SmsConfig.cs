@@ -145,7 +145,7 @@ namespace JalvaLor.Lib.Configuration
 
                 if (uriElementsDic.TryGetValue("Recipient Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
-                    sb.Append(providerURL).Append("=").Append(_mobileNumber);
+                    sb.Append(providerURL).Append("=").Append(HttpConfig.HttpEncode(_mobileNumber));
 
                     uriElementsDic.Remove("Recipient Tag");
                     providerURL = null;
@@ -153,7 +153,7 @@ namespace JalvaLor.Lib.Configuration
 
                 if (uriElementsDic.TryGetValue("Message Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
-                    sb.Append("&").Append(providerURL).Append("=").Append(_message);
+                    sb.Append("&").Append(providerURL).Append("=").Append(HttpConfig.HttpEncode(_message));
 
                     uriElementsDic.Remove("Message Tag");
                     providerURL = null;

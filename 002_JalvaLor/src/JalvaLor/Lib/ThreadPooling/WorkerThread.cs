@@ -82,19 +82,20 @@ namespace JalvaLor.Lib.ThreadPooling
             // Marks the thread busy before it actually resumes, so the pool does not pick it for a
             // second wakeup.
             _isBusy = true;
-            if (_workerThread != null)
+            // The Worker loop checks the queue, waits and retires under this same lock, so the
+            // pulse cannot fall between its check and its wait (the same holds for Dispose), and a
+            // thread that has retired answers false.
+            lock (this)
             {
-                // The Worker loop checks the queue and waits under this same lock, so the pulse
-                // cannot fall between its check and its wait (the same holds for Dispose).
-                lock (this)
+                if (_workerThread != null)
                 {
                     Monitor.Pulse(this);
+                    return true;
                 }
-                return true;
-            }
-            else
-            {
-                return false;
+                else
+                {
+                    return false;
+                }
             }
         }
 
@@ -177,24 +178,24 @@ namespace JalvaLor.Lib.ThreadPooling
                         _isBusy = false;
                         lock (this)
                         {
-                            // A pulse from WakeUp or Dispose, work queued since the check above, or a
-                            // stop goes back to the top of the loop; only an idle timeout goes on to
-                            // retire.
-                            if (_workQueue.Count > 0 || !_keepRunning || Monitor.Wait(this, _threadSleepTime))
+                            // A pulse from WakeUp or Dispose, work queued since the check above, a
+                            // stop, or a WakeUp on its way goes back to the top of the loop; only an
+                            // idle timeout goes on to retire.
+                            if (_workQueue.Count > 0 || !_keepRunning || Monitor.Wait(this, _threadSleepTime) || _isBusy)
                             {
                                 continue;
                             }
-                        }
-                        // Marked busy while deciding whether to retire, so the pool does not wake
-                        // this thread in the meantime.
-                        _isBusy = true;
 
-                        // The list count is read without its lock. Threads that wake at the same
-                        // moment can both retire, which may leave fewer than the minimum.
-                        if (_threadList.Count > _minThreads)
-                        {
-                            _keepRunning = false;
-                            Shutdown();
+                            // Decided and retired under the list lock, so threads retiring together
+                            // leave at least the minimum.
+                            lock (_threadList)
+                            {
+                                if (_threadList.Count > _minThreads)
+                                {
+                                    _keepRunning = false;
+                                    Shutdown();
+                                }
+                            }
                         }
                     }
                 }
@@ -258,7 +259,9 @@ namespace JalvaLor.Lib.ThreadPooling
             // If already disposed do nothing
             if (!_isDisposed)
             {
-                if (_workerThread != null)
+                // A copy, because a thread retiring at this moment clears the field.
+                Thread workerThread = _workerThread;
+                if (workerThread != null)
                 {
                     // stop the thread which is sleeping
                     _keepRunning = false;
@@ -267,7 +270,7 @@ namespace JalvaLor.Lib.ThreadPooling
                     {
                         Monitor.Pulse(this);
                     }
-                    _workerThread.Join();
+                    workerThread.Join();
                     _workerThread = null;
                 }
                 //detach/nullify efferent couplings, but we don't own them

@@ -53,18 +53,17 @@ namespace JalvaLor.Lib.Uploaders
                 _settings.FromAddress);
 
             message.From = from;
-            // The To, Cc and Bcc settings are each passed to the collection's Add, which accepts a
-            // comma-separated list.
-            message.To.Add(_settings.ToAddress);
+            // The To, Cc and Bcc lists may be separated by ';' or ','; the collection's Add takes ','.
+            message.To.Add(_settings.ToAddress.Replace(';', ','));
 
             if (!String.IsNullOrEmpty(_settings.CcAddress))
             {
-                message.CC.Add(_settings.CcAddress);
+                message.CC.Add(_settings.CcAddress.Replace(';', ','));
             }
 
             if (!String.IsNullOrEmpty(_settings.BccAddress))
             {
-                message.Bcc.Add(_settings.BccAddress);
+                message.Bcc.Add(_settings.BccAddress.Replace(';', ','));
             }
 
             message.Subject = _settings.Subject;
