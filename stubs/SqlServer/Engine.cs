@@ -17,7 +17,13 @@ class Result
     public long Count = -1; public string EnvDb; public SqlErr Err;
 }
 
-class Session { public string Db, LoginDb, User; public object Identity; public Dictionary<string, object> Params; }
+// Temp: the file of the session's tempdb (its #tables); Bulk: the table of its last "insert bulk";
+// Prepared: statements by the handle sp_prepexec gave them.
+class Session
+{
+    public string Db, LoginDb, User, Temp; public object Identity; public Dictionary<string, object> Params; public string[] Bulk;
+    public Dictionary<int, string> Prepared = new Dictionary<int, string>();
+}
 
 class Obj { public long Id; public string Name, Type, Def; }
 
@@ -26,6 +32,7 @@ class Engine
     public const string Version = "Microsoft SQL Server stand-in 15.0 (TDS 7.4, SQLite storage)";
     public readonly string Data, Files;
     public readonly object Gate = new object();
+    Session Cur; // the session whose batch runs (under Gate), for its tempdb
     public const string DefaultPassword = "Stand1n!Pass";
 
     public Engine(string data)
@@ -37,10 +44,20 @@ class Engine
 
     public bool IsEmpty => Directory.GetFiles(Data, "*.db").Length <= 1;
 
-    public string DbPath(string name) =>
-        string.IsNullOrEmpty(name) ? null : Directory.GetFiles(Data, "*.db").FirstOrDefault(f => Eq(Path.GetFileNameWithoutExtension(f), name));
+    public string DbPath(string name)
+    {
+        if (!Eq(name, "tempdb")) return string.IsNullOrEmpty(name) ? null : Directory.GetFiles(Data, "*.db").FirstOrDefault(f => Eq(Path.GetFileNameWithoutExtension(f), name));
+        if (Cur != null && Cur.Temp == null) CreateDb("tempdb", Cur.Temp = Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "tempdb")).FullName, Guid.NewGuid().ToString("N") + ".db"));
+        return Cur?.Temp;
+    }
 
-    public string DbName(string name) { var p = DbPath(name); return p == null ? null : Path.GetFileNameWithoutExtension(p); }
+    public string DbName(string name) { var p = DbPath(name); return p == null ? null : Eq(name, "tempdb") ? "tempdb" : Path.GetFileNameWithoutExtension(p); }
+
+    // A session's temporary tables end with its connection, or when a pooled connection is reset.
+    public void DropTemp(Session s)
+    {
+        lock (Gate) if (s.Temp != null) { File.Delete(s.Temp); s.Temp = null; }
+    }
 
     SqliteConnection Open(string db)
     {
@@ -64,12 +81,12 @@ class Engine
 
     static object Scalar(SqliteConnection c, string sql, params object[] ps) { using (var cmd = Cmd(c, sql, ps)) return cmd.ExecuteScalar(); }
 
-    void CreateDb(string name)
+    void CreateDb(string name, string file = null)
     {
         if (name.Length == 0 || name.Length > 128 || name.IndexOfAny("/\\\0".ToCharArray()) >= 0 || name.StartsWith("."))
             throw new SqlErr(102, "Incorrect syntax near '" + name + "'.");
-        long id = name == "master" ? 1 : Math.Max(4, Dbs().Max(d => d.Value)) + 1;
-        using (var c = new SqliteConnection("Data Source=" + Path.Combine(Data, name + ".db")))
+        long id = name == "master" ? 1 : file != null ? 2 : Math.Max(4, Dbs().Max(d => d.Value)) + 1;
+        using (var c = new SqliteConnection("Data Source=" + (file ?? Path.Combine(Data, name + ".db"))))
         {
             c.Open();
             Exec(c, "CREATE TABLE __objects(object_id INTEGER PRIMARY KEY, name TEXT COLLATE NOCASE, type TEXT, type_desc TEXT, create_date DATETIME, definition TEXT)");
@@ -95,11 +112,14 @@ class Engine
     }
 
     // ps: an RPC's parameters (lower-case names with '@'), bound by every statement of the text.
-    public List<Result> RunBatch(Session s, string text, Dictionary<string, object> ps = null)
+    public List<Result> RunBatch(Session s, string text, Dictionary<string, object> ps = null) =>
+        Run(s, res => { s.Params = ps; foreach (var st in Split(text)) Exec(s, st, res); });
+
+    public List<Result> Run(Session s, Action<List<Result>> work)
     {
         var res = new List<Result>();
         lock (Gate)
-            try { s.Params = ps; foreach (var st in Split(text)) Exec(s, st, res); }
+            try { Cur = s; work(res); }
             catch (SqlErr e) { res.Add(new Result { Err = e }); }
             catch (SqliteException e) { res.Add(new Result { Err = Map(e) }); }
             catch (Exception e) { res.Add(new Result { Err = new SqlErr(50000, e.Message) }); }
@@ -151,12 +171,23 @@ class Engine
                 { int i = 1; string n = Name(t, ref i)[2], db = DbName(n);
                   s.Db = db ?? throw new SqlErr(911, "Database '" + n + "' does not exist. Make sure that the name is entered correctly.");
                   res.Add(new Result { EnvDb = db }); return; }
-            case "SET": case "PRINT": case "COMMIT": case "ROLLBACK": return;
+            case "SET":
+                if (w1 == "FMTONLY" && U(t, 2) == "ON") // SqlBulkCopy: "SET FMTONLY ON select ... SET FMTONLY OFF exec ...": columns, no rows
+                {
+                    int off = t.FindIndex(3, x => x.Is("SET")); if (off < 0) off = t.Count;
+                    var meta = new List<Result>(); Sql(s, new Stmt { T = t.GetRange(3, off - 3), Text = st.Text }, meta);
+                    meta.ForEach(r => r.Rows?.Clear()); res.AddRange(meta);
+                    if (off + 3 < t.Count) Exec(s, new Stmt { T = t.GetRange(off + 3, t.Count - off - 3), Text = st.Text }, res);
+                }
+                return;
+            case "PRINT": case "COMMIT": case "ROLLBACK": return;
             case "BEGIN": if (w1 == "TRAN" || w1 == "TRANSACTION") return; break;
             case "CREATE": case "ALTER": Create(s, st, res); return;
             case "DROP": Drop(s, st); return;
             case "EXEC": case "EXECUTE": Proc(s, st, 1, res); return;
             case "TRUNCATE": Sql(s, new Stmt { T = new[] { new T { K = K.W, S = "DELETE" }, new T { K = K.W, S = "FROM" } }.Concat(t.Skip(2)).ToList(), Text = st.Text }, res); return;
+            case "INSERT" when w1 == "BULK": { int i = 2; s.Bulk = Name(t, ref i); return; } // the rows follow as a BULK LOAD message
+            case "SELECT" when t.FindIndex(x => x.Is("INTO")) > 0: SelectInto(s, st, t.FindIndex(x => x.Is("INTO")), res); return;
             case "SELECT": case "INSERT": case "UPDATE": case "DELETE": case "WITH": case "VALUES": Sql(s, st, res); return;
         }
         if (t[0].Name && !t[0].Is("BEGIN") && !t[0].Is("IF")) { Proc(s, st, 0, res); return; }
@@ -190,21 +221,73 @@ class Engine
             return;
         }
         if (what == "TABLE" && !alter) { CreateTable(s, st, j); return; }
+        if (what == "TABLE" && t[0].Is("ALTER")) { AlterTable(s, t, j); return; }
         throw new SqlErr(50000, "The stand-in does not support " + w(t[0]) + " " + what + ".");
     }
 
     static string w(T x) => x.S.ToUpperInvariant();
 
+    // ALTER TABLE t DROP [COLUMN] a [, [COLUMN] b ...]: the only ALTER TABLE the library sends.
+    void AlterTable(Session s, List<T> t, int i)
+    {
+        var n = Name(t, ref i); var cols = new List<string>();
+        if (i >= t.Count || !t[i].Is("DROP") || U(t, i + 1) == "CONSTRAINT") throw new SqlErr(50000, "The stand-in supports no ALTER TABLE but DROP COLUMN.");
+        for (i++; i < t.Count; i++)
+        {
+            if (t[i].Is("COLUMN")) i++;
+            cols.Add(Name(t, ref i)[2]);
+            if (i >= t.Count || !t[i].Op(",")) break;
+        }
+        Alter(s, n, d => cols.Select(x =>
+        {
+            var c = d.Cols.FirstOrDefault(y => Eq(y.Name, x)) ?? throw new SqlErr(4924, "ALTER TABLE DROP COLUMN failed because column '" + x + "' does not exist in table '" + n[2] + "'.");
+            d.Cols.Remove(c); return "ALTER TABLE " + Q(d.Name) + " DROP COLUMN " + Q(c.Name);
+        }).ToList());
+    }
+
+    // sp_rename 'table.column', 'name', 'COLUMN': the only rename the library sends.
+    void RenameColumn(Session s, string from, string to, string kind)
+    {
+        var nt = Lexer.Lex(from ?? ""); int i = 0;
+        if (!Eq(kind, "COLUMN") || nt.Count == 0) throw new SqlErr(50000, "The stand-in renames only columns: sp_rename 'table.column', 'name', 'COLUMN'.");
+        var p = Name(nt, ref i);
+        Alter(s, new[] { p[0], null, p[1] ?? "" }, d =>
+        {
+            var c = d.Cols.FirstOrDefault(x => Eq(x.Name, p[2])) ?? throw new SqlErr(15248, "Either the parameter @objname is ambiguous or the claimed @objtype (COLUMN) is wrong.", 11);
+            foreach (var k in d.Cons) for (int j = 0; j < k.Cols.Count; j++) if (Eq(k.Cols[j], c.Name)) k.Cols[j] = to;
+            var sql = new List<string> { "ALTER TABLE " + Q(d.Name) + " RENAME COLUMN " + Q(c.Name) + " TO " + Q(to) };
+            c.Name = to; return sql;
+        });
+    }
+
+    // Changes a table's columns: change edits the parsed form and gives SQLite's statements; the
+    // stand-in's own triggers are made again and the catalogue keeps the changed CREATE text.
+    void Alter(Session s, string[] n, Func<TableDef, List<string>> change)
+    {
+        string db = n[2].StartsWith("#") ? "tempdb" : n[0] ?? s.Db;
+        using (var c = Open(db))
+        {
+            var o = Find(c, n[2]); if (o?.Type != "U") throw Invalid(n[2]);
+            var d = Def(o); var sql = change(d); var triggers = new List<string>();
+            using (var cmd = Cmd(c, "SELECT name FROM sqlite_master WHERE type = 'trigger' AND tbl_name = @p0 AND substr(name, 1, 2) = '__'", o.Name))
+            using (var r = cmd.ExecuteReader()) while (r.Read()) triggers.Add("DROP TRIGGER " + Q(r.GetString(0)));
+            Exec(c, "BEGIN");
+            foreach (var x in triggers.Concat(sql).Concat(d.ToSqlite(new Tr { E = this, Db = db }).Skip(1))) Exec(c, x);
+            Exec(c, "UPDATE __objects SET definition = @p0 WHERE object_id = @p1", d.Text(), o.Id);
+            Exec(c, "COMMIT");
+        }
+    }
+
     void CreateTable(Session s, Stmt st, int i)
     {
-        var d = TableDef.Parse(st, i);
-        using (var c = Open(d.Db ?? s.Db))
+        var d = TableDef.Parse(st, i); string db = d.Name.StartsWith("#") ? "tempdb" : d.Db ?? s.Db;
+        using (var c = Open(db))
         {
             if (Find(c, d.Name) != null) throw new SqlErr(2714, "There is already an object named '" + d.Name + "' in the database.");
             foreach (var k in d.Cons.Where(k => k.Kind == "FK" && !Eq(k.Ref, d.Name) && Find(c, k.Ref)?.Type != "U"))
                 throw new SqlErr(1767, "Foreign key '" + k.Name + "' references invalid table '" + k.Ref + "'.");
             Exec(c, "BEGIN");
-            foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = d.Db ?? s.Db })) Exec(c, ddl);
+            foreach (var ddl in d.ToSqlite(new Tr { E = this, Db = db })) Exec(c, ddl);
             AddObj(c, d.Name, "U", "USER_TABLE", st.Raw);
             Exec(c, "COMMIT");
         }
@@ -279,7 +362,7 @@ class Engine
 
     void Proc(Session s, Stmt st, int i, List<Result> res)
     {
-        var t = st.T; string name = Name(t, ref i)[2];
+        var t = st.T; var n = Name(t, ref i); string name = n[2];
         var args = new List<string>();
         foreach (var a in Tr.Args(t, i, t.Count).Where(a => a.Value > a.Key))
         {
@@ -291,12 +374,73 @@ class Engine
         {
             case "sp_helptext": HelpText(s, Arg(0), res); return;
             case "sp_renamedb": RenameDb(Arg(0), Arg(1)); return;
+            case "sp_rename": RenameColumn(s, Arg(0), Arg(1), Arg(2)); return;
+            case "sp_tablecollations_100": Collations(n[0] ?? s.Db, Arg(0), res); return;
         }
         Obj o; using (var c = Open(s.Db)) o = Find(c, name);
         if (o == null || o.Type != "P") throw new SqlErr(2812, "Could not find stored procedure '" + name + "'.");
-        if (!Eq(o.Name, "CreateTableScript")) throw new SqlErr(50000, "The stand-in keeps procedure '" + name + "' as text only.");
+        if (!Eq(o.Name, "CreateTableScript")) { Body(s, o, args, res); return; }
         CreateTableScript(s, Arg(0), res);
     }
+
+    // A procedure's body (without its BEGIN ... END) runs with its parameters bound: an RPC's by
+    // name, an EXEC's in the order they are declared.
+    void Body(Session s, Obj o, List<string> args, List<Result> res)
+    {
+        var t = Split(o.Def)[0].T; int a = t.FindIndex(x => x.Is("PROC") || x.Is("PROCEDURE")) + 1; Name(t, ref a); int b = t.Count, h = a;
+        a = t.FindIndex(a, x => x.Is("AS"));
+        var ps = new Dictionary<string, object>(s.Params ?? new Dictionary<string, object>());
+        var names = t.GetRange(h, a - h).Where(x => x.K == K.V).Select(x => x.S.ToLowerInvariant()).ToList();
+        for (int k = 0; k < args.Count && k < names.Count; k++) ps[names[k]] = args[k];
+        if (a + 1 < b && t[a + 1].Is("BEGIN") && t[b - 1].Is("END")) { a++; b--; }
+        var saved = s.Params; s.Params = ps;
+        try { if (a + 1 < b) foreach (var st in Split(o.Def.Substring(t[a + 1].P, t[b - 1].E - t[a + 1].P))) Exec(s, st, res); }
+        finally { s.Params = saved; }
+    }
+
+    // The rows SqlBulkCopy reads before a bulk load (colid, name, tds_collation_100,
+    // collation_name), one per column; without a collation name the client adds no COLLATE.
+    void Collations(string db, string table, List<Result> res)
+    {
+        var nt = Lexer.Lex(table ?? "").Where(x => x.Name).ToList(); Obj o = null;
+        if (nt.Count > 0) using (var c = Open(nt.Last().S.StartsWith("#") ? "tempdb" : db)) o = Find(c, nt.Last().S);
+        if (o?.Type != "U") throw Invalid(table);
+        res.Add(new Result { Names = new List<string> { "colid", "name", "tds_collation_100", "collation_name" }, Decl = new List<string> { "INTEGER", "TEXT", "BLOB", "TEXT" },
+            Rows = Def(o).Cols.Select((c, k) => new object[] { k + 1L, c.Name, null, null }).ToList() });
+    }
+
+    // The rows of a BULK LOAD message go into the table of the session's last "insert bulk".
+    public void BulkLoad(Session s, List<string> names, List<object[]> rows, List<Result> res)
+    {
+        var n = s.Bulk ?? throw new SqlErr(4022, "Bulk load data was expected but not sent. The batch will be terminated.");
+        s.Bulk = null;
+        using (var c = Open(n[2].StartsWith("#") ? "tempdb" : n[0] ?? s.Db))
+        {
+            string sql = "INSERT INTO " + Q(n[2]) + " (" + string.Join(", ", names.Select(Q)) + ") VALUES (" + string.Join(", ", names.Select((x, i) => "@p" + i)) + ")";
+            Exec(c, "BEGIN"); foreach (var r in rows) Exec(c, sql, r); Exec(c, "COMMIT");
+        }
+        res.Add(new Result { Count = rows.Count });
+    }
+
+    // SELECT ... INTO t FROM ...: t gets the result's columns (declared as in the FROM table where
+    // it has them), then INSERT ... SELECT fills it.
+    void SelectInto(Session s, Stmt st, int into, List<Result> res)
+    {
+        var t = st.T; int j = into + 1; var n = Name(t, ref j);
+        var sel = t.Take(into).Concat(t.Skip(j)).ToList(); var shape = new List<Result>();
+        Sql(s, new Stmt { T = sel, Text = st.Text }, shape);
+        int f = sel.FindIndex(x => x.Is("FROM")) + 1; var src = f > 0 ? Name(sel, ref f) : null; TableDef from = null;
+        if (src != null) using (var c = Open(src[2].StartsWith("#") ? "tempdb" : src[0] ?? s.Db)) { var o = Find(c, src[2]); if (o?.Type == "U") from = Def(o); }
+        var r = shape[0];
+        string target = (n[0] != null ? "[" + n[0] + "].." : "") + "[" + n[2] + "]";
+        var cols = r.Names.Select((x, i) => from?.Cols.FirstOrDefault(c => Eq(c.Name, x))?.Sql ?? "[" + x + "] " + (Types.TryGetValue(r.Decl[i] ?? "", out var ty) ? ty : "nvarchar(max)") + " NULL");
+        Exec(s, Split("CREATE TABLE " + target + " (" + string.Join(", ", cols) + ")")[0], res);
+        Exec(s, Split("INSERT INTO " + target + " (" + string.Join(", ", r.Names.Select(x => "[" + x + "]")) + ") "
+            + st.Text.Substring(t[0].P, t[into].P - t[0].P) + st.Text.Substring(t[j - 1].E, t[t.Count - 1].E - t[j - 1].E))[0], res);
+    }
+
+    static readonly Dictionary<string, string> Types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        { { "INTEGER", "bigint" }, { "INT", "int" }, { "DOUBLE", "float" }, { "DATETIME", "datetime" }, { "BIT", "bit" }, { "BLOB", "varbinary(max)" } };
 
     // The procedure the form installs (dataTransfer.cs, StoredProcedureForScripting): the
     // same rows, computed from the catalogue instead of SQL Server's system views.

@@ -1,20 +1,23 @@
 // A stand-in for Microsoft SQL Server, for this project's tests and runs on Linux: it is NOT a
 // database server. It speaks just enough TDS 7.4 on 127.0.0.1 for Mono's System.Data.SqlClient
 // (PRELOGIN without TLS, LOGIN7 with SQL logins, SQL batches, parameterised commands as RPC of
-// sp_executesql, RESETCONNECTION, ATTENTION) and answers the statements the project sends: plain
-// SELECT/INSERT/UPDATE/DELETE/CREATE TABLE/VIEW rewritten for SQLite, plus the catalogue queries
-// and procedures the DataTransfer form uses (sys.objects, sys.databases, master_files,
-// CreateTableScript, sp_helptext, sp_renamedb ...). Each database is one SQLite file
-// (Mono.Data.Sqlite) in the data folder.
+// sp_executesql, prepared ones as sp_prepexec/sp_execute/sp_unprepare, stored procedures called by
+// RPC, SqlBulkCopy's metadata batch, "insert bulk" and BULK LOAD, RESETCONNECTION, ATTENTION) and
+// answers the statements the project sends: plain SELECT/INSERT/UPDATE/DELETE/CREATE TABLE/VIEW
+// rewritten for SQLite, SELECT ... INTO, ALTER TABLE ... DROP COLUMN, sp_rename of a column, plus
+// the catalogue queries and procedures the DataTransfer form uses (sys.objects, sys.databases,
+// master_files, CreateTableScript, sp_helptext, sp_renamedb ...). Each database is one SQLite file
+// (Mono.Data.Sqlite) in the data folder; #tables belong to their connection, in its own tempdb file
+// (data folder/tempdb/), gone when the connection ends or is reset.
 //
 //   mono SqlServer.exe [port=1433] [dataFolder=./sqlserver-data] [seed.sql]
 //
 // The seed script runs only when the data folder holds no database but master. Login: sa with
 // password Stand1n!Pass (CREATE LOGIN / ALTER LOGIN ... WITH PASSWORD change the list). Stops on
-// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. Not implemented: other RPC
-// requests (stored-procedure calls, Prepare's sp_prepexec), output parameters, bulk copy,
-// transactions, ALTER TABLE, indexes; procedures other than CreateTableScript, functions and
-// triggers are kept as text.
+// SIGTERM, on a "quit" line on stdin, or at EOF when stdin is a pipe. A procedure's body runs with
+// its parameters bound (by name from an RPC, in order from an EXEC). Not implemented: other RPC
+// requests, output parameters of procedures, transactions, other forms of ALTER TABLE and
+// sp_rename, indexes; functions and triggers are kept as text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -112,6 +115,7 @@ class Tds
         catch (SocketException) { }
         catch (ObjectDisposedException) { }
         catch (Exception ex) { Console.Error.WriteLine(ex); }
+        finally { E.DropTemp(S); }
     }
 
     byte[] Read(out byte type, out byte status)
@@ -155,56 +159,98 @@ class Tds
                 break;
             case 0x10: if (!Login(m, w)) { Send(w); return false; } break;
             case 0x01: case 0x03: // SQL batch or RPC: ALL_HEADERS, then the text or the call
-                if ((status & 0x18) != 0) S.Db = S.LoginDb;
+                if ((status & 0x18) != 0) { S.Db = S.LoginDb; E.DropTemp(S); }
                 int hl = m.Length >= 4 ? BitConverter.ToInt32(m, 0) : 0;
                 if (hl < 0 || hl > m.Length) hl = 0;
                 if (type == 0x03) Rpc(m, hl, w);
                 else Results(E.RunBatch(S, Encoding.Unicode.GetString(m, hl, m.Length - hl)), w);
                 break;
             case 0x06: w.Done(0x20, 0, 0); break; // ATTENTION: the batch already ended
+            case 0x07: Bulk(m, w); break;
             default:
-                w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (bulk load and transactions are not implemented).");
+                w.Error(50000, 16, "The SQL Server stand-in does not support TDS request type 0x" + type.ToString("X2") + " (transactions are not implemented).");
                 w.Done(0x02, 0, 0); break;
         }
         Send(w);
         return true;
     }
 
-    // RPC: sp_executesql only (ProcID 10 or its name): @stmt, @params (the declarations, not needed),
-    // then each value; the statement runs as a batch with the values bound by their names.
+    // RPC: sp_executesql (ProcID 10: @stmt, @params, values), sp_prepexec (13: @handle OUTPUT,
+    // @params, @stmt, values), sp_execute (12: @handle, values), sp_unprepare (15: @handle), or a
+    // stored procedure by its name (values). The statement runs as a batch, the procedure as an
+    // EXEC, with the values bound by their names; sp_prepexec keeps its statement by a new handle.
     void Rpc(byte[] m, int p, W w)
     {
-        int nl = m[p] | m[p + 1] << 8;
-        string proc = nl == 0xFFFF ? (m[p + 2] | m[p + 3] << 8) == 10 ? "sp_executesql" : "#" + (m[p + 2] | m[p + 3] << 8) : Encoding.Unicode.GetString(m, p + 2, 2 * nl);
+        int nl = m[p] | m[p + 1] << 8, id = nl == 0xFFFF ? m[p + 2] | m[p + 3] << 8 : 0, handle = 0;
+        string proc = nl == 0xFFFF ? null : Encoding.Unicode.GetString(m, p + 2, 2 * nl), stmt = null;
         p += nl == 0xFFFF ? 6 : 4 + 2 * nl; // name or ProcID, option flags
         var ps = new List<KeyValuePair<string, object>>();
         try
         {
-            if (!Eq(proc, "sp_executesql")) throw new SqlErr(50000, "The SQL Server stand-in runs no RPC but sp_executesql (called: " + proc + ").");
+            if (proc == null && Array.IndexOf(new[] { 10, 12, 13, 15 }, id) < 0) throw new SqlErr(50000, "The SQL Server stand-in does not run RPC procedure id " + id + ".");
             while (p < m.Length) // name, status flags, TYPE_INFO, value
             {
                 string name = Encoding.Unicode.GetString(m, p + 1, 2 * m[p]).ToLowerInvariant(); p += 2 + 2 * m[p];
                 ps.Add(new KeyValuePair<string, object>(name, Value(m, ref p)));
             }
+            if (id == 12 || id == 15) handle = Convert.ToInt32(ps[0].Value);
+            if ((id == 12 || id == 15) && !S.Prepared.TryGetValue(handle, out stmt)) throw new SqlErr(8179, "Could not find prepared statement with handle " + handle + ".");
+            if (id == 13) S.Prepared[handle = S.Prepared.Keys.DefaultIfEmpty(0).Max() + 1] = stmt = (string)ps[2].Value;
+            if (id == 15) { S.Prepared.Remove(handle); stmt = ""; }
         }
         catch (SqlErr e) { w.Error(e.No, e.Cls, e.Message); w.Done(2, 0, 0, 0xFE); return; }
-        var rs = E.RunBatch(S, (string)ps.FirstOrDefault().Value, ps.Skip(2).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.Last().Value));
+        var vs = ps.Skip(proc != null ? 0 : id == 10 ? 2 : id == 13 ? 3 : 1).GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.Last().Value);
+        var rs = E.RunBatch(S, proc != null ? "EXEC " + proc : id == 10 ? (string)ps.FirstOrDefault().Value : stmt, vs);
         Results(rs, w, 0xFF);
-        w.B(0x79); w.U32(0); w.Done(rs.Any(r => r.Err != null) ? 2 : 0, 0xE0, 0, 0xFE); // RETURNSTATUS, DONEPROC
+        w.B(0x79); w.U32(0); // RETURNSTATUS
+        if (id == 13) { w.B(0xAC); w.U16(0); w.BStr("@handle"); w.B(1); w.U32(0); w.U16(0); w.B(0x26); w.B(4); w.B(4); w.U32(handle); } // RETURNVALUE
+        w.Done(rs.Any(r => r.Err != null) ? 2 : 0, 0xE0, 0, 0xFE); // DONEPROC
     }
 
-    // One parameter's TYPE_INFO and value, as SqlClient sends them; NULL gives null. Dates go as
-    // text (as SQLite keeps them), decimals as double (as the DECIMAL columns are kept).
-    static object Value(byte[] m, ref int p)
+    // BULK LOAD (after "insert bulk T (...)"): COLMETADATA, a ROW token per row, then DONE.
+    void Bulk(byte[] m, W w)
+    {
+        var names = new List<string>(); var types = new List<int[]>(); var rows = new List<object[]>(); int p = 3;
+        for (int i = 0; i < (m[1] | m[2] << 8); i++) // UserType, Flags, TYPE_INFO, name
+        {
+            p += 6; types.Add(Type(m, ref p));
+            names.Add(Encoding.Unicode.GetString(m, p + 1, 2 * m[p])); p += 1 + 2 * m[p];
+        }
+        try
+        {
+            while (p < m.Length && m[p] == 0xD1)
+            {
+                var row = new object[types.Count]; p++;
+                for (int i = 0; i < row.Length; i++) row[i] = Value(m, ref p, types[i]);
+                rows.Add(row);
+            }
+        }
+        catch (SqlErr e) { w.Error(e.No, e.Cls, e.Message); w.Done(2, 0, 0); return; }
+        Results(E.Run(S, res => E.BulkLoad(S, names, rows, res)), w);
+    }
+
+    static object Value(byte[] m, ref int p) { var ti = Type(m, ref p); return Value(m, ref p, ti); }
+
+    // TYPE_INFO as SqlClient sends it: type, scale (or length), max length, kind (1 chars, 2 binary, 3 text).
+    static int[] Type(byte[] m, ref int p)
     {
         int ty = m[p++], scale = 0, max = 0;
-        if (Array.IndexOf(new[] { 0xE7, 0xEF, 0xA7, 0xAF, 0x63, 0x23, 0x26, 0x68, 0x6D, 0x6A, 0x6C, 0x6F, 0x28, 0x2A, 0xA5, 0xAD, 0x22 }, ty) < 0)
-            throw new SqlErr(50000, "The SQL Server stand-in does not support RPC parameters of TDS type 0x" + ty.ToString("X2") + ".");
-        bool chars = ty == 0xE7 || ty == 0xEF || ty == 0xA7 || ty == 0xAF, bin = ty == 0xA5 || ty == 0xAD, text = ty == 0x63 || ty == 0x23 || ty == 0x22;
-        if (chars || bin) { max = m[p] | m[p + 1] << 8; p += chars ? 7 : 2; } // max length (0xFFFF: PLP), collation
-        else if (text) p += ty == 0x22 ? 4 : 9;                                 // NTEXT, TEXT, IMAGE
-        else if (ty == 0x6A || ty == 0x6C) { scale = m[p + 2]; p += 3; }      // DECIMALN, NUMERICN: length, precision, scale
-        else if (ty != 0x28) scale = m[p++];                                   // INTN, BITN, FLTN, DATETIMEN: length; DATETIME2N: scale
+        if (Array.IndexOf(new[] { 0xE7, 0xEF, 0xA7, 0xAF, 0x63, 0x23, 0x26, 0x68, 0x6D, 0x6A, 0x6C, 0x6E, 0x6F, 0x28, 0x2A, 0xA5, 0xAD, 0x22 }, ty) < 0)
+            throw new SqlErr(50000, "The SQL Server stand-in does not support values of TDS type 0x" + ty.ToString("X2") + ".");
+        int kind = ty == 0xE7 || ty == 0xEF || ty == 0xA7 || ty == 0xAF ? 1 : ty == 0xA5 || ty == 0xAD ? 2 : ty == 0x63 || ty == 0x23 || ty == 0x22 ? 3 : 0;
+        if (kind == 1 || kind == 2) { max = m[p] | m[p + 1] << 8; p += kind == 1 ? 7 : 2; } // max length (0xFFFF: PLP), collation
+        else if (kind == 3) p += ty == 0x22 ? 4 : 9;                                 // NTEXT, TEXT, IMAGE
+        else if (ty == 0x6A || ty == 0x6C) { scale = m[p + 2]; p += 3; }            // DECIMALN, NUMERICN: length, precision, scale
+        else if (ty != 0x28) scale = m[p++];                                         // INTN, BITN, FLTN, MONEYN, DATETIMEN: length; DATETIME2N: scale
+        return new[] { ty, scale, max, kind };
+    }
+
+    // One value of the given TYPE_INFO; NULL gives null. Dates go as text (as SQLite keeps them),
+    // decimals and money as double (as the DECIMAL columns are kept).
+    static object Value(byte[] m, ref int p, int[] ti)
+    {
+        int ty = ti[0], scale = ti[1], max = ti[2];
+        bool chars = ti[3] == 1, bin = ti[3] == 2, text = ti[3] == 3;
         var b = new MemoryStream();
         if (max == 0xFFFF)
         {
@@ -228,6 +274,7 @@ class Tds
             case 0x68: return v[0] != 0;
             case 0x6D: return v.Length == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
             case 0x6A: case 0x6C: Array.Copy(v, 1, x, 0, v.Length - 1); return (double)new decimal(BitConverter.ToInt32(x, 0), BitConverter.ToInt32(x, 4), BitConverter.ToInt32(x, 8), v[0] == 0, (byte)scale);
+            case 0x6E: return (v.Length == 4 ? BitConverter.ToInt32(v, 0) : (long)BitConverter.ToInt32(v, 0) << 32 | BitConverter.ToUInt32(v, 4)) / 10000.0;
             case 0x6F: return Date(new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3)));
             case 0x28: case 0x2A: // DATEN, DATETIME2N: time in 10^-scale s (length - 3 bytes), then days since 0001-01-01
                 Array.Clear(x, 0, 16); Array.Copy(v, x, v.Length - 3);

@@ -103,12 +103,13 @@ static class Lexer
         throw new SqlErr(102, "Incorrect syntax near ')'.");
     }
 
-    // A possibly qualified name starting at t[i]: "a", "a.b", "a.b.c", "a..c". Parts are
+    // A possibly qualified name starting at t[i]: "a", "a.b", "a.b.c", "a..c", "..c". Parts are
     // returned right-aligned as (database, schema, object); i is left after the name.
     public static string[] Name(List<T> t, ref int i)
     {
+        int lead = 0; while (lead < 2 && i + 1 < t.Count && t[i].Op(".")) { lead++; i++; }
         if (i >= t.Count || !t[i].Name) throw new SqlErr(102, "Incorrect syntax near '" + (i < t.Count ? t[i].S : "end of batch") + "'.");
-        var parts = new List<string> { t[i].S }; i++;
+        var parts = Enumerable.Repeat((string)null, lead).Concat(new[] { t[i].S }).ToList(); i++;
         while (i + 1 < t.Count && t[i].Op("."))
         {
             if (t[i + 1].Name) { parts.Add(t[i + 1].S); i += 2; }
@@ -140,11 +141,12 @@ class Tr
             if (k.K == K.S) o = Lit(k.S);
             else if (k.K == K.N) o = k.S;
             else if (k.K == K.V)
-                o = Eq(k.S, "@@IDENTITY") ? Id
+                o = Eq(k.S, "@@IDENTITY") ? Id : Eq(k.S, "@@TRANCOUNT") ? "0"
                   : Eq(k.S, "@@VERSION") ? Lit(Engine.Version) : k.S.ToLowerInvariant();
             else if (k.K == K.O)
             {
                 if (k.S == "(" && i + 2 < b && t[i + 1].Is("MAX") && t[i + 2].Op(")")) { i += 2; continue; }
+                if (k.S == "." && i + 2 < b && t[i + 1].Op(".") && t[i + 2].Name) { sb.Append(Obj(null, null, t[i + 2].S)).Append(' '); i += 2; continue; } // "FROM ..t"
                 if (k.S == "(") depth++;
                 if (k.S == ")")
                 {
@@ -155,12 +157,12 @@ class Tr
                 else if (k.S == "+" && ((i > a && t[i - 1].K == K.S) || (i + 1 < b && t[i + 1].K == K.S))) o = "||";
                 else o = k.S;
             }
-            else if (i + 1 < b && t[i + 1].Op(".") && k.Name)
+            else if (i + 1 < b && t[i + 1].Op(".") && t[i + 1].P == k.E && k.Name) // not "FROM ..t"
             {
                 int j = i; var p = Lexer.Name(t, ref j); i = j - 1;
                 o = p[0] == null && p[1] != null && !IsSchema(p[1]) ? Q(p[1]) + "." + Q(p[2]) : Obj(p[0], p[1], p[2]);
             }
-            else if (k.K == K.I) o = Q(k.S);
+            else if (k.K == K.I) o = k.S.StartsWith("#") ? Obj(null, null, k.S) : Q(k.S);
             else
             {
                 string w = k.S.ToUpperInvariant();
@@ -187,13 +189,15 @@ class Tr
                 else if (w == "OBJECT_ID" && call)
                 {
                     int c = Close(t, i + 1); string s = t[i + 2].K == K.S ? t[i + 2].S : "";
-                    var nt = Lexer.Lex(s); int j = 0;
-                    o = s.Contains("#") || nt.Count == 0 ? "NULL" : "(SELECT object_id FROM __objects WHERE name = " + Lit(Lexer.Name(nt, ref j)[2]) + ")";
+                    var nt = Lexer.Lex(s); int j = 0; var p = nt.Count == 0 ? null : Lexer.Name(nt, ref j);
+                    string db = p == null ? null : p[2].StartsWith("#") ? "tempdb" : p[0];
+                    if (Eq(db, Db)) db = null;
+                    o = p == null || db != null && E.DbPath(db) == null ? "NULL" : "(SELECT object_id FROM " + Pre(db) + "__objects WHERE name = " + Lit(p[2]) + ")";
                     i = c;
                 }
                 else if (w == "WITH" && call && t[i + 2].Is("NOLOCK")) { i = Close(t, i + 1); continue; }
                 else if (w == "COLLATE") { i++; continue; }
-                else if (w == "SYSOBJECTS" || w == "SYSDATABASES") o = Obj(null, null, k.S);
+                else if (w == "SYSOBJECTS" || w == "SYSDATABASES" || w.StartsWith("#")) o = Obj(null, null, k.S);
                 else o = k.S;
                 prev = w;
             }
@@ -221,6 +225,7 @@ class Tr
     string Obj(string db, string schema, string name)
     {
         string n = name.ToLowerInvariant(), s = (schema ?? "").ToLowerInvariant();
+        if (n.StartsWith("#")) db = "tempdb"; // a session's temporary table
         if (db != null && Eq(db, Db)) db = null;
         if (s == "sys" && n == "objects" || n == "sysobjects") return Pre(db) + "__objects";
         if (s == "sys" && n == "databases" || n == "sysdatabases") { Need.Add("databases"); return "__databases"; }
@@ -244,6 +249,9 @@ class Col
     public string Name, Type, DefName, Def; public List<string> Args = new List<string>();
     public bool Ident, NotNull; public long Seed = 1, Inc = 1; public List<T> DefT;
     public string U => Type.ToUpperInvariant();
+    // The column as CREATE TABLE declares it, without its default (SELECT ... INTO copies no defaults).
+    public string Sql => "[" + Name + "] " + Type + (Args.Count > 0 ? "(" + string.Join(",", Args) + ")" : "")
+        + (Ident ? " IDENTITY(" + Seed + "," + Inc + ")" : "") + (NotNull ? " NOT NULL" : " NULL");
     public bool IsChar => new[] { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT", "SYSNAME" }.Contains(U);
     public string DataType => U == "SYSNAME" ? "nvarchar" : Type.ToLowerInvariant();
     public long? Len => !IsChar ? (long?)null : U == "TEXT" ? 2147483647 : U == "NTEXT" ? 1073741823 : U == "SYSNAME" ? 128
@@ -393,6 +401,20 @@ class TableDef
         foreach (var ev in dec.Count > 0 ? new[] { "INSERT", "UPDATE" } : new string[0])
             r.Add("CREATE TRIGGER " + Q("__scale_" + ev + "_" + Name) + " AFTER " + ev + " ON " + Q(Name) + " BEGIN UPDATE " + Q(Name) + " SET " + string.Join(", ", dec) + " WHERE rowid = NEW.rowid; END");
         return r;
+    }
+
+    // The CREATE TABLE text the catalogue keeps after ALTER TABLE ... DROP COLUMN or sp_rename.
+    public string Text()
+    {
+        var parts = Cols.Select(c => c.Sql + (c.Def != null ? " CONSTRAINT [" + c.DefName + "] DEFAULT " + c.Def : "")).ToList();
+        foreach (var k in Cons)
+        {
+            string cols = "(" + string.Join(",", k.Cols.Select((c, i) => "[" + c + "]" + (k.Desc[i] ? " DESC" : ""))) + ")";
+            parts.Add("CONSTRAINT [" + k.Name + "] " + (k.Kind == "PK" ? "PRIMARY KEY " + (k.Clustered ? "CLUSTERED " : "NONCLUSTERED ") + cols
+                : k.Kind == "UQ" ? "UNIQUE " + (k.Clustered ? "CLUSTERED " : "") + cols : k.Kind == "CK" ? "CHECK " + k.Expr
+                : "FOREIGN KEY " + cols + " REFERENCES [" + k.Ref + "]" + (k.RefCols.Count > 0 ? "(" + string.Join(",", k.RefCols.Select(c => "[" + c + "]")) + ")" : "") + k.Actions));
+        }
+        return "CREATE TABLE [" + Name + "] (" + string.Join(", ", parts) + ")";
     }
 
     // SQL Server keeps a default as "((0))", "('Y')" or "(getdate())".

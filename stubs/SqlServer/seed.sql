@@ -163,6 +163,17 @@ FROM Item i
 JOIN ItemGroup g ON g.GroupCode = i.GroupCode
 WHERE i.Active = 'Y'
 GO
+-- Procedures to try SQLConnection.ExecuteStoredProc with and without parameters.
+CREATE PROCEDURE AddStock @ItemCode VARCHAR(20), @Qty INT
+AS
+BEGIN
+    INSERT INTO TmpStock (ItemCode, Qty) VALUES (@ItemCode, @Qty);
+END
+GO
+CREATE PROCEDURE ClearStock
+AS
+DELETE FROM TmpStock
+GO
 
 CREATE DATABASE Comp02
 GO
