@@ -264,7 +264,7 @@ class Engine
     // stand-in's own triggers are made again and the catalogue keeps the changed CREATE text.
     void Alter(Session s, string[] n, Func<TableDef, List<string>> change)
     {
-        string db = n[2].StartsWith("#") ? "tempdb" : n[0] ?? s.Db;
+        string db = DbOf(n[0], n[2], s.Db);
         using (var c = Open(db))
         {
             var o = Find(c, n[2]); if (o?.Type != "U") throw Invalid(n[2]);
@@ -280,7 +280,7 @@ class Engine
 
     void CreateTable(Session s, Stmt st, int i)
     {
-        var d = TableDef.Parse(st, i); string db = d.Name.StartsWith("#") ? "tempdb" : d.Db ?? s.Db;
+        var d = TableDef.Parse(st, i); string db = DbOf(d.Db, d.Name, s.Db);
         using (var c = Open(db))
         {
             if (Find(c, d.Name) != null) throw new SqlErr(2714, "There is already an object named '" + d.Name + "' in the database.");
@@ -403,7 +403,7 @@ class Engine
     void Collations(string db, string table, List<Result> res)
     {
         var nt = Lexer.Lex(table ?? "").Where(x => x.Name).ToList(); Obj o = null;
-        if (nt.Count > 0) using (var c = Open(nt.Last().S.StartsWith("#") ? "tempdb" : db)) o = Find(c, nt.Last().S);
+        if (nt.Count > 0) using (var c = Open(DbOf(db, nt.Last().S, null))) o = Find(c, nt.Last().S);
         if (o?.Type != "U") throw Invalid(table);
         res.Add(new Result { Names = new List<string> { "colid", "name", "tds_collation_100", "collation_name" }, Decl = new List<string> { "INTEGER", "TEXT", "BLOB", "TEXT" },
             Rows = Def(o).Cols.Select((c, k) => new object[] { k + 1L, c.Name, null, null }).ToList() });
@@ -414,29 +414,34 @@ class Engine
     {
         var n = s.Bulk ?? throw new SqlErr(4022, "Bulk load data was expected but not sent. The batch will be terminated.");
         s.Bulk = null;
-        using (var c = Open(n[2].StartsWith("#") ? "tempdb" : n[0] ?? s.Db))
+        Insert(DbOf(n[0], n[2], s.Db), n[2], names, rows, res);
+    }
+
+    // Rows into a table by column names: a bulk load's, or the result of a SELECT ... INTO.
+    void Insert(string db, string table, List<string> names, List<object[]> rows, List<Result> res)
+    {
+        using (var c = Open(db))
         {
-            string sql = "INSERT INTO " + Q(n[2]) + " (" + string.Join(", ", names.Select(Q)) + ") VALUES (" + string.Join(", ", names.Select((x, i) => "@p" + i)) + ")";
+            string sql = "INSERT INTO " + Q(table) + " (" + string.Join(", ", names.Select(Q)) + ") VALUES (" + string.Join(", ", names.Select((x, i) => "@p" + i)) + ")";
             Exec(c, "BEGIN"); foreach (var r in rows) Exec(c, sql, r); Exec(c, "COMMIT");
         }
         res.Add(new Result { Count = rows.Count });
     }
 
     // SELECT ... INTO t FROM ...: t gets the result's columns (declared as in the FROM table where
-    // it has them), then INSERT ... SELECT fills it.
+    // it has them) and its rows.
     void SelectInto(Session s, Stmt st, int into, List<Result> res)
     {
         var t = st.T; int j = into + 1; var n = Name(t, ref j);
         var sel = t.Take(into).Concat(t.Skip(j)).ToList(); var shape = new List<Result>();
         Sql(s, new Stmt { T = sel, Text = st.Text }, shape);
         int f = sel.FindIndex(x => x.Is("FROM")) + 1; var src = f > 0 ? Name(sel, ref f) : null; TableDef from = null;
-        if (src != null) using (var c = Open(src[2].StartsWith("#") ? "tempdb" : src[0] ?? s.Db)) { var o = Find(c, src[2]); if (o?.Type == "U") from = Def(o); }
+        if (src != null) using (var c = Open(DbOf(src[0], src[2], s.Db))) { var o = Find(c, src[2]); if (o?.Type == "U") from = Def(o); }
         var r = shape[0];
         string target = (n[0] != null ? "[" + n[0] + "].." : "") + "[" + n[2] + "]";
         var cols = r.Names.Select((x, i) => from?.Cols.FirstOrDefault(c => Eq(c.Name, x))?.Sql ?? "[" + x + "] " + (Types.TryGetValue(r.Decl[i] ?? "", out var ty) ? ty : "nvarchar(max)") + " NULL");
         Exec(s, Split("CREATE TABLE " + target + " (" + string.Join(", ", cols) + ")")[0], res);
-        Exec(s, Split("INSERT INTO " + target + " (" + string.Join(", ", r.Names.Select(x => "[" + x + "]")) + ") "
-            + st.Text.Substring(t[0].P, t[into].P - t[0].P) + st.Text.Substring(t[j - 1].E, t[t.Count - 1].E - t[j - 1].E))[0], res);
+        Insert(DbOf(n[0], n[2], s.Db), n[2], r.Names, r.Rows, res);
     }
 
     static readonly Dictionary<string, string> Types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)

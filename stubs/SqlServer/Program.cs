@@ -193,8 +193,7 @@ class Tds
                 string name = Encoding.Unicode.GetString(m, p + 1, 2 * m[p]).ToLowerInvariant(); p += 2 + 2 * m[p];
                 ps.Add(new KeyValuePair<string, object>(name, Value(m, ref p)));
             }
-            if (id == 12 || id == 15) handle = Convert.ToInt32(ps[0].Value);
-            if ((id == 12 || id == 15) && !S.Prepared.TryGetValue(handle, out stmt)) throw new SqlErr(8179, "Could not find prepared statement with handle " + handle + ".");
+            if ((id == 12 || id == 15) && !S.Prepared.TryGetValue(handle = Convert.ToInt32(ps[0].Value), out stmt)) throw new SqlErr(8179, "Could not find prepared statement with handle " + handle + ".");
             if (id == 13) S.Prepared[handle = S.Prepared.Keys.DefaultIfEmpty(0).Max() + 1] = stmt = (string)ps[2].Value;
             if (id == 15) { S.Prepared.Remove(handle); stmt = ""; }
         }
@@ -211,13 +210,13 @@ class Tds
     void Bulk(byte[] m, W w)
     {
         var names = new List<string>(); var types = new List<int[]>(); var rows = new List<object[]>(); int p = 3;
-        for (int i = 0; i < (m[1] | m[2] << 8); i++) // UserType, Flags, TYPE_INFO, name
-        {
-            p += 6; types.Add(Type(m, ref p));
-            names.Add(Encoding.Unicode.GetString(m, p + 1, 2 * m[p])); p += 1 + 2 * m[p];
-        }
         try
         {
+            for (int i = 0; i < (m[1] | m[2] << 8); i++) // UserType, Flags, TYPE_INFO, name
+            {
+                p += 6; types.Add(Type(m, ref p));
+                names.Add(Encoding.Unicode.GetString(m, p + 1, 2 * m[p])); p += 1 + 2 * m[p];
+            }
             while (p < m.Length && m[p] == 0xD1)
             {
                 var row = new object[types.Count]; p++;

@@ -94,6 +94,8 @@ static class Lexer
     public static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
     public static string Q(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
     public static string Lit(string s) => "'" + s.Replace("'", "''") + "'";
+    // The database of a named table: a #table is the session's, in tempdb.
+    public static string DbOf(string db, string name, string current) => name.StartsWith("#") ? "tempdb" : db ?? current;
 
     // Index of the token closing the bracket opened at t[open].
     public static int Close(List<T> t, int open)
@@ -143,10 +145,14 @@ class Tr
             else if (k.K == K.V)
                 o = Eq(k.S, "@@IDENTITY") ? Id : Eq(k.S, "@@TRANCOUNT") ? "0"
                   : Eq(k.S, "@@VERSION") ? Lit(Engine.Version) : k.S.ToLowerInvariant();
+            else if (i + 1 < b && t[i + 1].Op(".") && (k.Name && t[i + 1].P == k.E || k.Op(".") && i + 2 < b && t[i + 2].Name)) // "a.b", "a..b", "..b"; not "FROM ..b"
+            {
+                int j = i; var p = Lexer.Name(t, ref j); i = j - 1;
+                o = p[0] == null && p[1] != null && !IsSchema(p[1]) ? Q(p[1]) + "." + Q(p[2]) : Obj(p[0], p[1], p[2]);
+            }
             else if (k.K == K.O)
             {
                 if (k.S == "(" && i + 2 < b && t[i + 1].Is("MAX") && t[i + 2].Op(")")) { i += 2; continue; }
-                if (k.S == "." && i + 2 < b && t[i + 1].Op(".") && t[i + 2].Name) { sb.Append(Obj(null, null, t[i + 2].S)).Append(' '); i += 2; continue; } // "FROM ..t"
                 if (k.S == "(") depth++;
                 if (k.S == ")")
                 {
@@ -156,11 +162,6 @@ class Tr
                 }
                 else if (k.S == "+" && ((i > a && t[i - 1].K == K.S) || (i + 1 < b && t[i + 1].K == K.S))) o = "||";
                 else o = k.S;
-            }
-            else if (i + 1 < b && t[i + 1].Op(".") && t[i + 1].P == k.E && k.Name) // not "FROM ..t"
-            {
-                int j = i; var p = Lexer.Name(t, ref j); i = j - 1;
-                o = p[0] == null && p[1] != null && !IsSchema(p[1]) ? Q(p[1]) + "." + Q(p[2]) : Obj(p[0], p[1], p[2]);
             }
             else if (k.K == K.I) o = k.S.StartsWith("#") ? Obj(null, null, k.S) : Q(k.S);
             else
@@ -190,9 +191,8 @@ class Tr
                 {
                     int c = Close(t, i + 1); string s = t[i + 2].K == K.S ? t[i + 2].S : "";
                     var nt = Lexer.Lex(s); int j = 0; var p = nt.Count == 0 ? null : Lexer.Name(nt, ref j);
-                    string db = p == null ? null : p[2].StartsWith("#") ? "tempdb" : p[0];
-                    if (Eq(db, Db)) db = null;
-                    o = p == null || db != null && E.DbPath(db) == null ? "NULL" : "(SELECT object_id FROM " + Pre(db) + "__objects WHERE name = " + Lit(p[2]) + ")";
+                    string db = p == null ? null : DbOf(p[0], p[2], null);
+                    o = p == null || db != null && E.DbPath(db) == null ? "NULL" : "(SELECT object_id FROM " + Obj(db, "sys", "objects") + " WHERE name = " + Lit(p[2]) + ")";
                     i = c;
                 }
                 else if (w == "WITH" && call && t[i + 2].Is("NOLOCK")) { i = Close(t, i + 1); continue; }
@@ -225,7 +225,7 @@ class Tr
     string Obj(string db, string schema, string name)
     {
         string n = name.ToLowerInvariant(), s = (schema ?? "").ToLowerInvariant();
-        if (n.StartsWith("#")) db = "tempdb"; // a session's temporary table
+        db = DbOf(db, name, null);
         if (db != null && Eq(db, Db)) db = null;
         if (s == "sys" && n == "objects" || n == "sysobjects") return Pre(db) + "__objects";
         if (s == "sys" && n == "databases" || n == "sysdatabases") { Need.Add("databases"); return "__databases"; }
