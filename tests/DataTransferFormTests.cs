@@ -26,7 +26,7 @@ namespace Tests
         // checked apart.
         private static readonly string[] RowQueries =
         {
-            "SELECT GroupCode, GroupName FROM ItemGroup ORDER BY GroupCode",
+            "SELECT GroupCode, GroupName, Remarks FROM ItemGroup ORDER BY GroupCode",
             "SELECT ItemCode, GroupCode, Price FROM Item ORDER BY ItemCode",
             "SELECT ItemCode, Qty FROM SalesBill ORDER BY Qty",
         };
@@ -135,8 +135,7 @@ namespace Tests
             for (int i = 0; i < RowQueries.Length; i++)
             {
                 AssertSameRows(before[i], Query(old, RowQueries[i]), 0m);
-                // CreateTableScript prints DECIMAL without precision, so the copy holds Price rounded.
-                AssertSameRows(before[i], Query(database, RowQueries[i]), 0.5m);
+                AssertSameRows(before[i], Query(database, RowQueries[i]), 0m);
             }
             Assert.Equal(new[] { "2", "3" }, Column(old, "SELECT BillId FROM SalesBill ORDER BY BillId"));
             Assert.Equal(new[] { "1", "2" }, Column(database, "SELECT BillId FROM SalesBill ORDER BY BillId"));
@@ -195,6 +194,22 @@ namespace Tests
                 Directory.Delete(mdf);
                 Directory.Delete(ldf);
             }
+        }
+
+        [Fact]
+        public void ARenameThatFailsPutsTheDatabaseBackIntoMultiUserMode()
+        {
+            string database = CreateShop(), taken = "Taken" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Query("master", "CREATE DATABASE " + taken);
+            Run(form =>
+            {
+                using (SqlConnection master = new SqlConnection(_server.ConnectionString("master") + ";Pooling=false"))
+                {
+                    master.Open();
+                    Assert.Equal(false, typeof(DataTransfer).GetMethod("renamingDatabases", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { database, taken, master }));
+                }
+            });
+            Assert.Equal(new[] { "MULTI_USER" }, Column("master", "SELECT user_access_desc FROM sys.databases WHERE name = '" + database + "'"));
         }
 
         /// <summary>
@@ -302,17 +317,17 @@ namespace Tests
         /// <summary>
         /// A database of its own per test: ItemGroup; Item and SalesBill with foreign keys;
         /// SalesBill with an identity column whose first row is gone; Audit referring to SalesBill;
-        /// a view.
+        /// a view. ItemGroup has an ntext column, Item a DECIMAL(10,2) one.
         /// </summary>
         private string CreateShop()
         {
             string database = "Shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Query("master", "CREATE DATABASE " + database);
-            Query(database, "CREATE TABLE ItemGroup (GroupCode VARCHAR(10) NOT NULL CONSTRAINT PK_ItemGroup PRIMARY KEY, GroupName NVARCHAR(50) NOT NULL);"
+            Query(database, "CREATE TABLE ItemGroup (GroupCode VARCHAR(10) NOT NULL CONSTRAINT PK_ItemGroup PRIMARY KEY, GroupName NVARCHAR(50) NOT NULL, Remarks NTEXT NULL);"
                 + "CREATE TABLE Item (ItemCode VARCHAR(20) NOT NULL CONSTRAINT PK_Item PRIMARY KEY, GroupCode VARCHAR(10) NOT NULL CONSTRAINT FK_Item_ItemGroup FOREIGN KEY REFERENCES ItemGroup (GroupCode), Price DECIMAL(10,2) NOT NULL);"
                 + "CREATE TABLE SalesBill (BillId INT IDENTITY(1,1) NOT NULL CONSTRAINT PK_SalesBill PRIMARY KEY, ItemCode VARCHAR(20) NOT NULL CONSTRAINT FK_SalesBill_Item FOREIGN KEY REFERENCES Item (ItemCode), Qty INT NOT NULL);"
                 + "CREATE TABLE Audit (BillId INT NOT NULL CONSTRAINT FK_Audit_SalesBill FOREIGN KEY REFERENCES SalesBill (BillId), Note NVARCHAR(50) NULL);"
-                + "INSERT INTO ItemGroup VALUES ('G1', N'Grocery'); INSERT INTO ItemGroup VALUES ('G2', N'Dairy');"
+                + "INSERT INTO ItemGroup VALUES ('G1', N'Grocery', N'Daily use'); INSERT INTO ItemGroup VALUES ('G2', N'Dairy', N'Fresh');"
                 + "INSERT INTO Item VALUES ('I001', 'G1', 55.50); INSERT INTO Item VALUES ('I002', 'G2', 24.00);"
                 + "INSERT INTO SalesBill (ItemCode, Qty) VALUES ('I001', 2); INSERT INTO SalesBill (ItemCode, Qty) VALUES ('I002', 1);"
                 + "INSERT INTO SalesBill (ItemCode, Qty) VALUES ('I001', 3); DELETE FROM SalesBill WHERE BillId = 1;"

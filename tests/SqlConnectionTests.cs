@@ -94,12 +94,14 @@ namespace Tests
                 table.Columns.Add("m", typeof(decimal));
                 table.Columns.Add("d", typeof(DateTime));
                 table.Columns.Add("b", typeof(bool));
-                table.Rows.Add(1, "one", 1.5m, new DateTime(2024, 1, 2, 3, 4, 5), true);
-                table.Rows.Add(2, null, null, null, null);
+                table.Columns.Add("l", typeof(long));
+                table.Columns.Add("f", typeof(double));
+                table.Rows.Add(1, "one", 1.5m, new DateTime(2024, 1, 2, 3, 4, 5), true, 5000000000L, 2.25);
+                table.Rows.Add(2, null, null, null, null, null, null);
                 connection.WriteTable(connection.Connection.Database, "W", table);
                 DataTable written = connection.ExecuteQueryReturnDataTable("SELECT * FROM W ORDER BY n");
-                Assert.Equal(new object[] { 1, "one", 1.5, new DateTime(2024, 1, 2, 3, 4, 5), true }, written.Rows[0].ItemArray);
-                Assert.Equal(new object[] { 2, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, written.Rows[1].ItemArray);
+                Assert.Equal(new object[] { 1, "one", 1.5, new DateTime(2024, 1, 2, 3, 4, 5), true, 5000000000L, 2.25 }, written.Rows[0].ItemArray);
+                Assert.Equal(new object[] { 2, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, written.Rows[1].ItemArray);
             });
         }
 
@@ -142,6 +144,29 @@ namespace Tests
                 source.ExportDataToRemote(SqlServerStandIn.Shared.Server, SqlServerStandIn.User, SqlServerStandIn.Password, "S", target.Connection.Database, "Remote");
                 Assert.Equal(SourceRows, Rows(target, "SELECT * FROM Remote ORDER BY id"));
             });
+        }
+
+        /// <summary>
+        /// The remote database cannot be opened (4060, which the handler waits on): the caller is
+        /// told, and the next statement on the connection runs once.
+        /// </summary>
+        [Fact]
+        public void ARemoteDatabaseThatCannotBeOpenedIsReportedAndTheNextStatementRunsOnce()
+        {
+            Bounded(() =>
+            {
+                SQLConnection connection = Database(Source.Concat(new[] { "CREATE PROCEDURE AddRow AS INSERT INTO S VALUES (3, N'Salt', 1)" }).ToArray());
+                Assert.Throws<SQLException>(() => connection.ExportDataToRemote(SqlServerStandIn.Shared.Server, SqlServerStandIn.User, SqlServerStandIn.Password, "S", "NoSuchDatabase", "Remote"));
+                connection.ExecuteStoredProc("AddRow");
+                Assert.Equal(SourceRows + ";3|Salt|1", Rows(connection, "SELECT * FROM S ORDER BY id"));
+            });
+        }
+
+        [Fact]
+        public void QuotesAreDoubledAndOnlyGoLinesLeaveAScript()
+        {
+            Assert.Equal("O''''Neil", SQLConnection.GetSqlValidString("O''Neil"));
+            Assert.Equal("CREATE TABLE GOODS (A INT) SELECT 1 ", SQLConnection.ScriptClean("CREATE TABLE GOODS (A INT)\r\nGO\r\nSELECT 1\r\nGO"));
         }
 
         /// <summary>A connection to a new database of its own on the shared stand-in, after the given statements ran in it.</summary>

@@ -256,6 +256,7 @@ namespace DataTransferUtility
         /// <returns></returns>
         private bool Transfer()
         {
+            SQLConnection connectionOldSql = null, connectionNewSql = null, masterDatabseConnection = null;
             try
             {
                 string oldConnectionString = "";
@@ -305,7 +306,7 @@ namespace DataTransferUtility
 
                 labelStatusBar.Text = "Connecting to old database" + oldDatabaseName;
                 //Connection to old database is made.
-                SQLConnection connectionOldSql = new SQLConnection(DBProvider.MSSQL, oldConnectionString);
+                connectionOldSql = new SQLConnection(DBProvider.MSSQL, oldConnectionString);
                 connectionOldSql.BuildConnection();
                 //Check if old database is opened.
                 if (connectionOldSql.Connection.State == ConnectionState.Open)
@@ -319,8 +320,9 @@ namespace DataTransferUtility
                         return false;
                     }
                     //connection is made to master database of old databases server connection.
-                    string newConnectionString = oldConnectionString.Replace(oldDatabaseName, newDatabaseName);
-                    SQLConnection connectionNewSql = new SQLConnection(DBProvider.MSSQL, newConnectionString);
+                    // Only the database name after the last '=' changes, as for the master connection below.
+                    string newConnectionString = oldConnectionString.Substring(0, oldConnectionString.LastIndexOf("=") + 1) + newDatabaseName;
+                    connectionNewSql = new SQLConnection(DBProvider.MSSQL, newConnectionString);
 
                     connectionNewSql = createDatabase(newDatabaseName, connectionNewSql,oldDatabaseConnectionSql);
                     //Checking if new database connection has been made.
@@ -362,7 +364,7 @@ namespace DataTransferUtility
                     // "master". For example, "...;database=Shop" becomes "...;database=master".
                     // Renames must run from outside the databases being renamed.
                     string masterConnectionString = oldConnectionString.Substring(0, oldConnectionString.LastIndexOf("=") + 1) + "master";
-                    SQLConnection masterDatabseConnection = new SQLConnection(DBProvider.MSSQL, masterConnectionString);
+                    masterDatabseConnection = new SQLConnection(DBProvider.MSSQL, masterConnectionString);
                     masterDatabseConnection.BuildConnection();
                     //Check if master  database is opened.
                     if (masterDatabseConnection.Connection.State == ConnectionState.Open)
@@ -421,8 +423,13 @@ namespace DataTransferUtility
             }
             finally
             {
-                // Runs even on the early returns above, so the form never stays locked.
+                // Runs even on the early returns above, so the form never stays locked and no
+                // connection stays open.
                 DeactivateActivateControls(true);
+                foreach (SQLConnection connection in new[] { connectionOldSql, connectionNewSql, masterDatabseConnection })
+                {
+                    if (connection != null) connection.Close();
+                }
             }
             return true;
         }
@@ -548,8 +555,9 @@ namespace DataTransferUtility
 
 
                         // Removes the length that the script prints for columns reported with
-                        // length 2147483647, leaving just the type name.
-                        creationScript = creationScript.Replace("(2147483647)", "");
+                        // length 2147483647 (text, image) or 1073741823 (ntext), leaving just the
+                        // type name.
+                        creationScript = creationScript.Replace("(2147483647)", "").Replace("(1073741823)", "");
                         // MAX columns are reported with length -1. This also matches NVARCHAR(-1):
                         // its substring "VARCHAR(-1) " is replaced, giving "Nvarchar(max) ".
                         creationScript = creationScript.Replace("VARCHAR(-1) ", "varchar(max) ");
@@ -637,12 +645,10 @@ namespace DataTransferUtility
                     foreach (string line in lineinscript)
                     {
                         // The comparison is by text, so any later line equal to the header is
-                        // skipped as well.
-                        if (line != lineinscript[0] && (!line.Contains("IDENTITY")))
+                        // skipped as well, and so is a line without ']', such as a lone '('.
+                        if (line != lineinscript[0] && (!line.Contains("IDENTITY")) && line.Contains("]"))
                         {
                             int i = 0;
-                            // Every kept line must contain ']'. A line without one runs past its
-                            // end, and the exception is caught and logged below.
                             while (line[i] != ']')
                             {
                                 removedScriptString += line[i];
@@ -700,6 +706,15 @@ namespace DataTransferUtility
             {
                 _cmnProObj.WriteLog("Error in renaming " + oldName + " database " + ex.Message, "B");
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","B");
+                // A failed rename leaves the old name in place, so multi-user mode is restored
+                // under it.
+                try
+                {
+                    ExecuteQuery("ALTER DATABASE [" + oldName.Replace("]", "]]") + "] SET MULTI_USER", connection);
+                }
+                catch
+                {
+                }
                 return false;
             }
         }
@@ -1169,11 +1184,12 @@ namespace DataTransferUtility
                     sqlScript.Append("DomainName + CASE WHEN IsNullable = 1 THEN ' NULL ' ELSE ' NOT NULL ' END" + Environment.NewLine);
                     sqlScript.Append("ELSE UPPER(DataType) +" + Environment.NewLine);
                     sqlScript.Append("CASE WHEN IsCharColumn = 1 THEN '(' + CAST(MaxLength AS VARCHAR(10)) + ')' ELSE '' END +" + Environment.NewLine);
+                    sqlScript.Append("CASE WHEN DataType IN ('decimal','numeric') THEN '(' + CAST(NumericPrecision AS VARCHAR(10)) + ',' + CAST(NumericScale AS VARCHAR(10)) + ')' ELSE '' END +" + Environment.NewLine);
                     sqlScript.Append("CASE WHEN IdentityColumn = 1 THEN" + Environment.NewLine);
                     sqlScript.Append("' IDENTITY(' + CAST(IdentitySeed AS VARCHAR(5))+ ',' + CAST(IdentityIncrement AS VARCHAR(5)) + ')' ELSE '' END +" + Environment.NewLine);
                     sqlScript.Append("CASE WHEN IsNullable = 1 THEN ' NULL ' ELSE ' NOT NULL ' END +" + Environment.NewLine);
                     sqlScript.Append("CASE WHEN ColumnDefaultName IS NOT NULL AND @IncludeConstraints = 1 THEN" + Environment.NewLine);
-                    sqlScript.Append("'CONSTRAINT [' + ColumnDefaultName + '] DEFAULT' + UPPER(ColumnDefaultValue) ELSE '' END" + Environment.NewLine);
+                    sqlScript.Append("'CONSTRAINT [' + ColumnDefaultName + '] DEFAULT' + ColumnDefaultValue ELSE '' END" + Environment.NewLine);
                     sqlScript.Append("END +" + Environment.NewLine);
                     sqlScript.Append("CASE WHEN FieldID = (SELECT MAX(FieldID) FROM @ShowFields) THEN '' ELSE ',' END" + Environment.NewLine);
                     sqlScript.Append("FROM @ShowFields" + Environment.NewLine);

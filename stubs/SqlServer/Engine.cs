@@ -33,6 +33,7 @@ class Engine
     public readonly string Data, Files;
     public readonly object Gate = new object();
     Session Cur; // the session whose batch runs (under Gate), for its tempdb
+    readonly HashSet<string> SingleUser = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // ALTER DATABASE ... SET SINGLE_USER
     public const string DefaultPassword = "Stand1n!Pass";
 
     public Engine(string data)
@@ -203,7 +204,8 @@ class Engine
         if (what == "DATABASE")
         {
             string n = Name(t, ref j)[2];
-            if (alter) { if (DbPath(n) == null) throw new SqlErr(5011, "User does not have permission to alter database '" + n + "', the database does not exist, or the database is not in a state that allows access checks.", 14); return; }
+            if (alter) { if (DbPath(n) == null) throw new SqlErr(5011, "User does not have permission to alter database '" + n + "', the database does not exist, or the database is not in a state that allows access checks.", 14);
+                if (U(t, j + 1) == "SINGLE_USER") SingleUser.Add(n); else if (U(t, j + 1) == "MULTI_USER") SingleUser.Remove(n); return; }
             if (DbPath(n) != null) throw new SqlErr(1801, "Database '" + n + "' already exists. Choose a different database name.");
             CreateDb(n); return;
         }
@@ -480,6 +482,7 @@ class Engine
         if (DbPath(b) != null && !Eq(a, b)) throw new SqlErr(1801, "Database '" + b + "' already exists. Choose a different database name.");
         if (b.IndexOfAny("/\\\0".ToCharArray()) >= 0) throw new SqlErr(102, "Incorrect syntax near '" + b + "'.");
         File.Move(p, Path.Combine(Data, b + ".db"));
+        if (SingleUser.Remove(a)) SingleUser.Add(b);
     }
 
     // SELECT / INSERT / UPDATE / DELETE, rewritten and run by SQLite.
@@ -532,7 +535,7 @@ class Engine
         if (what == "databases")
         {
             Exec(c, "CREATE TEMP TABLE __databases(name TEXT COLLATE NOCASE, database_id INT, dbid INT, state_desc TEXT, user_access_desc TEXT, filename TEXT)");
-            foreach (var d in Dbs()) Exec(c, "INSERT INTO __databases VALUES(@p0, @p1, @p1, 'ONLINE', 'MULTI_USER', @p2)", d.Key, d.Value, Files + d.Key + ".mdf");
+            foreach (var d in Dbs()) Exec(c, "INSERT INTO __databases VALUES(@p0, @p1, @p1, 'ONLINE', @p3, @p2)", d.Key, d.Value, Files + d.Key + ".mdf", SingleUser.Contains(d.Key) ? "SINGLE_USER" : "MULTI_USER");
         }
         else if (what == "master_files")
         {
@@ -549,15 +552,18 @@ class Engine
             Exec(c, "CREATE TEMP TABLE __tables(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, TABLE_TYPE TEXT)");
             Exec(c, "CREATE TEMP TABLE __columns(TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT, TABLE_NAME TEXT COLLATE NOCASE, COLUMN_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INT, COLUMN_DEFAULT TEXT, IS_NULLABLE TEXT, DATA_TYPE TEXT, CHARACTER_MAXIMUM_LENGTH INT)");
             var objs = new List<Obj>();
-            using (var cmd = Cmd(c, "SELECT name, type, definition FROM " + (pre == null ? "" : Q(pre) + ".") + "__objects WHERE type IN ('U','V') ORDER BY object_id"))
-            using (var r = cmd.ExecuteReader()) while (r.Read()) objs.Add(new Obj { Name = r.GetString(0), Type = r.GetString(1), Def = r.GetString(2) });
+            using (var cmd = Cmd(c, "SELECT name, type, definition, object_id FROM " + (pre == null ? "" : Q(pre) + ".") + "__objects WHERE type IN ('U','V') ORDER BY object_id"))
+            using (var r = cmd.ExecuteReader()) while (r.Read()) objs.Add(new Obj { Name = r.GetString(0), Type = r.GetString(1), Def = r.GetString(2), Id = r.GetInt64(3) });
             foreach (var o in objs)
             {
-                Exec(c, "INSERT INTO __tables VALUES(@p0, 'dbo', @p1, @p2)", db, o.Name, o.Type == "U" ? "BASE TABLE" : "VIEW");
+                // As in SQL Server, tempdb lists a #table under its name padded with '_' to 116
+                // characters and followed by 12 hex digits.
+                string name = o.Name.StartsWith("#") && !o.Name.StartsWith("##") ? o.Name.PadRight(116, '_') + o.Id.ToString("X12") : o.Name;
+                Exec(c, "INSERT INTO __tables VALUES(@p0, 'dbo', @p1, @p2)", db, name, o.Type == "U" ? "BASE TABLE" : "VIEW");
                 if (o.Type != "U") continue;
                 int n = 0;
                 foreach (var col in Def(o).Cols)
-                    Exec(c, "INSERT INTO __columns VALUES(@p0, 'dbo', @p1, @p2, @p3, @p4, @p5, @p6, @p7)", db, o.Name, col.Name, ++n,
+                    Exec(c, "INSERT INTO __columns VALUES(@p0, 'dbo', @p1, @p2, @p3, @p4, @p5, @p6, @p7)", db, name, col.Name, ++n,
                         TableDef.StoredDefault(col), col.NotNull ? "NO" : "YES", col.DataType, col.Len);
             }
         }

@@ -298,6 +298,8 @@ class TableDef
             { d.Constraint(t, ref j, e, cname, null); continue; }
             var c = new Col { Name = t[j++].S, Type = t[j++].S };
             if (j < e && t[j].Op("(")) { int x = Close(t, j); c.Args = t.Skip(j + 1).Take(x - j - 1).Where(a => !a.Op(",")).Select(a => a.S).ToList(); j = x + 1; }
+            if (c.Args.Count > 0 && new[] { "TEXT", "NTEXT", "IMAGE" }.Contains(c.U))
+                throw new SqlErr(2716, "Column, parameter, or variable #" + (d.Cols.Count + 1) + ": Cannot specify a column width on data type " + c.Type.ToLowerInvariant() + ".");
             d.Cols.Add(c);
             while (j < e)
             {
@@ -435,8 +437,9 @@ class TableDef
         {
             var c = Cols[i];
             r.Add("\n[" + c.Name + "] " + c.DataType.ToUpperInvariant() + (c.IsChar ? "(" + c.Len + ")" : "")
+                + (c.U == "DECIMAL" || c.U == "NUMERIC" ? "(" + (c.Args.Count > 0 ? c.Args[0] : "18") + "," + (c.Args.Count > 1 ? c.Args[1] : "0") + ")" : "")
                 + (c.Ident ? " IDENTITY(" + c.Seed + "," + c.Inc + ")" : "") + (c.NotNull ? " NOT NULL " : " NULL ")
-                + (c.Def != null ? "CONSTRAINT [" + c.DefName + "] DEFAULT" + StoredDefault(c).ToUpperInvariant() : "")
+                + (c.Def != null ? "CONSTRAINT [" + c.DefName + "] DEFAULT" + StoredDefault(c) : "")
                 + (i == Cols.Count - 1 ? "" : ","));
         }
         foreach (var k in Cons.Where(x => x.Kind == "FK"))

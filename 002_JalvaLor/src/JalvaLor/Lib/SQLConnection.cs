@@ -244,6 +244,8 @@ namespace JalvaLor.Lib
 				catch (SqlException exception)
 				{
 					SqlExceptionHandler(exception);
+					// The handler returns only once the connection is open, so nothing is run again.
+					_reExecute = false;
 				}
 			}
 
@@ -588,6 +590,10 @@ namespace JalvaLor.Lib
 			catch (SqlException exception)
 			{
 				SqlExceptionHandler(exception);
+				// The statement is not run again here, so a retry request is dropped and the
+				// caller is told.
+				_reExecute = false;
+				throw new SQLException(exception.Message, exception);
 			}
 
 			SqlBulkExportTableCopy(Connection, sqlSourceConnection,
@@ -609,6 +615,14 @@ namespace JalvaLor.Lib
 			}
 
 			string columNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = '" + tableName.Replace("'", "''") + "'";
+
+			// tempdb lists a local temp table under its name padded with '_' to 116 characters and
+			// followed by a 12-digit suffix, so it is matched by that shape.
+			if (isTempTable && !tableName.StartsWith("##"))
+			{
+				columNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME LIKE '"
+					+ Regex.Replace(tableName.PadRight(116, '_'), @"[\\_%\[]", @"\$0").Replace("'", "''") + "____________' ESCAPE '\\'";
+			}
 
 			// A temp table is read from tempdb, then the previous database is restored.
 			string currentDatabase = _connection.Database;
@@ -697,6 +711,10 @@ namespace JalvaLor.Lib
 			catch (SqlException exception)
 			{
 				SqlExceptionHandler(exception);
+				// The statement is not run again here, so a retry request is dropped and the
+				// caller is told.
+				_reExecute = false;
+				throw new SQLException(exception.Message, exception);
 			}
 			finally
 			{
@@ -752,6 +770,10 @@ namespace JalvaLor.Lib
 			catch (SqlException exception)
 			{
 				SqlExceptionHandler(exception);
+				// The statement is not run again here, so a retry request is dropped and the
+				// caller is told.
+				_reExecute = false;
+				throw new SQLException(exception.Message, exception);
 			}
 			catch (Exception exception)
 			{
@@ -792,7 +814,8 @@ namespace JalvaLor.Lib
 		/// <returns>modified input</returns>
 		public static string ScriptClean(string scriptData)
 		{
-			scriptData = scriptData.Replace("GO", string.Empty);
+			// Only a GO that stands on a line of its own separates batches.
+			scriptData = Regex.Replace(scriptData, @"^\s*GO\s*$", string.Empty, RegexOptions.Multiline);
 			scriptData = Regex.Replace(scriptData, @"([/*][*]).*([*][/])", string.Empty);
 			scriptData = Regex.Replace(scriptData, @"\s{2,}", " ");
 
@@ -800,8 +823,8 @@ namespace JalvaLor.Lib
 		}
 
 		/// <summary>
-		/// A value that already holds a doubled quote is un-doubled instead: "O''Neil" becomes
-		/// "O'Neil", while "O'Neil" becomes "O''Neil".
+		/// Every single quote is doubled: "O'Neil" becomes "O''Neil" and "O''Neil" becomes
+		/// "O''''Neil".
 		/// </summary>
 		public static string GetSqlValidString(string value)
 		{
@@ -811,11 +834,7 @@ namespace JalvaLor.Lib
 			{
 				///
 				/// Adding single quote to the store it in sqlserver.
-				if (value.Contains("''"))
-				{
-					value = value.Replace("''", "'");
-				}
-				else if (value.Contains("'"))
+				if (value.Contains("'"))
 				{
 					value = value.Replace("'", "''");
 				}
@@ -840,7 +859,8 @@ namespace JalvaLor.Lib
 
 		/// <summary>
 		/// Unlisted types give null, which leaves the column without a type in the CREATE
-		/// statement. Int16 and Byte widen to int, and all floating types become money.
+		/// statement. Int16 and Byte widen to int, Int64 is bigint, Guid is uniqueidentifier, and
+		/// all floating types become money.
 		/// </summary>
 		private string ConvertToSqlDataType(string type, int columnSize)
 		{
@@ -853,6 +873,18 @@ namespace JalvaLor.Lib
 				case "System.Byte":
 					{
 						value = " [int] ";
+						break;
+					}
+
+				case "System.Int64":
+					{
+						value = " [bigint] ";
+						break;
+					}
+
+				case "System.Guid":
+					{
+						value = " [uniqueidentifier] ";
 						break;
 					}
 
@@ -918,9 +950,27 @@ namespace JalvaLor.Lib
                         break;
                     }
 
+                case "System.Int64":
+                    {
+                        value = SqlDbType.BigInt;
+                        break;
+                    }
+
+                case "System.Guid":
+                    {
+                        value = SqlDbType.UniqueIdentifier;
+                        break;
+                    }
+
                 case "System.Single":
                     {
                         value = SqlDbType.Real;
+                        break;
+                    }
+
+                case "System.Double":
+                    {
+                        value = SqlDbType.Float;
                         break;
                     }
 
@@ -1026,6 +1076,10 @@ namespace JalvaLor.Lib
 			catch (SqlException exception)
 			{
 				SqlExceptionHandler(exception);
+				// The statement is not run again here, so a retry request is dropped and the
+				// caller is told.
+				_reExecute = false;
+				throw new SQLException(exception.Message, exception);
 			}
 		}
 
@@ -1211,7 +1265,7 @@ namespace JalvaLor.Lib
 
 				///
 				/// Populate from the data table when copy is happening on same server.
-				if (sourceConnection.DataSource.Equals(destinationConnection.DataSource))
+				if (sourceConnection.DataSource.Equals(destinationConnection.DataSource, StringComparison.InvariantCultureIgnoreCase))
 				{
 					sqlBulkCopy.WriteToServer(dataTable);
 				}
@@ -1223,6 +1277,10 @@ namespace JalvaLor.Lib
 			catch (SqlException exception)
 			{
 				SqlExceptionHandler(exception);
+				// The statement is not run again here, so a retry request is dropped and the
+				// caller is told.
+				_reExecute = false;
+				throw new SQLException(exception.Message, exception);
 			}
 			finally
 			{
