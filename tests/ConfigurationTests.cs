@@ -111,6 +111,10 @@ namespace Tests
                 Assert.Equal("http://gw/sms?to=9876&text=hi&user=x", config.Uri);
                 Assert.Equal("http://proxy:8080", config.ProxyUri);
             }
+            config.UriElementsDic = new Dictionary<string, string> { { "Provider Uri", "https://gw/sms" }, { "Proxy Uri", "https://proxy:8443" },
+                { "Recipient Tag", "to" }, { "Message Tag", "text" } };
+            Assert.True(config.Validate());
+            Assert.Equal(new[] { "https://gw/sms?to=9876&text=hi", "https://proxy:8443" }, new[] { config.Uri, config.ProxyUri });
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -110,6 +111,13 @@ namespace Tests
             Assert.Contains("content-type: text/html", mail);
             Assert.Contains("filename=a.txt", mail);
             Assert.Contains("filename=b.csv", mail);
+            // The attachment files are closed once the mail is sent: no descriptor of this process
+            // points at them.
+            ProcessStartInfo fds = new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process ls = Process.Start(fds))
+            {
+                Assert.DoesNotContain(P("mail/"), ls.StandardOutput.ReadToEnd());
+            }
         }
 
         [Fact]
@@ -137,11 +145,16 @@ namespace Tests
             Put("ftp/in/r1.txt", "1");
             Put("ftp/in/r2.txt", "2");
             Put("ftp/in/x.dat", "3");
+            Put("ftp/in/a+b(1).txt", "4");
             string[] local = { P("ftp/in/r1.txt"), P("ftp/in/r2.txt") };
+            FtpConfig stopped;
             using (var ftp = LocalServer.Ftp(P("ftp"), _dir))
             {
                 Assert.Equal(new[] { "/in/r1.txt", "/in/r2.txt" }, ResolvePattern.FTPPath(@"in\r*.txt", FtpConf(ftp)).OrderBy(f => f));
+                Assert.Equal(new[] { "/in/a+b(1).txt" }, ResolvePattern.FTPPath(@"in\a+b(?).txt", stopped = FtpConf(ftp)));
             }
+            // A listing that fails is an error, not an empty match.
+            Assert.Throws<LibException>(() => ResolvePattern.FTPPath(@"in\r*.txt", stopped));
             Assert.Equal(local, ResolvePattern.LocalPath(P("ftp/in/r?.txt")).OrderBy(f => f));
             Assert.Equal(local, ResolvePattern.UNCPath(Unc("ftp/in/r*.txt"), new UncConfig { Server = "tmp" }).OrderBy(f => f));
             // HTTP has no listing: the pattern comes back as one normalised path, as the method documents.

@@ -32,6 +32,14 @@ namespace Tests
         }
 
         [Fact]
+        public void XmlRowsMayLackOrAddElementsAndATableMayHaveNoRows()
+        {
+            DataTable table = XmlProcessor.ConvertXMLToDataTable("<ITEMS><ITEM><ID>1</ID></ITEM><ITEM><ID>2</ID><NAME>Tea</NAME></ITEM></ITEMS>", "ITEMS", "ITEM");
+            Assert.Equal(new object[] { "1", DBNull.Value, "2", "Tea" }, new[] { table.Rows[0]["ID"], table.Rows[0]["NAME"], table.Rows[1]["ID"], table.Rows[1]["NAME"] });
+            Assert.Equal(0, XmlProcessor.ConvertXMLToDataTable("<ITEMS></ITEMS>", "ITEMS", "ITEM").Rows.Count);
+        }
+
+        [Fact]
         public void DataTableGoesToCsv()
         {
             StringBuilder csv = new StringBuilder();

@@ -79,23 +79,47 @@ namespace Tests
         }
 
         /// <summary>
+        /// A launch line too long for the command line comes in a reference file named after the
+        /// program (TR + its 3rd to 8th characters); one marked as a test holds it as plain text.
+        /// </summary>
+        [Fact]
+        public void AReferenceFileMarkedAsATestGivesItsLaunchLine()
+        {
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tally", "Shoper9", "TRuncher.TMP");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, " /VATESTINGADMIN,upw,C01,Acme,APP,/d,pw1,5,SQLOLEDB,VSPSQL2K,srv1,sa,/share,/in,/out,^WINDOWSAUTH:YYYYY^");
+            try
+            {
+                Assert.StartsWith("ADMIN||upw|C01|Acme|5|None||APP||Data Source=srv1;Initial Catalog=APP;Integrated Security=True;Application Name=ShoperLib||",
+                    Launch("%^%REFERENCEFILE"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// The settings file sits at a fixed place under /usr/share that other tests use, so the
         /// caller runs in a mount namespace of its own (root) where /usr/share is overlaid by an
-        /// empty tmpfs layer: the file it writes never reaches the real folder.
+        /// empty tmpfs layer: the file it writes never reaches the real folder. The same file, of a
+        /// Combo setup (3), is the POS settings file too.
         /// </summary>
         [Fact]
         public void SettingsUpdatedByShoperParamsReadBackInANewShoperParams()
         {
             File.WriteAllText(Path.Combine(_dir, "ShoperHOSystem.DAT"), "SERVERID=srv1\r\nUSER-INF2=sa\r\nPASSWORD="
-                + ShoperType3Algorithm.Encrypt("Secr3t") + "\r\nSHOPERAPPPATH=/opt//shoper\\app\\\r\nSETUPTYPE=3\r\n");
+                + ShoperType3Algorithm.Encrypt("Secr3t") + "\r\nSHOPERAPPPATH=/opt//shoper\\app\\\r\nSETUPTYPE=3\r\nOLD-SERVERID=srv0\r\n");
             string exe = Program("Settings", "ShoperParams s = new ShoperParams(ShoperType.HO); System.Console.Write(s.Update(\"serverid\", \"srv2\", false) + \"|\" "
                 + "+ s.Update(\"VASEC-DB\", \"SecDb\", true)); s = new ShoperParams(ShoperType.HO); System.Console.Write(string.Join(\"|\", \"\", "
-                + "s.SQLServerName, s.SQLUserName, s.SQLPassword, s.SecurityDBName, s.ShoperAppPath, s.SetupType));");
+                + "s.SQLServerName, s.SQLUserName, s.SQLPassword, s.SecurityDBName, s.ShoperAppPath, s.SetupType, ShoperParams.IsPosInstalled, System.IO.File.ReadAllText("
+                + "System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + \"/Tally/Shoper9/ShoperHOSystem.DAT\").Contains(\"OLD-SERVERID=srv0\")));");
             string layer = Path.Combine(_dir, "layer"), settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tally", "Shoper9");
             Directory.CreateDirectory(layer);
-            Assert.Equal("True|True|srv2|sa|Secr3t|SecDb|/opt/shoper/app|3", Run("unshare", "-m sh -c 'mount -t tmpfs none " + layer
+            Assert.Equal("True|True|srv2|sa|Secr3t|SecDb|/opt/shoper/app|3|True|True", Run("unshare", "-m sh -c 'mount -t tmpfs none " + layer
                 + " && mkdir " + layer + "/u " + layer + "/w && mount -t overlay overlay -o lowerdir=/usr/share,upperdir=" + layer + "/u,workdir=" + layer + "/w /usr/share"
-                + " && mkdir -p " + settings + " && cp " + _dir + "/ShoperHOSystem.DAT " + settings + " && exec mono " + exe + "'"));
+                + " && mkdir -p " + settings + " && cp " + _dir + "/ShoperHOSystem.DAT " + settings + " && cp " + _dir + "/ShoperHOSystem.DAT " + settings
+                + "/ShoperPOSSystem.DAT && exec mono " + exe + "'"));
         }
 
         [Fact]
@@ -106,6 +130,19 @@ namespace Tests
             IOFunction.WriteAllLines(file, true, new[] { "one", "two" });
             Assert.Equal(new[] { "one", "two" }, IOFunction.ReadAllLines(file, false));
             Assert.Equal(10, IOFunction.FileGetLength(file));
+            IOFunction.WriteAllLines(file, false, new[] { "3" });
+            Assert.Equal(new[] { "one", "two", "3" }, IOFunction.ReadAllLines(file, false));
+            // An immutable file is read-only even for root.
+            Run("chattr", "+i " + file);
+            try
+            {
+                Assert.Equal(new[] { "one", "two", "3" }, IOFunction.ReadAllLines(file, false));
+                Assert.Equal(13, IOFunction.FileGetLength(file));
+            }
+            finally
+            {
+                Run("chattr", "-i " + file);
+            }
 
             IOFunction.FileMove(file, moved);
             Assert.Equal(new[] { false, true }, new[] { IOFunction.FileExists(file), IOFunction.FileExists(moved) });
@@ -223,8 +260,10 @@ namespace Tests
         [InlineData(null, "")]
         [InlineData("O''Brien", "'O\"Brien'")]
         [InlineData("2024-01-15", "'15-01-2024'")]
-        [InlineData("2024-01-15 13:45:10", "'13:45:10'")]
-        public void SqlLiteralsQuoteTextAndKeepOnlyTheDateOrTheTime(object value, string expected)
+        [InlineData("2024-01-15 13:45:10", "'15-01-2024 13:45:10'")]
+        [InlineData("13:45:10", "'13:45:10'")]
+        [InlineData("1.5", "'1.5'")]
+        public void SqlLiteralsQuoteTextAndNumbersAndKeepTheDateAndTime(object value, string expected)
         {
             Assert.Equal(expected, LibFunction.GetSqlTypeValue(value));
         }
@@ -257,6 +296,7 @@ namespace Tests
         [InlineData("15-Mar-2024# #1", "15-Mar-2024", true)]
         [InlineData("15-Mar-2024#20-3-2024#0", "20-3-2024", false)]
         [InlineData("15-Mar-2024#1800#0", "1800", false)]
+        [InlineData("15-Mar-2024#1-2-3-4#0", "1-2-3-4", false)]
         public void DatesFillFromTheReferenceAndLaterOrPre1900DatesAreInvalid(string input, string date, bool valid)
         {
             Assert.Equal("<RESPONSE><Data>" + date + "</Data><IsValid>" + valid + "</IsValid></RESPONSE>", new DateConversion().TDLCollection(input, null));

@@ -92,6 +92,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ALevelWithNothingTickedOpensAgainAfterItsParentChanged()
+        {
+            ReportHandler handler = Login();
+            handler.GetFilterNames();
+            foreach (DataRow row in handler.GetFilterTable("Showroom").Rows)
+            {
+                row["Status"] = 0;
+            }
+            handler.GetFilterTable("Region").Select("Code = 'R2'")[0]["Status"] = 0;
+
+            Assert.Equal(new[] { "S01", "S02" }, handler.GetFilterTable("Showroom").Rows.Cast<DataRow>().Select(row => row["Code"]));
+        }
+
+        [Fact]
         public void FetchAppliesTheDatesAndPagesThroughTheCache()
         {
             ReportHandler handler = Login();
@@ -161,8 +175,9 @@ namespace Tests
                     copy.ReportTitle, copy.CompanyCode, copy.CompanyName, copy.DateType, copy.FromDate, copy.ToDate,
                     copy.ShowSubTotal, copy.SubTotal, copy.RepeatCount });
             Assert.Equal(XElement.Parse(session.FilterXml).ToString(), XElement.Parse(copy.FilterXml).ToString());
-            Assert.Equal(new object[] { true, 4, 1, session.CacheDetails.SqlTableName, 5 }, new object[] { copy.CacheDetails.IsValid,
-                copy.CacheDetails.PageSize, copy.CacheDetails.PageStartingNumber, copy.CacheDetails.SqlTableName, copy.CacheDetails.SqlTableSize });
+            Assert.Equal(new object[] { true, 4, 1, session.CacheDetails.SqlTableName, 5, 2 }, new object[] { copy.CacheDetails.IsValid,
+                copy.CacheDetails.PageSize, copy.CacheDetails.PageStartingNumber, copy.CacheDetails.SqlTableName, copy.CacheDetails.SqlTableSize,
+                copy.CacheDetails.TotalPages });
         }
 
         [Theory]

@@ -44,6 +44,8 @@ INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, 
 -- An old, switched-off FTP profile: not listed and not found by name.
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('OldBackup', 'FTP', 'Server', '127.0.0.2', 0, '2024-04-01 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('OldBackup', 'FTP', 'Port', '21', 0, '2024-04-01 09:00:00');
+-- A switched-off SMTP profile under the name of the active FTP one: only FTP rows belong to it.
+INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('HeadOffice', 'SMTP', 'Server', '127.0.0.3', 0, '2024-03-01 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'Server', '127.0.0.1', 1, '2024-03-02 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'Port', '2525', 1, '2024-03-02 09:00:00');
 INSERT INTO CommunicationConfig (ConfigName, ConfigType, Name, Value, IsActive, DateModified) VALUES ('StoreMail', 'SMTP', 'UserName', 'store', 1, '2024-03-02 09:00:00');

@@ -124,7 +124,7 @@ namespace ShoperSync
                         sb.Append("(");
                         foreach (DataRow dr in rows)
                         {
-                            sb.Append("&#39;").Append(dr[column]).Append("&#39;,");
+                            sb.Append("'").Append(dr[column]).Append("',");
                         }
                         // Turns the trailing comma into the closing parenthesis.
                         sb = sb.Replace(",", ")", sb.Length - 1, 1);
@@ -458,8 +458,9 @@ namespace ShoperSync
                 DataRow[] oldRows = oldTable.Select("Status = 1");
 
                 // Carries over the old partial selection only if all of its codes still exist
-                // under the new filter. Otherwise the rows keep their reference statuses.
-                if (oldRows.Length != oldTable.Rows.Count)
+                // under the new filter. Otherwise, and when nothing was selected, the rows keep
+                // their reference statuses.
+                if (oldRows.Length > 0 && oldRows.Length != oldTable.Rows.Count)
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append("Code IN (");

@@ -90,7 +90,7 @@ namespace ShoperSync
                         sb.Append("(");
                         foreach (DataRow dr in rows)
                         {
-                            sb.Append("&#39;").Append(dr[column]).Append("&#39;,");
+                            sb.Append("'").Append(dr[column]).Append("',");
                         }
                         sb = sb.Replace(",", ")", sb.Length - 1, 1);
 

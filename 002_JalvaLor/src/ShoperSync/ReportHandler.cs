@@ -88,8 +88,9 @@ namespace ShoperSync
 			// asking the service.
 			if (this._reportMenuList == null)
 			{
-				this._reportMenuList = new List<KeyValuePair<string, string[]>>();
+				// The service is asked first, so a failed call leaves no empty menu cached.
 				string response = this._service.GetConfigurationNames(this._userId);
+				this._reportMenuList = new List<KeyValuePair<string, string[]>>();
 
 				if (!string.IsNullOrEmpty(response))
 				{
@@ -271,13 +272,18 @@ namespace ShoperSync
                 this._session.CacheDetails.PageSize = this._session.CacheDetails.SqlTableSize;
                 
                 string sessionid;
-                DataSet temp = this._service.GetData(this._userId, this._session.Serialize(), out sessionid);
-                table = temp.Tables[0];
-
-                //Reset back values.
-                this._session.CacheDetails.Navigation = pageNavigation;
-                this._session.CacheDetails.PageNumber = pageNumber;
-                this._session.CacheDetails.PageSize = pageSize;
+                try
+                {
+                    DataSet temp = this._service.GetData(this._userId, this._session.Serialize(), out sessionid);
+                    table = temp.Tables[0];
+                }
+                finally
+                {
+                    //Reset back values, also when the call fails.
+                    this._session.CacheDetails.Navigation = pageNavigation;
+                    this._session.CacheDetails.PageNumber = pageNumber;
+                    this._session.CacheDetails.PageSize = pageSize;
+                }
 			}
 			return table;
 		}
@@ -341,8 +347,8 @@ namespace ShoperSync
 				foreach (KeyValuePair<string, string> filter in filterList)
 				{
 					builder.Append("<FILTER>");
-					builder.Append("<NAME>").Append(filter.Key).Append("</NAME>");
-					builder.Append("<VALUE>").Append(filter.Value).Append("</VALUE>");
+					builder.Append("<NAME>").Append(XmlProcessor.XmlSpecial(filter.Key)).Append("</NAME>");
+					builder.Append("<VALUE>").Append(XmlProcessor.XmlSpecial(filter.Value)).Append("</VALUE>");
 					builder.Append("</FILTER>");
 				}
 			}

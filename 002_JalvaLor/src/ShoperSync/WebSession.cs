@@ -471,6 +471,12 @@ namespace ShoperSync
             {
                 _sqlTableSize = Convert.ToInt32(node.InnerText);
             }
+
+            // A valid cache gets its page count back from the table and page sizes.
+            if (_isValid)
+            {
+                IsValid = true;
+            }
         }
 
         #endregion

@@ -171,6 +171,12 @@ namespace JalvaLor.Lib
                     TransDate = input;
                 }
             }
+            else
+            {
+                // Input that gives no date is invalid and is echoed back as well.
+                IsValidDate = false;
+                TransDate = input;
+            }
 
             return "<RESPONSE><Data>" + TransDate + "</Data><IsValid>" + IsValidDate + "</IsValid></RESPONSE>";
         }

@@ -389,7 +389,7 @@ namespace JalvaLor.Lib
             {
                 // The length is read through an open stream, so a file locked by another process
                 // raises LibException rather than returning 0.
-                using (FileStream fileStream = GetFileStream(fileName, FileMode.Open))
+                using (FileStream fileStream = GetFileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     fileSize = fileStream.Length;
                 }
@@ -462,8 +462,9 @@ namespace JalvaLor.Lib
         /// </summary>
         /// <param name="filePath">File path of the stream object you need to hold.</param>
         /// <param name="fileMode">File access mode.</param>
+        /// <param name="fileAccess">Access asked for; without it, the default access of the mode.</param>
         /// <returns>FileStream object.</returns>
-        public static FileStream GetFileStream(string filePath, FileMode fileMode)
+        public static FileStream GetFileStream(string filePath, FileMode fileMode, FileAccess? fileAccess = null)
         {
             if (string.IsNullOrEmpty(filePath))
             {
@@ -475,9 +476,10 @@ namespace JalvaLor.Lib
             // The stream is returned open; the caller owns it and must dispose or close it.
             try
             {
-                // This constructor uses the default access for the mode and FileShare.Read, so
-                // writers in other processes are blocked while it is open.
-                fileStream = new FileStream(filePath, fileMode);
+                // Without fileAccess this uses the default access for the mode; either way the
+                // share is FileShare.Read, so writers in other processes are blocked while it is
+                // open.
+                fileStream = fileAccess == null ? new FileStream(filePath, fileMode) : new FileStream(filePath, fileMode, fileAccess.Value);
             }
             catch (NotSupportedException ex)
             {
@@ -589,8 +591,8 @@ namespace JalvaLor.Lib
             }
 
             // GetFileStream with Open throws LibException if the file is missing rather than
-            // returning an empty array.
-            using (FileStream reader = GetFileStream(fileName, FileMode.Open))
+            // returning an empty array. Read access is enough, so a read-only file can be read.
+            using (FileStream reader = GetFileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 return ReadAllLines(reader, crossOSSupport);
             }
@@ -890,12 +892,16 @@ namespace JalvaLor.Lib
                         {
                             string sharedFolderPath = string.Empty;
 
-                            // If no share matches, sharedFolderPath stays empty and the result
-                            // becomes just the remaining folders joined by backslashes, or an
-                            // empty string.
+                            // If no share matches, sharedFolderPath stays empty.
                             foreach (ManagementObject managementObject in managementObjectSearcher.Get())
                             {
                                 sharedFolderPath = managementObject["path"].ToString();
+                            }
+
+                            // A share that is not found leaves the path unchanged.
+                            if (string.IsNullOrEmpty(sharedFolderPath))
+                            {
+                                return networkPath;
                             }
 
                             if (pathNodes.Length > 2)
@@ -973,11 +979,11 @@ namespace JalvaLor.Lib
                 throw new LibException("Parameter: fileName cannot be null or empty.");
             }
 
-            // FileCreate with overwrite false keeps an existing file, and Open then writes from
-            // offset 0. Old bytes beyond the new data stay at the end of the file.
+            // FileCreate with overwrite false keeps an existing file, and the lines are then
+            // appended after its content.
             FileCreate(fileName, overwrite);
 
-            using (FileStream writer = GetFileStream(fileName, FileMode.Open))
+            using (FileStream writer = GetFileStream(fileName, FileMode.Append))
             {
                 WriteAllLines(writer, data);
             }

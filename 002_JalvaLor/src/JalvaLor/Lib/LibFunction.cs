@@ -159,9 +159,10 @@ namespace JalvaLor.Lib
         }
 
         /// <summary>
-        /// Formats a value as a quoted SQL literal. Anything that parses as a date yields only its
-        /// time ("HH:mm:ss") if the time is not midnight, otherwise only its date ("dd-MM-yyyy").
-        /// Null yields an empty string.
+        /// Formats a value as a quoted SQL literal. A number stays as it is. Anything else that
+        /// parses as a date yields its date ("dd-MM-yyyy"), followed by its time ("HH:mm:ss") if
+        /// the time is not midnight; text holding only a time yields only the time. Null yields an
+        /// empty string.
         /// </summary>
         public static string GetSqlTypeValue(object value)
         {
@@ -169,13 +170,16 @@ namespace JalvaLor.Lib
             if (value != null)
             {
                 DateTime dateValue;
-                if (DateTime.TryParse(value.ToString(), out dateValue))
+                double number;
+                if (!double.TryParse(value.ToString(), out number) && DateTime.TryParse(value.ToString(),
+                    System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dateValue))
                 {
                     // TimeOfDay.ToString() gives "00:00:00" exactly at midnight, so that check
-                    // separates date-only values from times.
-                    if (dateValue.TimeOfDay.ToString() != "00:00:00")
+                    // separates date-only values from times. Text without a date parses into 1 January
+                    // of year 1.
+                    if (dateValue.TimeOfDay.ToString() != "00:00:00" || dateValue.Date == DateTime.MinValue)
                     {
-                        result = "'" + dateValue.ToString("HH:mm:ss") + "'";
+                        result = "'" + dateValue.ToString(dateValue.Date == DateTime.MinValue ? "HH:mm:ss" : "dd-MM-yyyy HH:mm:ss") + "'";
                     }
                     else
                     {

@@ -324,7 +324,8 @@ namespace JalvaLor.Lib
                     // here.
                     if (comma.Substring(1, 10) == "/VATESTING")
                     {
-                        comma.Substring(11);
+                        // A test file holds the parameters as plain text after the marker.
+                        ExtractParams(comma.Substring(11));
                         sreader.Close();
                         sreader.Dispose();
                     }

@@ -203,6 +203,9 @@ namespace JalvaLor.Lib
             // Look up the TypeInfo object that represents the component's type
             // INFO: By using the ProgID, you avoid having to provide the GUID that identifies the class or type library.
             Type type = Type.GetTypeFromProgID(dllName + "." + className, throwOnError);
+            // Without throwOnError an unregistered ProgID gives no type, and so no result.
+            if (type == null)
+                return null;
 
             // Create an instance of the requested class (COM creates its object)
             object instance = Activator.CreateInstance(type);

@@ -63,14 +63,13 @@ namespace JalvaLor.Lib
 				string fileName = filePath.Substring(idx, filePath.Length - idx);
 
 				//form regex pattern
-				fileName = fileName.Replace(".", "\\.");
+				fileName = Regex.Escape(fileName);
 				// The glob is turned into an anchored regex, e.g. "Abc*.x?l" becomes
-				// "^Abc\..*\.x\w{1}l$" (the first dot here is from "Abc" only if present). Dots
-				// are escaped first so the ".*" added for * is not escaped again.
-				fileName = fileName.Replace("*", ".*");
-				// A ? matches exactly one word character, so it will not match a space, dash or
-				// dot in that position.
-				fileName = fileName.Replace("?", "\\w{1}");
+				// "^Abc\..*\.x.l$". Every other character is escaped first, so it matches only
+				// itself, and the ".*" added for * is not escaped again.
+				fileName = fileName.Replace("\\*", ".*");
+				// A ? matches exactly one character of any kind.
+				fileName = fileName.Replace("\\?", ".");
 				fileName = "^" + fileName + "$";
 
 				// The whole directory is listed and filtered locally by the regex, rather than
@@ -122,10 +121,9 @@ namespace JalvaLor.Lib
 					}
 					catch (WebException ex)
 					{
-						// Only a 500 reply triggers the retry with the other transfer mode; any
-						// other WebException ends the loop and returns whatever matched so far,
-						// possibly an empty array.
-						if (ex.Message.Contains("(500)") == true)
+						// Only a first 500 reply triggers the retry with the other transfer mode;
+						// any other WebException, or a second 500, is passed on.
+						if (ex.Message.Contains("(500)") == true && tryCount < 1)
 						{
 							tryCount++;
 
@@ -134,6 +132,9 @@ namespace JalvaLor.Lib
 							isRetear = true;
 							continue;
 						}
+
+						config.IsPassive = actPassIsPassive;
+						throw new LibException(ex.Message, ex);
 					}
 				}
 				while (isRetear == true && tryCount <= 1);
@@ -372,10 +373,11 @@ namespace JalvaLor.Lib
 				config.Validate();
 
 				string path = null;
+				bool isCredentialGiven = config.IsCredentialGiven;
 
-				// A path that does not name the server gets "\\server" put in front, unless it
-				// holds a drive letter.
-				if (!filePath.Contains(config.Server))
+				// A path that does not start with "\\server\" gets "\\server" put in front, unless
+				// it holds a drive letter.
+				if (!filePath.StartsWith(@"\\" + config.Server + @"\"))
 				{
 					if (!filePath.Contains(@":\"))
 					{
@@ -389,8 +391,8 @@ namespace JalvaLor.Lib
 					else
 					{
 						//Absolute path would be given - Will have driveletter and path
-						//Credentials should not be given
-						config.IsCredentialGiven = false;
+						//Credentials should not be given (for this listing only)
+						isCredentialGiven = false;
 					}
 
 					path += filePath;
@@ -413,7 +415,7 @@ namespace JalvaLor.Lib
 					// Impersonation is only started for a remote server when credentials are
 					// given; the result of StartImpersonate is not checked, so a failed logon
 					// lists as the current user.
-					if (!LibFunction.IsLocalHost(config.Server) && config.IsCredentialGiven)
+					if (!LibFunction.IsLocalHost(config.Server) && isCredentialGiven)
 					{
 						impersonation = new Impersonation();
 						impersonation.StartImpersonate(config.UserName, config.Password, config.Domain);
@@ -479,9 +481,7 @@ namespace JalvaLor.Lib
 			builder.Append("<RULE><LISTDIRECTORY><OPERATION>List</OPERATION><PATTERN.LIST>");
 			foreach (string pattern in searchStrings)
 			{
-				// Patterns go into the XML without escaping, so a pattern containing '<' or '&'
-				// will give the server bad XML.
-				builder.Append("<PATTERN>").Append(pattern).Append("</PATTERN>");
+				builder.Append("<PATTERN>").Append(XmlProcessor.XmlSpecial(pattern)).Append("</PATTERN>");
 			}
 			builder.Append("</PATTERN.LIST></LISTDIRECTORY></RULE>");
 

@@ -395,8 +395,8 @@ namespace JalvaLor.Lib
                     {
                         serviceController.Stop();
                         bool sccessfulStop = false;
-                        // Unlike start, there is no failure check here; a service that never
-                        // reaches Stopped keeps this loop running.
+                        // As for start, a service that falls back to Running ends the wait with
+                        // an error; one that stays in a pending state keeps this loop running.
                         while (!sccessfulStop)
                         {
                             try
@@ -411,6 +411,10 @@ namespace JalvaLor.Lib
                                 {
                                     sccessfulStop = true;
                                     break;
+                                }
+                                else if (serviceController.Status == ServiceControllerStatus.Running)
+                                {
+                                    throw new LibException(_params.ServiceName + " failed to stop.");
                                 }
                             }
                         }

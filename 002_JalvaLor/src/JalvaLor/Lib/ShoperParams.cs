@@ -57,9 +57,9 @@ namespace JalvaLor.Lib
             try
             {
                 ShoperParams shoperParams = new ShoperParams(ShoperType.POS);
-                // Setup types 1 and 2 count as POS installed, and 0 is included too when the file
-                // has no SETUPTYPE line.
-                if (shoperParams.SetupType <= 2)
+                // Every setup type but 1 (HO only) counts as POS installed: 2 (POS), 3 (Combo),
+                // and 0 when the file has no SETUPTYPE line.
+                if (shoperParams.SetupType != 1)
                 {
                     _isPOSInstalled = true;
                 }
@@ -196,13 +196,13 @@ namespace JalvaLor.Lib
                 {
                     string[] lines = IOFunction.ReadAllLines(filePath, false);
                     // Keys are upper-cased but lines are compared as written, so a lower-case key
-                    // in the file does not match.
+                    // in the file does not match. Only a line that starts with the key is its line.
                     key = key.ToUpper() + "=";
                     bool isReplaced = false;
 
                     for (int i = 0; i < lines.Length; i++)
                     {
-                        if (lines[i].Contains(key))
+                        if (lines[i].StartsWith(key))
                         {
                             lines[i] = key + value;
                             isReplaced = true;
@@ -368,6 +368,7 @@ namespace JalvaLor.Lib
                 if (regKey != null)
                 {
                     ReadValues(regKey);
+                    regKey.Close();
                 }
                 else
                 {

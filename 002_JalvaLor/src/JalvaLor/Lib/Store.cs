@@ -68,10 +68,9 @@ namespace JalvaLor.Lib
         /// <returns>Returns Boolean for success/failure</returns>
         public bool Remove(T item)
         {
-            // Returns true even when the item was not in the store, and only the first matching
-            // item is removed.
-            _items.Remove(item);
-            return true;
+            // Returns false when the item was not in the store; only the first matching item is
+            // removed.
+            return _items.Remove(item);
         }
 
         /// <summary>

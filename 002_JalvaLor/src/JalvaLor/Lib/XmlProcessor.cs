@@ -111,11 +111,12 @@ namespace JalvaLor.Lib
             XmlDocument document = CreateXmlDocument(xml);
             DataTable table = new DataTable(tableNodeName);
             XmlNodeList tableList = document.GetElementsByTagName(tableNodeName);
-            if (tableList != null && tableList.Count > 0)
+            // A table element without rows gives an empty table.
+            if (tableList != null && tableList.Count > 0 && tableList[0].HasChildNodes)
             {
                 XmlNode tables = tableList[0];
-                // Column names come from the first child of the table element only; a later row
-                // with an element name missing from that first row makes the indexer below throw.
+                // Columns come from the first child of the table element, in its order; an element
+                // name that only a later row holds is added as a column when it is met.
                 XmlNode rows = tables.ChildNodes[0];
                 foreach (XmlNode colNode in rows.ChildNodes)
                 {
@@ -131,6 +132,10 @@ namespace JalvaLor.Lib
                     DataRow row = table.NewRow();
                     foreach (XmlNode colNode in rowNode.ChildNodes)
                     {
+                        if (!table.Columns.Contains(colNode.Name))
+                        {
+                            table.Columns.Add(new DataColumn(colNode.Name, typeof(string)));
+                        }
                         row[colNode.Name] = colNode.InnerText;
                     }
                     table.Rows.Add(row);
@@ -283,10 +288,15 @@ namespace JalvaLor.Lib
                 xml = xml.Replace("  ", "");
                 while (xml.Contains("<!--"))
                 {
-                    // Assumes each "<!--" is followed by "-->"; the first "-->" found is used even
-                    // if it lies before the opening marker.
+                    // The comment ends at the first "-->" after its opening marker; an unterminated
+                    // comment is left in place.
+                    int commentEnd = xml.IndexOf("-->", xml.IndexOf("<!--"));
+                    if (commentEnd < 0)
+                    {
+                        break;
+                    }
                     string coments = xml.Substring(xml.IndexOf("<!--"),
-                        (xml.IndexOf("-->") - xml.IndexOf("<!--") + 3));
+                        (commentEnd - xml.IndexOf("<!--") + 3));
                     xml = xml.Replace(coments, "");
                 }
             }
@@ -353,12 +363,12 @@ namespace JalvaLor.Lib
                     if (inside != newText)
                     {
                         // Later collected texts that contain this one are updated too, because the
-                        // document-wide Replace below has already changed those spans.
+                        // document-wide Replace below changes those spans.
                         for (int j = i + 1; j < insideItems.Count; j++)
                         {
-                            if (insideItems[j].Contains(freedText))
+                            if (insideItems[j].Contains(inside))
                             {
-                                insideItems[j] = insideItems[j].Replace(freedText, newText);
+                                insideItems[j] = insideItems[j].Replace(inside, newText);
                             }
                         }
                         xml = xml.Replace(inside, newText);
@@ -381,6 +391,11 @@ namespace JalvaLor.Lib
         public static string FormatXml(string unformattedXml)
         {
             XmlDocument xmlDoc = CreateXmlDocument(unformattedXml);
+            // Empty input has no document and comes back as it is.
+            if (xmlDoc == null)
+            {
+                return unformattedXml;
+            }
             StringBuilder sb = new StringBuilder();
             // The StringWriter writes into sb, so sb holds the indented output once the writer is
             // closed.

@@ -188,7 +188,8 @@ namespace JalvaLor.Lib.Configuration
             }
             else
             {
-                sb.Append("SELECT * FROM CommunicationConfig WHERE ConfigName = (");
+                sb.Append("SELECT * FROM CommunicationConfig WHERE IsActive = 1 AND ConfigType = '");
+                sb.Append(GetDbConfigType(configType)).Append("' AND ConfigName = (");
                 sb.Append("SELECT TOP 1 ConfigName FROM CommunicationConfig WHERE IsActive = 1 AND ConfigType = '");
                 sb.Append(GetDbConfigType(configType)).Append("' ORDER BY DateModified DESC)");
             }

@@ -225,13 +225,8 @@ namespace JalvaLor.Lib.Configuration
         /// <returns>Returns decoded string.</returns>
         public static string HttpDecode(string value)
         {
-            // Percent is decoded first, so an encoded "%2526" becomes "%26" and then "&"; this
-            // order means HttpDecode is not an exact inverse of HttpEncode for input that already
-            // contains escape sequences.
-            if (value.Contains("%25"))
-            {
-                value = value.Replace("%25", "%");
-            }
+            // Percent is decoded last, so an encoded "%2526" becomes "%26" and stays so; this makes
+            // HttpDecode the inverse of HttpEncode.
             if (value.Contains("%26"))
             {
                 value = value.Replace("%26", "&");
@@ -259,6 +254,10 @@ namespace JalvaLor.Lib.Configuration
             if (value.Contains("%20"))
             {
                 value = value.Replace("%20", " ");
+            }
+            if (value.Contains("%25"))
+            {
+                value = value.Replace("%25", "%");
             }
             return value;
         }

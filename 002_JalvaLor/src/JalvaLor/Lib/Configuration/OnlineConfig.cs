@@ -176,14 +176,14 @@ namespace JalvaLor.Lib.Configuration
 
     /// <summary>
     /// Returns false on any exception, so a bad URI, a failed connection and a refused login all
-    /// look the same to the caller. The user name and password from the settings are not used for
-    /// this check.
+    /// look the same to the caller. The check logs in with the user name and password from the
+    /// settings.
     /// </summary>
     public static bool OnlinePing(OnlineConfig settings)
     {
       try
       {
-        SyncHandler syncHandler = new SyncHandler(settings.ServerUri, "admin", "<PING_PASSWORD>", settings.ProxyUri);
+        SyncHandler syncHandler = new SyncHandler(settings.ServerUri, settings.UserName, settings.Password, settings.ProxyUri);
         return syncHandler.Ping();
       }
       catch

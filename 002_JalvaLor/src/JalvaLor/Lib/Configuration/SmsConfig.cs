@@ -116,7 +116,7 @@ namespace JalvaLor.Lib.Configuration
 
                 if (uriElementsDic.TryGetValue("Provider Uri", out providerURL) && !string.IsNullOrEmpty(providerURL))
                 {
-                    if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+                    if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !providerURL.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
                     {
                         sb.Append("http://");
                     }
@@ -131,7 +131,7 @@ namespace JalvaLor.Lib.Configuration
                 {
                     if (!string.IsNullOrEmpty(providerURL))
                     {
-                        if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+                        if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !providerURL.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
                         {
                             providerURL = "http://" + providerURL;
                         }

@@ -44,8 +44,10 @@ namespace JalvaLor.Lib.Downloaders
             // unwrapped.
             try
             {
-                WebClient wceReq = GetWebRequest();
-                wceReq.DownloadFile(filePath, targetPath);
+                using (WebClient wceReq = GetWebRequest())
+                {
+                    wceReq.DownloadFile(filePath, targetPath);
+                }
             }
             catch (UriFormatException UE)
             {

@@ -41,10 +41,11 @@ namespace JalvaLor.Lib.Downloaders
 
             string checksum = null;
 
-            // FileMode.Create overwrites any existing file with the same name.
+            // FileMode.Create overwrites any existing file with the same name, once the download
+            // has succeeded.
+            byte[] bufContent = sh.DownloadFile(fileName, ref checksum);
             using (System.IO.FileStream file = new System.IO.FileStream(targetPath, System.IO.FileMode.Create))
             {
-                byte[] bufContent = sh.DownloadFile(fileName, ref checksum);
                 file.Write(bufContent, 0, bufContent.Length);
             }
 

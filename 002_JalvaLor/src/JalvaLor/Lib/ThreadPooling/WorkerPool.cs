@@ -47,16 +47,20 @@ namespace JalvaLor.Lib.ThreadPooling
         /// </summary>
         public bool IsPoolIdle
         {
-            // The pool counts as idle only when the queue is empty and no thread is busy.
+            // The pool counts as idle only when the queue is empty and no thread is busy. The list
+            // is read under its lock, as threads leave it when they retire.
             get
             {
                 if (_workQueue.Count == 0)
                 {
-                    foreach (WorkerThread thread in _threadList)
+                    lock (_threadList)
                     {
-                        if (thread.Busy)
+                        foreach (WorkerThread thread in _threadList)
                         {
-                            return false;
+                            if (thread.Busy)
+                            {
+                                return false;
+                            }
                         }
                     }
                     return true;
@@ -110,9 +114,15 @@ namespace JalvaLor.Lib.ThreadPooling
             }
 
             bool isWorkAssigned = false;
+            WorkerThread[] threads;
+            // A copy taken under the list's lock, as threads leave the list when they retire.
+            lock (_threadList)
+            {
+                threads = _threadList.ToArray();
+            }
             // Only the first non-busy thread is woken; if WakeUp returns false a new thread may be
             // created below.
-            foreach (WorkerThread workerThread in _threadList)
+            foreach (WorkerThread workerThread in threads)
             {
                 if (!workerThread.Busy)
                 {
@@ -121,18 +131,20 @@ namespace JalvaLor.Lib.ThreadPooling
                 }
             }
 
-            // The thread count is read outside the lock, so concurrent callers may create more
-            // than MaxThreads threads.
-            if (!isWorkAssigned && _threadList.Count < _maxThreads)
+            if (!isWorkAssigned)
             {
                 // Each new thread receives the shared queue and thread list along with the idle
-                // timeout and minimum count. It is created under the list lock, so a thread that
+                // timeout and minimum count. The count is checked and the thread created under
+                // the list lock, so concurrent callers stay within MaxThreads and a thread that
                 // ends at once cannot leave the list before it is added.
                 lock (_threadList)
                 {
-                    WorkerThread workerThread = new WorkerThread(_workQueue, _threadList,
-                        _idleThresholdTime, _minThreads);
-                    _threadList.Add(workerThread);
+                    if (_threadList.Count < _maxThreads)
+                    {
+                        WorkerThread workerThread = new WorkerThread(_workQueue, _threadList,
+                            _idleThresholdTime, _minThreads);
+                        _threadList.Add(workerThread);
+                    }
                 }
             }
 

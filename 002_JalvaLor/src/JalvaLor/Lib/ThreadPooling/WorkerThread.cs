@@ -156,14 +156,21 @@ namespace JalvaLor.Lib.ThreadPooling
                                     ex.Message + " " + ex.StackTrace;
 
                                 // Creating an event source needs administrative rights, so on
-                                // other accounts this logging can throw inside the catch block.
-                                if (!EventLog.SourceExists(source))
+                                // other accounts this logging throws; that is ignored, so the
+                                // thread lives on.
+                                try
                                 {
-                                    EventLog.CreateEventSource(
-                                        source, "Application");
-                                }
+                                    if (!EventLog.SourceExists(source))
+                                    {
+                                        EventLog.CreateEventSource(
+                                            source, "Application");
+                                    }
 
-                                EventLog.WriteEntry(source, message, EventLogEntryType.Error);
+                                    EventLog.WriteEntry(source, message, EventLogEntryType.Error);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
                         _isBusy = false;

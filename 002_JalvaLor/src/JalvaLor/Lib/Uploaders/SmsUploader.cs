@@ -33,15 +33,17 @@ namespace JalvaLor.Lib.Uploaders
             ValidateSettings();
             try
             {
-                WebClient cln = GetWebRequest();
-                // ASCII encoding turns any character outside 0-127 into '?', so non-English
-                // message text does not reach the gateway intact.
-                byte[] data = Encoding.ASCII.GetBytes(_settings.Message);
-                byte[] resp;
-                // WebException is not caught below, so HTTP and connection failures reach the
-                // caller unwrapped.
-                resp = cln.UploadData(_settings.Uri, data);
-                return Encoding.ASCII.GetString(resp);
+                using (WebClient cln = GetWebRequest())
+                {
+                    // ASCII encoding turns any character outside 0-127 into '?', so non-English
+                    // message text does not reach the gateway intact.
+                    byte[] data = Encoding.ASCII.GetBytes(_settings.Message);
+                    byte[] resp;
+                    // WebException is not caught below, so HTTP and connection failures reach the
+                    // caller unwrapped.
+                    resp = cln.UploadData(_settings.Uri, data);
+                    return Encoding.ASCII.GetString(resp);
+                }
             }
             catch (UriFormatException uex)
             {

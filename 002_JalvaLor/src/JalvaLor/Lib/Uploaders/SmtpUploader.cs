@@ -101,6 +101,17 @@ namespace JalvaLor.Lib.Uploaders
             {
                 throw new LibException(invalidOpExp.Message, invalidOpExp);
             }
+            finally
+            {
+                // Each attachment is disposed to close its file; Mono's MailMessage.Dispose leaves
+                // them open.
+                foreach (Attachment attachment in message.Attachments)
+                {
+                    attachment.Dispose();
+                }
+                message.Dispose();
+                smtpClient.Dispose();
+            }
 
             return true;
         }

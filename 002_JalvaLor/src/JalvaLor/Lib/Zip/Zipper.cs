@@ -81,7 +81,7 @@ namespace JalvaLor.Lib.Zip
                 
                 return true;
             }
-            catch { return false; }
+            catch (ZipException) { return false; }
         }
 
         private static string GetZipPassword(string fileName)
