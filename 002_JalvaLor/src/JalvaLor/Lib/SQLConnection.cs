@@ -589,11 +589,7 @@ namespace JalvaLor.Lib
 			}
 			catch (SqlException exception)
 			{
-				SqlExceptionHandler(exception);
-				// The statement is not run again here, so a retry request is dropped and the
-				// caller is told.
-				_reExecute = false;
-				throw new SQLException(exception.Message, exception);
+				SqlExceptionHandlerOutsideLoop(exception);
 			}
 
 			SqlBulkExportTableCopy(Connection, sqlSourceConnection,
@@ -710,11 +706,7 @@ namespace JalvaLor.Lib
 			}
 			catch (SqlException exception)
 			{
-				SqlExceptionHandler(exception);
-				// The statement is not run again here, so a retry request is dropped and the
-				// caller is told.
-				_reExecute = false;
-				throw new SQLException(exception.Message, exception);
+				SqlExceptionHandlerOutsideLoop(exception);
 			}
 			finally
 			{
@@ -769,11 +761,7 @@ namespace JalvaLor.Lib
 			}
 			catch (SqlException exception)
 			{
-				SqlExceptionHandler(exception);
-				// The statement is not run again here, so a retry request is dropped and the
-				// caller is told.
-				_reExecute = false;
-				throw new SQLException(exception.Message, exception);
+				SqlExceptionHandlerOutsideLoop(exception);
 			}
 			catch (Exception exception)
 			{
@@ -1075,11 +1063,7 @@ namespace JalvaLor.Lib
 			}
 			catch (SqlException exception)
 			{
-				SqlExceptionHandler(exception);
-				// The statement is not run again here, so a retry request is dropped and the
-				// caller is told.
-				_reExecute = false;
-				throw new SQLException(exception.Message, exception);
+				SqlExceptionHandlerOutsideLoop(exception);
 			}
 		}
 
@@ -1276,11 +1260,7 @@ namespace JalvaLor.Lib
 			}
 			catch (SqlException exception)
 			{
-				SqlExceptionHandler(exception);
-				// The statement is not run again here, so a retry request is dropped and the
-				// caller is told.
-				_reExecute = false;
-				throw new SQLException(exception.Message, exception);
+				SqlExceptionHandlerOutsideLoop(exception);
 			}
 			finally
 			{
@@ -1308,6 +1288,18 @@ namespace JalvaLor.Lib
 					sqlBulkCopy.Close();
 				}
 			}
+		}
+
+		/// <summary>
+		/// For a statement that is not in a retry loop: the handler throws or reopens the
+		/// connection, and as nothing is run again here, its retry request is dropped and the
+		/// caller is told.
+		/// </summary>
+		private void SqlExceptionHandlerOutsideLoop(SqlException exception)
+		{
+			SqlExceptionHandler(exception);
+			_reExecute = false;
+			throw new SQLException(exception.Message, exception);
 		}
 
 		/// <param name="exception">The SQL exception.</param>
