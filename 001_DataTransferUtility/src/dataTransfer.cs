@@ -76,7 +76,6 @@ namespace DataTransferUtility
         private void createLogFiles()
         {
             string strLogDir;
-            string strLogFileNamePrefix;
             string[] strDate;
             string strLogDate;
             string executableLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
@@ -173,8 +172,6 @@ namespace DataTransferUtility
             {
                 //setting the Cursor to wait.
                 Cursor.Current = Cursors.WaitCursor;
-                string databaseChoice = string.Empty;
-                
                 labelStatusBar.Text = "Fetching tables from selected database";
                 // The active radio button decides which combo holds the chosen database.
                 string selectedDatabase = radioButtonShoperDatabases.Checked ? comboBoxDatabase.Text.Trim() : comboBoxSQLDatabases.Text.Trim();
@@ -185,7 +182,6 @@ namespace DataTransferUtility
                     if (row[1].ToString() == selectedDatabase)
                     {
                         oldConnectionString = row[0].ToString();
-                        databaseChoice = row[2].ToString();
                         break;
                     }
                 }
@@ -256,7 +252,7 @@ namespace DataTransferUtility
         /// <returns></returns>
         private bool Transfer()
         {
-            SQLConnection connectionOldSql = null, connectionNewSql = null, masterDatabseConnection = null;
+            SQLConnection connectionOldSql = null, connectionNewSql = null, masterDatabaseConnection = null;
             try
             {
                 string oldConnectionString = "";
@@ -280,14 +276,14 @@ namespace DataTransferUtility
                 labelTotalNumber.Text = Convert.ToString(dataGridViewForTables.Rows.Count);
                 labelStatusBar.Text = "Transfering Data";
 
-                string tempDatabaseName = radioButtonShoperDatabases.Checked ? comboBoxDatabase.Text.Trim() : comboBoxSQLDatabases.Text.Trim();
+                string selectedDatabase = radioButtonShoperDatabases.Checked ? comboBoxDatabase.Text.Trim() : comboBoxSQLDatabases.Text.Trim();
                 _cmnProObj.WriteLog(Environment.NewLine + "**********************************************************************************************************" + Environment.NewLine, "B");
-                _cmnProObj.WriteLog(DateTime.Now.ToString() + "  Transferring database" + tempDatabaseName, "B");
+                _cmnProObj.WriteLog(DateTime.Now.ToString() + "  Transferring database" + selectedDatabase, "B");
 
                 //Fetching the old connection String.
                 foreach (DataRow row in _dtDatabases.Rows)
                 {
-                    if (tempDatabaseName == row.ItemArray[1].ToString())
+                    if (selectedDatabase == row.ItemArray[1].ToString())
                     {
                         oldConnectionString = row.ItemArray[0].ToString();
                         break;
@@ -334,9 +330,8 @@ namespace DataTransferUtility
                     }
                     SqlConnection newDatabaseConnectionSql = connectionNewSql.Connection;
                     List<string> tableNames = new List<string>();
-                    List<string> redundantTables = new List<string>();
+                    List<string> deferredTables;
 
-                    tableNames.Clear();
                     //Create a list of tables to be transferred.
                     foreach (DataGridViewRow row in dataGridViewForTables.Rows)
                     {
@@ -349,11 +344,11 @@ namespace DataTransferUtility
                     }
                     //Call a function to transer tables from old database to new one.
                     //Send tables having no Forign Key Constrints.
-                    redundantTables = TransferTables(tableNames, newDatabaseConnectionSql, connectionOldSql, oldDatabaseName, 0, originalDbTablesNotTransferred);
-                    // Second pass, with flag 1: the held-back tables are created in list order
+                    deferredTables = TransferTables(tableNames, newDatabaseConnectionSql, connectionOldSql, oldDatabaseName, 0, originalDbTablesNotTransferred);
+                    // Second pass (pass 1): the held-back tables are created in list order
                     // whether or not they contain a foreign key. A table that references another
                     // held-back table later in the list fails and is logged.
-                    TransferTables(redundantTables, newDatabaseConnectionSql, connectionOldSql, oldDatabaseName, 1, originalDbTablesNotTransferred);
+                    TransferTables(deferredTables, newDatabaseConnectionSql, connectionOldSql, oldDatabaseName, 1, originalDbTablesNotTransferred);
                     //stored procedure deletion.
                     deleteStoredProcedure(oldDatabaseConnectionSql);
                     //Copy views,triggers and functions related to the selected tables.
@@ -364,12 +359,12 @@ namespace DataTransferUtility
                     // "master". For example, "...;database=Shop" becomes "...;database=master".
                     // Renames must run from outside the databases being renamed.
                     string masterConnectionString = oldConnectionString.Substring(0, oldConnectionString.LastIndexOf("=") + 1) + "master";
-                    masterDatabseConnection = new SQLConnection(DBProvider.MSSQL, masterConnectionString);
-                    masterDatabseConnection.BuildConnection();
+                    masterDatabaseConnection = new SQLConnection(DBProvider.MSSQL, masterConnectionString);
+                    masterDatabaseConnection.BuildConnection();
                     //Check if master  database is opened.
-                    if (masterDatabseConnection.Connection.State == ConnectionState.Open)
+                    if (masterDatabaseConnection.Connection.State == ConnectionState.Open)
                     {
-                        SqlConnection masterDatabaseConnectionSql = masterDatabseConnection.Connection;
+                        SqlConnection masterDatabaseConnectionSql = masterDatabaseConnection.Connection;
                         //rename old database and new database.
                         bool renameOldDb = renamingDatabases(oldDatabaseName, oldDatabaseName + "_old" + DateTime.Now.ToString().Replace("/", "").Replace(":", "").Replace(" ", ""), masterDatabaseConnectionSql);
                         if (!renameOldDb)
@@ -383,7 +378,7 @@ namespace DataTransferUtility
                         {
                             return false;
                         }
-                        masterDatabseConnection.Close();
+                        masterDatabaseConnection.Close();
                     }
                     _cmnProObj.WriteLog(DateTime.Now.ToString() + "  Database Transfered " + oldDatabaseName, "B");
                     _cmnProObj.WriteLog(Environment.NewLine + "**********************************************************************************************************" + Environment.NewLine, "B");
@@ -426,7 +421,7 @@ namespace DataTransferUtility
                 // Runs even on the early returns above, so the form never stays locked and no
                 // connection stays open.
                 DeactivateActivateControls(true);
-                foreach (SQLConnection connection in new[] { connectionOldSql, connectionNewSql, masterDatabseConnection })
+                foreach (SQLConnection connection in new[] { connectionOldSql, connectionNewSql, masterDatabaseConnection })
                 {
                     if (connection != null) connection.Close();
                 }
@@ -509,27 +504,27 @@ namespace DataTransferUtility
         }
 
         /// <summary>
-        /// It first transfers tables having referer tables as null or something transferred already.
-        /// Next it transfers the redundant tables once their reference been transferred.
+        /// With pass 0 it transfers tables without foreign keys and returns the others, deferred.
+        /// With pass 1 it transfers the deferred tables in list order.
         /// </summary>
         /// <param name="tables"></param>
         /// <param name="connectionNewSql"></param>
         /// <param name="connectionOld"></param>
         /// <param name="oldDbName"></param>
-        /// <param name="flag"></param>
+        /// <param name="pass"></param>
         /// <param name="tablesNotTransferred"></param>
         /// <returns></returns>
-        private List<string> TransferTables(List<string> tables, SqlConnection connectionNewSql, SQLConnection connectionOld, string oldDbName, int flag, List<string> tablesNotTransferred)
+        private List<string> TransferTables(List<string> tables, SqlConnection connectionNewSql, SQLConnection connectionOld, string oldDbName, int pass, List<string> tablesNotTransferred)
         {
             //Will store tables having foreign key constraints in oldDatabase.
             List<string> tablesToBeTransferredLater = new List<string>();
             try
             {
-                foreach (string s in tables)
+                foreach (string tableName in tables)
                 {
                     //updating to the user the table being transfered.
                     labelStatusBar.Refresh();
-                    labelStatusBar.Text = "Transfering " + s + "...";
+                    labelStatusBar.Text = "Transfering " + tableName + "...";
                     //Query to get the scripts for the required table.
                     try
                     {
@@ -539,15 +534,15 @@ namespace DataTransferUtility
                         //In this create script there can be tables that have Forign Key constraints and table to which they are dependent are 
                         //not yet transferred we transfer those table first as there is no harm in doing so.
 
-                        string creationScript = connectionOld.ExecuteQueryReturnStringBuilder("EXEC CreateTableScript '" + s.Replace("'", "''") + "'").ToString();
+                        string creationScript = connectionOld.ExecuteQueryReturnStringBuilder("EXEC CreateTableScript '" + tableName.Replace("'", "''") + "'").ToString();
 
-                        // This unbraced if governs only the nested if. With flag 1 every table
+                        // This unbraced if governs only the nested if. With pass 1 every table
                         // falls straight through to creation.
-                        if (flag == 0)//Transfer tables that are not dependent on other tables.
+                        if (pass == 0)//Transfer tables that are not dependent on other tables.
                             //Dependency is more of kind forign key constraint is on other table.
                             if (creationScript.Contains("FOREIGN KEY"))//If contains tables with forign key then transfer Those tables later.
                             {
-                                tablesToBeTransferredLater.Add(s);
+                                tablesToBeTransferredLater.Add(tableName);
                                 // continue skips the progress and counter updates, so a deferred
                                 // table is counted once, in the second pass.
                                 continue;
@@ -562,35 +557,35 @@ namespace DataTransferUtility
                         // its substring "VARCHAR(-1) " is replaced, giving "Nvarchar(max) ".
                         creationScript = creationScript.Replace("VARCHAR(-1) ", "varchar(max) ");
 
-                        _cmnProObj.WriteLog("Script for table :" + s + " created succesfully." + Environment.NewLine + Environment.NewLine
+                        _cmnProObj.WriteLog("Script for table :" + tableName + " created succesfully." + Environment.NewLine + Environment.NewLine
                             + "Query : " + creationScript + Environment.NewLine + Environment.NewLine, "D");
 
                         //Run the script received in the above step.
                         ExecuteQuery(creationScript, connectionNewSql);
 
                         //Adding success a log message of success.
-                        _cmnProObj.WriteLog("Table :" + s + " created succesfully " + Environment.NewLine + Environment.NewLine, "D");
+                        _cmnProObj.WriteLog("Table :" + tableName + " created succesfully " + Environment.NewLine + Environment.NewLine, "D");
 
                         //Removing non necessary data to execute the query.
                         //Procedure returns the scripts along with the data creation scripts
                         //for identity fields.
                         //Identity values are inserted by default to the main tables.
-                        string creationDataScript = RemoveIdentityColumnData(creationScript);
+                        string selectColumns = RemoveIdentityColumnData(creationScript);
 
                         //Query to insert data from the old database to the newly created tables.
                         //Dynamic script.
-                        string quotedTable = "[" + s.Replace("]", "]]") + "]";
+                        string quotedTable = "[" + tableName.Replace("]", "]]") + "]";
                         // For table Item in database Shop this reads "INSERT INTO [Item] SELECT *
                         // FROM [Shop].dbo.[Item]". The copy runs over the new database's
                         // connection as a cross-database query on the same server. ']' is doubled
                         // to keep bracket quoting intact.
-                        string dataTransferQuery = "INSERT INTO " + quotedTable + " SELECT " + creationDataScript + " FROM [" + oldDbName.Replace("]", "]]") + "].dbo." + quotedTable + "";
+                        string dataTransferQuery = "INSERT INTO " + quotedTable + " SELECT " + selectColumns + " FROM [" + oldDbName.Replace("]", "]]") + "].dbo." + quotedTable + "";
 
                         //Calling query
                         ExecuteQuery(dataTransferQuery, connectionNewSql);
 
                         //log message for transfer of data.
-                        _cmnProObj.WriteLog("Data in table : " + s + " Transfered succesfully." + Environment.NewLine + Environment.NewLine
+                        _cmnProObj.WriteLog("Data in table : " + tableName + " Transfered succesfully." + Environment.NewLine + Environment.NewLine
                             + "Query : " + dataTransferQuery, "D");
                         _cmnProObj.WriteLog("\n----------------------------------------------------------------------------------------------------------", "D");
                         //updating number of tables transfered.
@@ -599,8 +594,8 @@ namespace DataTransferUtility
                     catch (Exception ex)
                     {
                         //Logging error messages.
-                        tablesNotTransferred.Add(s);
-                        _cmnProObj.WriteLog("Error in table: " + s + Environment.NewLine + ex.Message, "B");
+                        tablesNotTransferred.Add(tableName);
+                        _cmnProObj.WriteLog("Error in table: " + tableName + Environment.NewLine + ex.Message, "B");
                         _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------", "B");
                         //Updating failed tables.
                         labelFailedNumber.Text = Convert.ToString(Convert.ToInt32(labelFailedNumber.Text) + 1);
@@ -627,7 +622,7 @@ namespace DataTransferUtility
         /// <returns></returns>
         private string RemoveIdentityColumnData(string originalScript)
         {
-            string removedScriptString = null;
+            string columnList = null;
             try
             {
                 
@@ -640,31 +635,31 @@ namespace DataTransferUtility
                 {
                     // Each row of the procedure's output is one line. The first line holds the
                     // CREATE TABLE header.
-                    string[] lineinscript = originalScript.Split(new[] { Environment.NewLine, "\n", "\r\n" }, StringSplitOptions.None);
+                    string[] scriptLines = originalScript.Split(new[] { Environment.NewLine, "\n", "\r\n" }, StringSplitOptions.None);
 
-                    foreach (string line in lineinscript)
+                    foreach (string line in scriptLines)
                     {
                         // The comparison is by text, so any later line equal to the header is
                         // skipped as well, and so is a line without ']', such as a lone '('.
-                        if (line != lineinscript[0] && (!line.Contains("IDENTITY")) && line.Contains("]"))
+                        if (line != scriptLines[0] && (!line.Contains("IDENTITY")) && line.Contains("]"))
                         {
                             int i = 0;
                             while (line[i] != ']')
                             {
-                                removedScriptString += line[i];
+                                columnList += line[i];
                                 i++;
                             }
                             // For example, "[Name] VARCHAR(50) NULL" contributes "[Name],".
-                            removedScriptString += "],";
+                            columnList += "],";
                         }
                     }
                     // Drops the trailing comma, so "[Code],[Name]," becomes "[Code],[Name]".
-                    removedScriptString = removedScriptString.Remove(removedScriptString.Length - 1, 1);
+                    columnList = columnList.Remove(columnList.Length - 1, 1);
                 }
                 else
                 //All values are returned and there is no identity for identity column it does not return scripts.
                 {
-                    removedScriptString = "*";
+                    columnList = "*";
                 }
             }
             catch (Exception ex)
@@ -672,7 +667,7 @@ namespace DataTransferUtility
                 _cmnProObj.WriteLog(ex.Message, "B");
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------", "B");
             }
-            return removedScriptString;
+            return columnList;
         }
 
         /// <summary>
@@ -696,11 +691,11 @@ namespace DataTransferUtility
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","D");
                 // A null or zero scalar converts to false and is read as success. Errors from the
                 // rename arrive as exceptions and are handled below.
-                bool resultRenameOldDatabase = !Convert.ToBoolean(new SqlCommand("EXEC sp_renameDB '" + oldName.Replace("'", "''") + "','" + newName.Replace("'", "''") + "'", connection).ExecuteScalar());
+                bool renamed = !Convert.ToBoolean(new SqlCommand("EXEC sp_renameDB '" + oldName.Replace("'", "''") + "','" + newName.Replace("'", "''") + "'", connection).ExecuteScalar());
                 // Multi-user mode is restored under the new name, because the database no longer
                 // answers to the old one.
                 ExecuteQuery("ALTER DATABASE [" + newName.Replace("]", "]]") + "] SET MULTI_USER", connection);
-                return resultRenameOldDatabase;
+                return renamed;
             }
             catch (Exception ex)
             {
@@ -734,7 +729,7 @@ namespace DataTransferUtility
                 //Execute the query and return the value.
                 sqlCmd = new SqlCommand(query, connection);
                 // 0 means no time limit, because a whole table is copied in one INSERT.
-                sqlCmd.CommandTimeout = 0;
+                sqlCmd.CommandTimeout = SQLConnection.INFINITE;
                 retValue = sqlCmd.ExecuteNonQuery();
             }
             catch
@@ -857,21 +852,20 @@ namespace DataTransferUtility
                 dataGridViewForTables.AllowUserToDeleteRows = false;
 
                 //Checkbox for datagrid.
-                DataGridViewCheckBoxColumn checkBox = new DataGridViewCheckBoxColumn();
-                checkBox.TrueValue = "1";
-                checkBox.FalseValue = "0";
-                checkBox.ReadOnly = false;
-                checkBox.Width = 40;
-                dataGridViewForTables.Columns.Add(checkBox);
+                DataGridViewCheckBoxColumn checkBoxColumn = new DataGridViewCheckBoxColumn();
+                checkBoxColumn.TrueValue = "1";
+                checkBoxColumn.FalseValue = "0";
+                checkBoxColumn.ReadOnly = false;
+                checkBoxColumn.Width = 40;
+                dataGridViewForTables.Columns.Add(checkBoxColumn);
 
                 CheckBox checkAll = new CheckBox();
-                Rectangle rect = dataGridViewForTables.GetCellDisplayRectangle(0, -1, true);
                 checkAll.Size = new Size(18, 18);
                 checkAll.Location = new Point(5, 3);
-                checkAll.CheckedChanged += new EventHandler(ckBox_CheckedChanged);
+                checkAll.CheckedChanged += new EventHandler(checkAll_CheckedChanged);
                 dataGridViewForTables.Controls.Add(checkAll);
-                checkBox.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                // Setting the state raises ckBox_CheckedChanged. The grid is still empty at this
+                checkBoxColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+                // Setting the state raises checkAll_CheckedChanged. The grid is still empty at this
                 // point.
                 checkAll.CheckState = CheckState.Checked;
 
@@ -896,7 +890,7 @@ namespace DataTransferUtility
         /// <summary>
         /// It method is used when we check all check boxes.(to check all values)
         /// </summary>
-        private void ckBox_CheckedChanged(object sender, EventArgs e)
+        private void checkAll_CheckedChanged(object sender, EventArgs e)
         {
             try
             {
@@ -909,7 +903,7 @@ namespace DataTransferUtility
 
                 for (int rowIndex = 0; rowIndex < dataGridViewForTables.RowCount; rowIndex++)
                 {
-                    // Writes bool values, which line 325 accepts as ticked.
+                    // Writes bool values, which Transfer accepts as ticked.
                     dataGridViewForTables[0, rowIndex].Value = isChecked;
                 }
                 // Commits the edit so a cell being edited also shows the new value.
@@ -939,12 +933,12 @@ namespace DataTransferUtility
                     //Adding POS databases.
                     ShoperParams pos = new ShoperParams(ShoperType.POS);
                     //adding security database.
-                    string secondConnectionString = "server=" + pos.SQLServerName + ";uid="
+                    string securityConnectionString = "server=" + pos.SQLServerName + ";uid="
                         + pos.SQLUserName + ";pwd=" + pos.SQLPassword + ";database=" + pos.SecurityDBName + "";
                     // The security database is listed first. Its vaCompany rows name the company
                     // databases on the same server.
-                    _dtDatabases.Rows.Add(secondConnectionString, "Security Database ( " + pos.SecurityDBName.ToString() + " )", "POS");
-                    SQLConnection sqlObjSecurity = new SQLConnection(DBProvider.MSSQL, secondConnectionString);
+                    _dtDatabases.Rows.Add(securityConnectionString, "Security Database ( " + pos.SecurityDBName.ToString() + " )", "POS");
+                    SQLConnection sqlObjSecurity = new SQLConnection(DBProvider.MSSQL, securityConnectionString);
                     sqlObjSecurity.SustainBroken = true;
                     sqlObjSecurity.BuildConnection();
                     if (sqlObjSecurity.Connection.State == ConnectionState.Open)
@@ -952,9 +946,9 @@ namespace DataTransferUtility
                         DataTable dtSecurityCompany = sqlObjSecurity.ExecuteQueryReturnDataTable("SELECT Nm,DbName FROM vaCompany ");
                         foreach (DataRow dr in dtSecurityCompany.Rows)
                         {
-                            string firstConnectionString = "server=" + pos.SQLServerName + ";uid="
+                            string companyConnectionString = "server=" + pos.SQLServerName + ";uid="
                                 + pos.SQLUserName + ";pwd=" + pos.SQLPassword + ";database=" + dr.ItemArray[1].ToString() + "";
-                            _dtDatabases.Rows.Add(firstConnectionString, dr.ItemArray[0].ToString() + " ( " + dr.ItemArray[1].ToString() + " )", "POS");
+                            _dtDatabases.Rows.Add(companyConnectionString, dr.ItemArray[0].ToString() + " ( " + dr.ItemArray[1].ToString() + " )", "POS");
                             posPresent = true;
                         }
                         sqlObjSecurity.Close();
@@ -965,12 +959,12 @@ namespace DataTransferUtility
                 if (ShoperParams.IsHoInstalled)
                 {
                     //Adding HO databases.
-                    ShoperParams pos = new ShoperParams(ShoperType.HO);
+                    ShoperParams ho = new ShoperParams(ShoperType.HO);
                     //adding security database.
-                    string secondConString = "server=" + pos.SQLServerName + ";uid="
-                        + pos.SQLUserName + ";pwd=" + pos.SQLPassword + ";database=" + pos.SecurityDBName + "";
-                    _dtDatabases.Rows.Add(secondConString, "Security Database ( " + pos.SecurityDBName.ToString() + " )", "HO");
-                    SQLConnection sqlObjSecurity = new SQLConnection(DBProvider.MSSQL, secondConString);
+                    string securityConnectionString = "server=" + ho.SQLServerName + ";uid="
+                        + ho.SQLUserName + ";pwd=" + ho.SQLPassword + ";database=" + ho.SecurityDBName + "";
+                    _dtDatabases.Rows.Add(securityConnectionString, "Security Database ( " + ho.SecurityDBName.ToString() + " )", "HO");
+                    SQLConnection sqlObjSecurity = new SQLConnection(DBProvider.MSSQL, securityConnectionString);
                     sqlObjSecurity.SustainBroken = true;
                     sqlObjSecurity.BuildConnection();
                     if (sqlObjSecurity.Connection.State == ConnectionState.Open)
@@ -979,9 +973,9 @@ namespace DataTransferUtility
                     
                         foreach (DataRow dr in dtSecurityCompany.Rows)
                         {
-                            string firConString = "server=" + pos.SQLServerName + ";uid="
-                                + pos.SQLUserName + ";pwd=" + pos.SQLPassword + ";database=" + dr.ItemArray[1].ToString() + "";
-                            _dtDatabases.Rows.Add(firConString, dr.ItemArray[0].ToString() + " ( " + dr.ItemArray[1].ToString() + " )", "HO");
+                            string companyConnectionString = "server=" + ho.SQLServerName + ";uid="
+                                + ho.SQLUserName + ";pwd=" + ho.SQLPassword + ";database=" + dr.ItemArray[1].ToString() + "";
+                            _dtDatabases.Rows.Add(companyConnectionString, dr.ItemArray[0].ToString() + " ( " + dr.ItemArray[1].ToString() + " )", "HO");
                             hoPresent = true;
                             sqlObjSecurity.Close();
                         }
@@ -1045,8 +1039,8 @@ namespace DataTransferUtility
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","B");
                 // The check makes creation idempotent. A copy left behind by an earlier run is
                 // reused as it is.
-                SqlCommand qry = new SqlCommand("select count(name) from sys.objects where type_desc ='SQL_STORED_PROCEDURE' AND name IN ('CreateTableScript')", oldDatabaseConnectionSql);
-                if (Convert.ToInt32(qry.ExecuteScalar()) == 0)
+                SqlCommand procedureCountCommand = new SqlCommand("select count(name) from sys.objects where type_desc ='SQL_STORED_PROCEDURE' AND name IN ('CreateTableScript')", oldDatabaseConnectionSql);
+                if (Convert.ToInt32(procedureCountCommand.ExecuteScalar()) == 0)
                 {
 
                     StringBuilder sqlScript = new StringBuilder();
@@ -1424,8 +1418,7 @@ namespace DataTransferUtility
                 FolderBrowserDialog dialog = new FolderBrowserDialog();
 
                 //If the user tries to change MDF path,the mdf selcted is by default like the ldf path.
-                string tempLDFPath = textBoxMdfBrowse.Text.ToString();
-                dialog.SelectedPath = tempLDFPath;
+                dialog.SelectedPath = textBoxMdfBrowse.Text;
                 dialog.RootFolder = Environment.SpecialFolder.MyComputer;
 
                 DialogResult dialogResult = dialog.ShowDialog();
@@ -1450,8 +1443,7 @@ namespace DataTransferUtility
             try
             {
                 FolderBrowserDialog dialog = new FolderBrowserDialog();
-                string tempLDFPath = textBoxLdfBrowse.Text.ToString();
-                dialog.SelectedPath = tempLDFPath;
+                dialog.SelectedPath = textBoxLdfBrowse.Text;
                 dialog.RootFolder = Environment.SpecialFolder.MyComputer;
 
                 DialogResult dialogResult = dialog.ShowDialog();
@@ -1512,8 +1504,8 @@ namespace DataTransferUtility
         {
             try
             {
-                ShoperParams pos = new ShoperParams(shoper);
-                textBoxMdfBrowse.Text = pos.ShoperAppPath + @"\Data";
+                ShoperParams shoperParams = new ShoperParams(shoper);
+                textBoxMdfBrowse.Text = shoperParams.ShoperAppPath + @"\Data";
                 textBoxLdfBrowse.Text = textBoxMdfBrowse.Text;
             }
             catch (Exception ex)
@@ -1614,21 +1606,20 @@ namespace DataTransferUtility
         }
 
         /// <summary>
-        /// It runs when SQL Server databases radio button is selected. It
-        /// It copies all databases present in sql server.
+        /// It runs when the SQL Server databases are searched for.
+        /// It lists all databases present in sql server.
         /// </summary>
         private void buttonFindSQLDatabases_Click(object sender, EventArgs e)
         {
             string connectionString;
             SqlConnection sqlConnection = null;
-            Exception exc;
             try
             {
                 SQLConnection sqlObj;
                 DataTable dtSQLDatabases;
                 // Returns true when a field is missing. The message has already been shown at that
                 // point.
-                if (ValidateEmptyFiels())
+                if (ValidateEmptyFields())
                 {
                     ClearFields();
                     return;
@@ -1647,11 +1638,10 @@ namespace DataTransferUtility
                     }
                     catch (Exception sqlEx)
                     {
-                        exc = sqlEx;
                         ClearFields();
-                        _cmnProObj.WriteLog("Error in connecting to SQL Databases." + exc.Message, "B");
+                        _cmnProObj.WriteLog("Error in connecting to SQL Databases." + sqlEx.Message, "B");
                         _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","B");
-                        System.Windows.Forms.MessageBox.Show(exc.Message, "Data Transfer", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                        System.Windows.Forms.MessageBox.Show(sqlEx.Message, "Data Transfer", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk, System.Windows.Forms.MessageBoxDefaultButton.Button1);
                         return;
                     }
 
@@ -1706,13 +1696,12 @@ namespace DataTransferUtility
             
             catch (Exception ex)
             {
-                exc = ex;
-                _cmnProObj.WriteLog("Error while adding SQL Databases." + exc.Message, "B");
+                _cmnProObj.WriteLog("Error while adding SQL Databases." + ex.Message, "B");
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","B");
             }
         }
 
-        private bool ValidateEmptyFiels()
+        private bool ValidateEmptyFields()
         {
             bool hasError = false;
             string errorMsg = "";
@@ -1848,11 +1837,7 @@ namespace DataTransferUtility
                     groupBoxDatabaseDetails.BringToFront();
                     groupBoxSQLDatabases.Enabled = false;
                     groupBoxDatabaseDetails.Enabled = true;
-                    bool chkShoperClient = FindDatabases();
-                    if (!chkShoperClient)
-                    {
-                        return;
-                    }
+                    FindDatabases();
                 }
             }
             catch (Exception ex)
@@ -1891,13 +1876,13 @@ namespace DataTransferUtility
             }
         }
 
-        private bool FindSQLPath(SQLConnection connectionOLD)
+        private bool FindSQLPath(SQLConnection masterConnection)
         {
             try
             {
                 // Takes the path of master.mdf up to the file name, so "C:\Data\master.mdf" gives
                 // "C:\Data\". New databases default to the folder that holds master.
-                textBoxMdfBrowse.Text = connectionOLD.ExecuteQueryReturnStringBuilder("SELECT SUBSTRING(physical_name, 1,CHARINDEX(N'master.mdf',LOWER(physical_name)) - 1) DataFileLocation" +
+                textBoxMdfBrowse.Text = masterConnection.ExecuteQueryReturnStringBuilder("SELECT SUBSTRING(physical_name, 1,CHARINDEX(N'master.mdf',LOWER(physical_name)) - 1) DataFileLocation" +
                                         "\tFROM master.sys.master_files WHERE database_id = 1 AND FILE_ID = 1").ToString();
                 // The LDF folder starts out equal to the MDF folder.
                 textBoxLdfBrowse.Text = textBoxMdfBrowse.Text;
@@ -2013,10 +1998,10 @@ namespace DataTransferUtility
                 }
                 e.DrawFocusRectangle();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
 
-                _cmnProObj.WriteLog("Error while drawing combobox for SQLServer database." + e1.Message, "B");
+                _cmnProObj.WriteLog("Error while drawing combobox for SQLServer database." + ex.Message, "B");
                 _cmnProObj.WriteLog("----------------------------------------------------------------------------------------------------------","B");
             }
         }
@@ -2033,10 +2018,10 @@ namespace DataTransferUtility
                 labelStatusBar.Text = "Fetching SQL Servers....";
                 Cursor.Current = Cursors.WaitCursor;
                 System.Data.Sql.SqlDataSourceEnumerator instance = System.Data.Sql.SqlDataSourceEnumerator.Instance;
-                DataTable mtbl = instance.GetDataSources();
-                if (mtbl.Rows.Count > 0)
+                DataTable dataSources = instance.GetDataSources();
+                if (dataSources.Rows.Count > 0)
                 {
-                    foreach (DataRow row in mtbl.Rows)
+                    foreach (DataRow row in dataSources.Rows)
                     {
                         // A default instance has an empty InstanceName and is shown as the bare
                         // server name. A named instance is shown as "Server\Instance".
