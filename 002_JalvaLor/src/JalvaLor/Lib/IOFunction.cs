@@ -271,7 +271,7 @@ namespace JalvaLor.Lib
                     {
                         // Truncate keeps the existing file and its attributes but empties it to
                         // zero bytes, rather than deleting and recreating it.
-                        using (FileStream fileStream = new FileStream(fileName, FileMode.Truncate))
+                        using (new FileStream(fileName, FileMode.Truncate))
                         {
                         }
                     }
@@ -733,7 +733,7 @@ namespace JalvaLor.Lib
             // on every path.
             string tempFile = Path.GetTempFileName();
 
-            List<string> textContents = new List<string>();
+            List<string> lineHashes = new List<string>();
 
             try
             {
@@ -773,9 +773,9 @@ namespace JalvaLor.Lib
 
                                 // The first occurrence is kept and later copies dropped, so the
                                 // original order of lines is preserved.
-                                if (!textContents.Contains(hashedValue))
+                                if (!lineHashes.Contains(hashedValue))
                                 {
-                                    textContents.Add(hashedValue);
+                                    lineHashes.Add(hashedValue);
                                     writer.WriteLine(line);
                                 }
                                 else

@@ -60,58 +60,58 @@ namespace JalvaLor.Lib
 				//divide the path in original format directory and filename
 				int idx = filePath.LastIndexOf("/") + 1;
 				dirName = filePath.Substring(0, idx);
-				string fileName = filePath.Substring(idx, filePath.Length - idx);
+				string namePattern = filePath.Substring(idx, filePath.Length - idx);
 
 				//form regex pattern
-				fileName = Regex.Escape(fileName);
+				namePattern = Regex.Escape(namePattern);
 				// The glob is turned into an anchored regex, e.g. "Abc*.x?l" becomes
 				// "^Abc\..*\.x.l$". Every other character is escaped first, so it matches only
 				// itself, and the ".*" added for * is not escaped again.
-				fileName = fileName.Replace("\\*", ".*");
+				namePattern = namePattern.Replace("\\*", ".*");
 				// A ? matches exactly one character of any kind.
-				fileName = fileName.Replace("\\?", ".");
-				fileName = "^" + fileName + "$";
+				namePattern = namePattern.Replace("\\?", ".");
+				namePattern = "^" + namePattern + "$";
 
 				// The whole directory is listed and filtered locally by the regex, rather than
 				// passing the pattern to the server.
 				string uri = dirName + "*.*";
 
-				List<string> tempList = new List<string>();
+				List<string> listedNames = new List<string>();
 
 				// Retry state: the listing is tried at most twice, the second time with the
 				// passive mode flipped.
-				bool isRetear = false;
+				bool isRetry = false;
 				short tryCount = 0;
 
-				bool actPassIsPassive = config.IsPassive;
+				bool originalIsPassive = config.IsPassive;
 
 				do
 				{
-					isRetear = false;
+					isRetry = false;
 
 					try
 					{
 						string requestPath = "ftp://" + config.Server + ":" + config.PortNumber + uri;
 
 						//Set a FtpWebRequest
-						FtpWebRequest fwq = FtpConfig.GetFtpRequest(config, requestPath);
+						FtpWebRequest ftpRequest = FtpConfig.GetFtpRequest(config, requestPath);
 
-						fwq.Method = "NLST";
+						ftpRequest.Method = "NLST";
 
-						using (StreamReader sr = new StreamReader(fwq.GetResponse().GetResponseStream()))
+						using (StreamReader reader = new StreamReader(ftpRequest.GetResponse().GetResponseStream()))
 						{
-							while (sr.EndOfStream == false)
+							while (reader.EndOfStream == false)
 							{
 								// Names are collected before any filtering, so a failure part way
-								// through leaves names from the first attempt in tempList for the
+								// through leaves names from the first attempt in listedNames for the
 								// retry.
-								tempList.Add(sr.ReadLine());
+								listedNames.Add(reader.ReadLine());
 							}
 						}
 
-						foreach (string file in tempList)
+						foreach (string file in listedNames)
 						{
-							if (Regex.IsMatch(file, fileName, RegexOptions.IgnoreCase) == true)
+							if (Regex.IsMatch(file, namePattern, RegexOptions.IgnoreCase) == true)
 							{
 								// NLST returns bare names, so the directory part is put back in
 								// front to give a full server path.
@@ -129,19 +129,19 @@ namespace JalvaLor.Lib
 
 							config.IsPassive = !config.IsPassive;
 
-							isRetear = true;
+							isRetry = true;
 							continue;
 						}
 
-						config.IsPassive = actPassIsPassive;
+						config.IsPassive = originalIsPassive;
 						throw new LibException(ex.Message, ex);
 					}
 				}
-				while (isRetear == true && tryCount <= 1);
+				while (isRetry == true && tryCount <= 1);
 
 				// The caller's passive setting is restored because the retry changes it on the
 				// shared config object.
-				config.IsPassive = actPassIsPassive;
+				config.IsPassive = originalIsPassive;
 			}
 			else
 			{
@@ -279,11 +279,11 @@ namespace JalvaLor.Lib
 			if (filePath.Contains("*") == true || filePath.Contains("?") == true)
 			{
 				ShoperSync.SyncHandler handler = new ShoperSync.SyncHandler(config.ServerUri, config.UserName, config.Password, config.ProxyUri);
-				string[] filelist = handler.GetFileNames(filePath);
+				string[] serverFiles = handler.GetFileNames(filePath);
 				// A null list from the service gives an empty array, not an error.
-				if (filelist != null)
+				if (serverFiles != null)
 				{
-					fileList.AddRange(filelist);
+					fileList.AddRange(serverFiles);
 				}
 			}
 			else
@@ -329,10 +329,10 @@ namespace JalvaLor.Lib
 			// exists.
 			if (filePath.Contains("*") == true || filePath.Contains("?") == true)
 			{
-				string[] filelist = GetFileNames(config, filePath);
-				if (filelist != null)
+				string[] serverFiles = GetFileNames(config, filePath);
+				if (serverFiles != null)
 				{
-					fileList.AddRange(filelist);
+					fileList.AddRange(serverFiles);
 				}
 			}
 			else

@@ -11,7 +11,7 @@ namespace JalvaLor.Lib.Cryptography
             if (cipherText.StartsWith("#$1#"))
             {
                 cipherText = cipherText.Substring(4);
-                var oKey = 0;
+                var shift = 0;
                 var nLen = cipherText.Length;
                 List<char> oChars = new List<char>();
                 for (int nCount = 1; nCount <= nLen; nCount++)
@@ -19,13 +19,13 @@ namespace JalvaLor.Lib.Cryptography
                     string cText = cipherText.Substring(nCount - 1, 1);
                     if ((nCount % 2) == 0)
                     {
-                        oKey = nLen - nCount + 3;
+                        shift = nLen - nCount + 3;
                     }
                     else
                     {
-                        oKey = nLen - nCount + 7;
+                        shift = nLen - nCount + 7;
                     }                 
-                    oChars.Add(Convert.ToChar(Convert.ToChar(cText) - oKey));                       
+                    oChars.Add(Convert.ToChar(Convert.ToChar(cText) - shift));                       
                 }
                 oChars.Reverse();
                 cipherText = new string(oChars.ToArray());
@@ -40,22 +40,22 @@ namespace JalvaLor.Lib.Cryptography
                 if (plainText.IndexOf("#$1#", 0) == 0)
                     plainText = plainText.Substring(4);
 
-                char[] palinTextArray = plainText.ToUpper().ToCharArray();
-                Array.Reverse(palinTextArray);
-                int total = 0;
-                var len = palinTextArray.Length;
+                char[] plainTextArray = plainText.ToUpper().ToCharArray();
+                Array.Reverse(plainTextArray);
+                int shift = 0;
+                var len = plainTextArray.Length;
                 List<char> lstEncrypted = new List<char>();
                 for (int index = 1; index <= len; index++)
                 {
                     if ((index % 2) == 0)
                     {
-                        total = len - index + 3;
+                        shift = len - index + 3;
                     }
                     else
                     {
-                        total = len - index + 7;
+                        shift = len - index + 7;
                     }
-                    lstEncrypted.Add(Convert.ToChar(palinTextArray[index - 1] + total));
+                    lstEncrypted.Add(Convert.ToChar(plainTextArray[index - 1] + shift));
                 }
 
                 plainText = "#$1#" + new string(lstEncrypted.ToArray());

@@ -9,7 +9,7 @@ namespace JalvaLor.Lib.Cryptography
     public class TripleDESAlgorithm
     {
         /// <summary>
-        /// Decrypts the given string using the TripleDESCryptoService.
+        /// Decrypts the given string using the TripleDESCryptoServiceProvider.
         /// Cipher mode: CBC 
         /// padding mode : PKCS 7
         /// </summary>
@@ -28,13 +28,13 @@ namespace JalvaLor.Lib.Cryptography
 
                 byte[] encryptedBytes = HexaStringToByteArray(data);
 
-                using (ICryptoTransform decryptoTransform = tdes.CreateDecryptor(tdes.Key, tdes.IV))
+                using (ICryptoTransform decryptor = tdes.CreateDecryptor(tdes.Key, tdes.IV))
                 {
                     using (MemoryStream msDecrypt = new MemoryStream(encryptedBytes))
                     {
-                        using (CryptoStream csEncrypt = new CryptoStream(msDecrypt, decryptoTransform, CryptoStreamMode.Read))
+                        using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                         {
-                            decryptedstr = ByteArrayToString(csEncrypt);
+                            decryptedstr = ByteArrayToString(csDecrypt);
                         }
                     }
                 }
@@ -48,7 +48,7 @@ namespace JalvaLor.Lib.Cryptography
         }
 
         /// <summary>
-        /// Encrypts the given string using the TripleDESCryptoService.
+        /// Encrypts the given string using the TripleDESCryptoServiceProvider.
         /// Cipher mode: CBC 
         /// padding mode : PKCS 7
         /// </summary>
@@ -132,13 +132,13 @@ namespace JalvaLor.Lib.Cryptography
             return sb.ToString();
         }
 
-        static string ByteArrayToString(CryptoStream cyptoStream)
+        static string ByteArrayToString(CryptoStream cryptoStream)
         {
             string str = "";
             int val;
             do
             {
-                val = cyptoStream.ReadByte();
+                val = cryptoStream.ReadByte();
 
                 if (val != -1)
                 {

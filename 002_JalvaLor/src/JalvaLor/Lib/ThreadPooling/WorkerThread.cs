@@ -74,7 +74,7 @@ namespace JalvaLor.Lib.ThreadPooling
         #region private and public methods
 
         /// <summary>
-        /// Wakes up the thread. This is called by ThreadPool.WakeUpOne, only when
+        /// Wakes up the thread. This is called by WorkerPool.AddWorkToQueue, only when
         /// a thread is sleeping
         /// </summary>
         internal bool WakeUp()

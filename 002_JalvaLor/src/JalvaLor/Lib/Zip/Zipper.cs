@@ -9,25 +9,23 @@ namespace JalvaLor.Lib.Zip
     {        
         public static bool Unzip(string zipFile, string directoryPath)
         {
-            bool status = false;
             if (string.IsNullOrEmpty(directoryPath)) { throw new LibException("Parameter: directoryPath cannot be null or empty."); }
             
             if (VerifyZip(zipFile))
             {
-                using(ZipFile zf = new ZipFile(zipFile))
+                using(ZipFile zip = new ZipFile(zipFile))
                 {
                     string fileName = Path.GetFileNameWithoutExtension(zipFile);
 
-                    if (!TryExtract(zf, directoryPath, GetZipPassword(fileName)) &&
-                        !TryExtract(zf, directoryPath, GetZipPassword(fileName.ToUpper())) &&
-                        !TryExtract(zf, directoryPath, GetZipPassword(fileName.ToLower())) &&
-                        !TryExtract(zf, directoryPath, null))
+                    if (!TryExtract(zip, directoryPath, GetZipPassword(fileName)) &&
+                        !TryExtract(zip, directoryPath, GetZipPassword(fileName.ToUpper())) &&
+                        !TryExtract(zip, directoryPath, GetZipPassword(fileName.ToLower())) &&
+                        !TryExtract(zip, directoryPath, null))
                     { throw new LibException("Failed to extract the zip file."); }
                 }
-                status = true;
             }
             else{ throw new LibException("The zip file is corrupted."); }
-            return status;
+            return true;
         }
                 
         public static bool VerifyZip(string zipFile)
@@ -39,7 +37,7 @@ namespace JalvaLor.Lib.Zip
 
             if (file.Length > 0)
             {
-                try { using (ZipFile zf = new ZipFile(zipFile)) { return true; } }
+                try { using (new ZipFile(zipFile)) { return true; } }
                 catch (Ionic.Zip.ZipException) { return false; }
             }
         else { return true; }
