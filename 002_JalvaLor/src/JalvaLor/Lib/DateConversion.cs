@@ -81,14 +81,14 @@ namespace JalvaLor.Lib
             string TransDate = "";
             char[] sep = new char[] { ' ', '-', '/', '.' };
             string[] dateinfo;
-            DateTime temp;
+            DateTime firstOfNextMonth;
 
             IsValidDate = true;
             dateinfo = input.Split(sep, StringSplitOptions.RemoveEmptyEntries);
 
             //Process 2017zz, AAA1212 and so
             if (dateinfo.Length > 0 && dateinfo.Length < 3)
-                dateinfo = IsAlphaNumeric(dateinfo);
+                dateinfo = SplitAlphaNumeric(dateinfo);
 
             if (dateinfo.Length <= 3)
             {
@@ -99,7 +99,7 @@ namespace JalvaLor.Lib
                 {
                     if (GetMonthName(dateinfo[1]) != "")
                     {
-                        TransDate = GetDatevalue(dateinfo[0], dateinfo[1], dateinfo[2]);
+                        TransDate = GetDateValue(dateinfo[0], dateinfo[1], dateinfo[2]);
                     }
                 }
 
@@ -109,25 +109,25 @@ namespace JalvaLor.Lib
 
                     // Two tokens are first tried as day and month in the reference year, then as
                     // month and year on the reference day.
-                    TransDate = GetDatevalue(dateinfo[0], dateinfo[1], referenceDate.Year.ToString());
+                    TransDate = GetDateValue(dateinfo[0], dateinfo[1], referenceDate.Year.ToString());
                     if (TransDate == "")
-                        TransDate = GetDatevalue(referenceDate.Day.ToString(), dateinfo[0], dateinfo[1]);
+                        TransDate = GetDateValue(referenceDate.Day.ToString(), dateinfo[0], dateinfo[1]);
                 }
                 else if (dateinfo.Length == 1)
                 {
 
                     // One token is tried as a day, then as a month, then as a year, filling the
                     // rest from the reference date.
-                    TransDate = GetDatevalue(dateinfo[0], referenceDate.Month.ToString(), referenceDate.Year.ToString());
+                    TransDate = GetDateValue(dateinfo[0], referenceDate.Month.ToString(), referenceDate.Year.ToString());
                     if (TransDate != "")
                         TransDate = TransDate.ToString();
                     else if (GetMonthName(dateinfo[0]) != "")
                     {
-                        TransDate = GetDatevalue(referenceDate.Day.ToString(), dateinfo[0], referenceDate.Year.ToString());
+                        TransDate = GetDateValue(referenceDate.Day.ToString(), dateinfo[0], referenceDate.Year.ToString());
                     }
                     else
                     {
-                        TransDate = GetDatevalue(referenceDate.Day.ToString(), referenceDate.Month.ToString(), dateinfo[0]);
+                        TransDate = GetDateValue(referenceDate.Day.ToString(), referenceDate.Month.ToString(), dateinfo[0]);
                     }
                 }
 
@@ -161,8 +161,8 @@ namespace JalvaLor.Lib
                     // Month and year are moved forward together, so for December this gives the
                     // first of January of the next year, and the result after subtracting a day is
                     // 31 December.
-                    temp = new DateTime((AsonDate.AddMonths(1)).Year, (AsonDate.AddMonths(1)).Month, 1);
-                    AsonDate = temp.AddDays(-1);
+                    firstOfNextMonth = new DateTime((AsonDate.AddMonths(1)).Year, (AsonDate.AddMonths(1)).Month, 1);
+                    AsonDate = firstOfNextMonth.AddDays(-1);
                     TransDate = AsonDate.ToString("dd-MMM-yyyy");
                 }
                 if (AsonDate > referenceDate || AsonDate.Year < 1900)
@@ -181,7 +181,7 @@ namespace JalvaLor.Lib
             return "<RESPONSE><Data>" + TransDate + "</Data><IsValid>" + IsValidDate + "</IsValid></RESPONSE>";
         }
 
-        static string[] IsAlphaNumeric(string[] dateinfo)
+        static string[] SplitAlphaNumeric(string[] dateinfo)
         {
             List<string> dateInfolist = new List<string>();
             foreach (string s in dateinfo)
@@ -202,40 +202,39 @@ namespace JalvaLor.Lib
         /// </summary>
         static string[] AlphaNumProcess(char[] charbuffer)
         {
-            bool AlphaNumFlag = false;
-            bool isIntegerDetected = false;
-            bool isIntegerDetected1 = false;
-            List<char> integerBuffer = new List<char>();
+            bool isLetterSeen = false;
+            bool isTrailingDigitSeen = false;
+            List<char> leadingDigits = new List<char>();
             List<char> alphaBuffer = new List<char>();
-            List<char> integerBuffer1 = new List<char>();
+            List<char> trailingDigits = new List<char>();
             foreach (char c in charbuffer)
             {
-                if (IsInteger(c.ToString()) && !AlphaNumFlag)
+                if (IsInteger(c.ToString()) && !isLetterSeen)
                 {
-                    integerBuffer.Add(c);
+                    leadingDigits.Add(c);
                     continue;
                 }
-                if (IsAlpha(c) && !isIntegerDetected)
+                if (IsAlpha(c) && !isTrailingDigitSeen)
                 {
-                    AlphaNumFlag = true;
+                    isLetterSeen = true;
                     alphaBuffer.Add(c);
                     continue;
                 }
-                if (IsInteger(c.ToString()) && !isIntegerDetected1)
+                if (IsInteger(c.ToString()))
                 {
-                    isIntegerDetected = true;
-                    integerBuffer1.Add(c);
+                    isTrailingDigitSeen = true;
+                    trailingDigits.Add(c);
                     continue;
                 }
             }
 
             List<string> stringList = new List<string>();
-            if (integerBuffer.Count > 0)
-                stringList.Add(new string(integerBuffer.ToArray()));
+            if (leadingDigits.Count > 0)
+                stringList.Add(new string(leadingDigits.ToArray()));
             if (alphaBuffer.Count > 0)
                 stringList.Add(new string(alphaBuffer.ToArray()));
-            if (integerBuffer1.Count > 0)
-                stringList.Add(new string(integerBuffer1.ToArray()));
+            if (trailingDigits.Count > 0)
+                stringList.Add(new string(trailingDigits.ToArray()));
             return stringList.ToArray();
 
         }
@@ -262,10 +261,10 @@ namespace JalvaLor.Lib
         /// <summary>
         /// Builds "day-MonthName-year" and returns it as dd-MMM-yyyy, or "" if it does not parse.
         /// </summary>
-        string GetDatevalue(string element1, string element2, string element3)
+        string GetDateValue(string day, string month, string year)
         {
             string dateValue; DateTime transDate;
-            dateValue = element1 + "-" + GetMonthName(element2) + "-" + element3;
+            dateValue = day + "-" + GetMonthName(month) + "-" + year;
             if (!DateTime.TryParse(dateValue, out transDate))
                 return "";
             return transDate.ToString("dd-MMM-yyyy");

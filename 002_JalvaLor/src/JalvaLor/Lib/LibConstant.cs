@@ -29,7 +29,7 @@ namespace JalvaLor.Lib
         public static string PERSISTFOLDERPATH = @".\Share\SIS\PERSIST";
 
         /// <summary>
-        /// Default temp folder locationasset.
+        /// Default temp folder location.
         /// </summary>
         public static string TEMPFOLDERPATH = @".\Share\SIS\TEMP";
         // ********************************************* //

@@ -221,17 +221,17 @@ namespace JalvaLor.Lib
             if (string.IsNullOrEmpty(server))
                 throw new LibException("Parameter: server cannot be null or empty.");
 
-            bool flag = false;
+            bool isLocal = false;
             if (Environment.MachineName.ToUpper() == server.ToUpper())
-                flag = true;
+                isLocal = true;
             else
             {
                 IPHostEntry localIPHost = Dns.GetHostEntry(Environment.MachineName);
                 foreach (IPAddress ipaddr in localIPHost.AddressList)
                     if (ipaddr.ToString() == server)
-                        flag = true;
+                        isLocal = true;
             }
-            return flag;
+            return isLocal;
         }
 
         public static bool IsNetworkAvailable() 

@@ -314,36 +314,36 @@ namespace JalvaLor.Lib
                     // name shorter than eight characters throws, and the catch below then leaves
                     // every field at its default.
                     fileName = fileName.Substring(2, 6);
-                    string comma;
+                    string fileText;
                     string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Tally\Shoper9\TR" + fileName + ".TMP";
                     StreamReader sreader = new StreamReader(path);
-                    comma = sreader.ReadToEnd();
+                    fileText = sreader.ReadToEnd();
                     long checkSum;
                     long calCheckSum = 0;
                     // Assumes the file holds at least eleven characters; a shorter file throws
                     // here.
-                    if (comma.Substring(1, 10) == "/VATESTING")
+                    if (fileText.Substring(1, 10) == "/VATESTING")
                     {
                         // A test file holds the parameters as plain text after the marker.
-                        ExtractParams(comma.Substring(11));
+                        ExtractParams(fileText.Substring(11));
                         sreader.Close();
                         sreader.Dispose();
                     }
                     else
                     {
-                        StringBuilder strComma = new StringBuilder();
+                        StringBuilder decodedParams = new StringBuilder();
                         // The last two bytes of the file are left out of both the decoding and the
                         // checksum.
                         int len = (int)sreader.BaseStream.Length - 2;
                         sreader.Close();
                         sreader.Dispose();
                         byte charASCII;
-                        char getChar;
+                        char decodedChar;
                         System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open);
-                        byte[] bin = new byte[1];
+                        byte[] bin;
                         // The first 15 characters hold the expected checksum as a number padded
                         // with blanks.
-                        string value = comma.ToString().Substring(0, 15);
+                        string value = fileText.Substring(0, 15);
                         value = value.Trim();
                         checkSum = Convert.ToInt64(value);
                         bin = new byte[len];
@@ -353,11 +353,9 @@ namespace JalvaLor.Lib
                         // bytes 80 and 90 at positions 15 and 16 give 80*1 + 90*2 = 260.
                         for (int i = 15; i < len; i++)
                         {
-                            Convert.ToInt64(bin.GetValue(i));
-                            charASCII = (byte)bin.GetValue(i);
                             charASCII = (byte)((byte)bin.GetValue(i) - 12);
-                            getChar = Convert.ToChar(charASCII);
-                            strComma.Append(getChar);
+                            decodedChar = Convert.ToChar(charASCII);
+                            decodedParams.Append(decodedChar);
                             calCheckSum = calCheckSum + Convert.ToInt64(bin.GetValue(i)) * (i - 14);
                         }
                         fs.Close();
@@ -366,7 +364,7 @@ namespace JalvaLor.Lib
                         // keep their defaults without any error.
                         if (checkSum == calCheckSum)
                         {
-                            ExtractParams(strComma.ToString());
+                            ExtractParams(decodedParams.ToString());
                         }
                     }
                 }
@@ -377,7 +375,7 @@ namespace JalvaLor.Lib
                     // -1 and Substring throws, so the catch leaves the defaults in place.
                     envCommand = envCommand.Substring(envCommand.IndexOf(" "));
 
-                    if (!string.IsNullOrEmpty(envCommand.Trim().ToString()))
+                    if (!string.IsNullOrEmpty(envCommand.Trim()))
                     {
                         ExtractParams(envCommand);
                     }
@@ -397,11 +395,10 @@ namespace JalvaLor.Lib
             int i = 0;
             if (!string.IsNullOrEmpty(paramString))
             {
-                string[] temp, allDBNAME, allDBPATH, allDBPASS, allDBTYPE, allDBPROVIDER, allSERVERNAME, allUSERNAME;
-                string finalTallyString = paramString;
-                string[] commandArray, idPassArray;
-                string schemaString;
-                commandArray = finalTallyString.Split(',');
+                string[] allDBNAME, allDBPATH, allDBPASS, allDBTYPE, allDBPROVIDER, allSERVERNAME, allUSERNAME;
+                string[] commandArray, userSessionArray;
+                string productString;
+                commandArray = paramString.Split(',');
                 _commandLine = paramString;
                 _paramsCollection.AddRange(commandArray);
 
@@ -412,11 +409,11 @@ namespace JalvaLor.Lib
 
                 // The first field is "user;session"; the session part is optional, and quotes are
                 // stripped only from the user id.
-                idPassArray = commandArray[i++].Split(';');
-                _userid = idPassArray[0].Trim().Replace("\"", "");
-                if (idPassArray.Length > 1)
+                userSessionArray = commandArray[i++].Split(';');
+                _userid = userSessionArray[0].Trim().Replace("\"", "");
+                if (userSessionArray.Length > 1)
                 {
-                    _sessionId = idPassArray[1];
+                    _sessionId = userSessionArray[1];
                 }
                 _userPassword = commandArray[i];
                 _companyCode = commandArray[++i];
@@ -424,7 +421,7 @@ namespace JalvaLor.Lib
                 _databasename = commandArray[++i];
                 // Multi-valued fields are '#'-separated lists lined up by position. The number of
                 // names in the database-name field sets how many slots are filled.
-                temp = _databasename.Split('#');
+                allDBNAME = _databasename.Split('#');
                 _dbpath = commandArray[++i];
                 allDBPATH = _dbpath.Split('#');
                 _sqlPassword = commandArray[++i];
@@ -453,10 +450,10 @@ namespace JalvaLor.Lib
 
                 // "1" selects SQL Server. Any other non-empty value selects Access, and a missing
                 // key leaves the enum's default.
-                schemaString = ExtractValue("^", "PRD");
-                if (!string.IsNullOrEmpty(schemaString))
+                productString = ExtractValue("^", "PRD");
+                if (!string.IsNullOrEmpty(productString))
                 {
-                    _shoperType = schemaString == "1" ? ShoperType.SQLServer
+                    _shoperType = productString == "1" ? ShoperType.SQLServer
                         : ShoperType.Access;
                 }
 
@@ -465,10 +462,10 @@ namespace JalvaLor.Lib
 
                 // Every other '#' list needs at least as many entries as the database-name list,
                 // or indexing throws and parsing stops partway.
-                for (i = 0; i < temp.Length; i++)
+                for (i = 0; i < allDBNAME.Length; i++)
                 {
                     multiDBDtls[i].MuDBDbpath = allDBPATH[i];
-                    multiDBDtls[i].MuDBDbname = temp[i];
+                    multiDBDtls[i].MuDBDbname = allDBNAME[i];
                     multiDBDtls[i].MuDBDbPwd = allDBPASS[i];
                     multiDBDtls[i].MuDBDbType = allDBTYPE[i];
                     multiDBDtls[i].MuDBProvider = allDBPROVIDER[i];

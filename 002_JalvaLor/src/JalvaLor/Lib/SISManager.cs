@@ -52,7 +52,7 @@ namespace JalvaLor.Lib
         {
             _connection = new SQLConnection(_shoperType);
             // Zero means database commands wait without a time limit.
-            _connection.CommandTimeOut = 0;
+            _connection.CommandTimeOut = SQLConnection.INFINITE;
             _connection.SustainBroken = true;
 
             // If the connection cannot be built, no parameters are loaded and every setting keeps
@@ -341,22 +341,22 @@ namespace JalvaLor.Lib
                     if (serviceController.Status == ServiceControllerStatus.Stopped)
                     {
                         serviceController.Start();
-                        Boolean sccessfulRestart = false;
+                        Boolean successfulStart = false;
                         // Polls in one-second slices so a service that falls back to Stopped is
                         // detected instead of waiting forever; there is no overall time limit.
-                        while (!sccessfulRestart)
+                        while (!successfulStart)
                         {
                             try
                             {
                                 serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(1));
-                                sccessfulRestart = true;
+                                successfulStart = true;
                             }
                             catch (System.ServiceProcess.TimeoutException)
                             {
                                 serviceController.Refresh();
                                 if (serviceController.Status == ServiceControllerStatus.Running)
                                 {
-                                    sccessfulRestart = true;
+                                    successfulStart = true;
                                     break;
                                 }
                                 else if (serviceController.Status == ServiceControllerStatus.Stopped)
@@ -394,22 +394,22 @@ namespace JalvaLor.Lib
                     if (serviceController.Status == ServiceControllerStatus.Running)
                     {
                         serviceController.Stop();
-                        bool sccessfulStop = false;
+                        bool successfulStop = false;
                         // As for start, a service that falls back to Running ends the wait with
                         // an error; one that stays in a pending state keeps this loop running.
-                        while (!sccessfulStop)
+                        while (!successfulStop)
                         {
                             try
                             {
                                 serviceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(1));
-                                sccessfulStop = true;
+                                successfulStop = true;
                             }
                             catch (System.ServiceProcess.TimeoutException)
                             {
                                 serviceController.Refresh();
                                 if (serviceController.Status == ServiceControllerStatus.Stopped)
                                 {
-                                    sccessfulStop = true;
+                                    successfulStop = true;
                                     break;
                                 }
                                 else if (serviceController.Status == ServiceControllerStatus.Running)
@@ -484,8 +484,8 @@ namespace JalvaLor.Lib
             }
             catch (LibException ex)
             {
-                // "throw ex" resets the stack trace; non-LibException errors such as XML parse
-                // failures are not caught here and pass through as they are.
+                // "throw ex" resets the stack trace; non-LibException errors, such as a
+                // NullReferenceException for an empty response, pass through as they are.
                 throw ex;
             }
 
@@ -652,7 +652,7 @@ namespace JalvaLor.Lib
                 if (status == "SUCCESS")
                 {
                     // The job id is read from a node named after the job type, e.g.
-                    // //RESPONSE/EXPORT/JOBID for a type named EXPORT; when absent, null is
+                    // //RESPONSE/UPLOAD/JOBID for an UPLOAD job; when absent, an empty string is
                     // returned.
                     XmlProcessor.GetNodeValue(xmlDocument.SelectSingleNode("//RESPONSE/" + job.JobType + "/JOBID"), ref jobId);
                 }
@@ -721,7 +721,7 @@ namespace JalvaLor.Lib
         /// <summary>
         /// Method to execute Web extension in Shoper 9.
         /// </summary>
-        /// <param name="connection">CDBConnection</param>
+        /// <param name="connection">SQLConnection</param>
         /// <param name="programId">programm number</param>
         /// <param name="parameter">parameter</param>
         /// <returns>xml string</returns>

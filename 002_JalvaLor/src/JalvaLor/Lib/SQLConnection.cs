@@ -581,21 +581,21 @@ namespace JalvaLor.Lib
 			builder.UserID = userName;
 			builder.Password = password;
 
-			SqlConnection sqlSourceConnection = new SqlConnection(builder.ToString());
+			SqlConnection remoteConnection = new SqlConnection(builder.ToString());
 
 			try
 			{
-				sqlSourceConnection.Open();
+				remoteConnection.Open();
 			}
 			catch (SqlException exception)
 			{
 				SqlExceptionHandlerOutsideLoop(exception);
 			}
 
-			SqlBulkExportTableCopy(Connection, sqlSourceConnection,
+			SqlBulkExportTableCopy(Connection, remoteConnection,
 				sourceTableName, destinationTableName, databaseName);
 
-			sqlSourceConnection.Close();
+			remoteConnection.Close();
 		}
 
 		/// <param name="tableName">Name of the table.</param>
@@ -610,13 +610,13 @@ namespace JalvaLor.Lib
 				isTempTable = true;
 			}
 
-			string columNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = '" + tableName.Replace("'", "''") + "'";
+			string columnNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = '" + tableName.Replace("'", "''") + "'";
 
 			// tempdb lists a local temp table under its name padded with '_' to 116 characters and
 			// followed by a 12-digit suffix, so it is matched by that shape.
 			if (isTempTable && !tableName.StartsWith("##"))
 			{
-				columNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME LIKE '"
+				columnNamesQuery = "SELECT COLUMN_NAME AS ColumnName FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME LIKE '"
 					+ Regex.Replace(tableName.PadRight(116, '_'), @"[\\_%\[]", @"\$0").Replace("'", "''") + "____________' ESCAPE '\\'";
 			}
 
@@ -628,7 +628,7 @@ namespace JalvaLor.Lib
 				ChangeDatabase("tempdb");
 			}
 
-			DataTable result = ExecuteQueryReturnDataTable(columNamesQuery);
+			DataTable result = ExecuteQueryReturnDataTable(columnNamesQuery);
 			if (isTempTable)
 			{
 				ChangeDatabase(currentDatabase);
@@ -642,9 +642,9 @@ namespace JalvaLor.Lib
 			return columns.ToArray();
 		}
 
-		public void RenameColumns(KeyValuePair<string, string>[] keyValuePair, string tableName)
+		public void RenameColumns(KeyValuePair<string, string>[] columnRenames, string tableName)
 		{
-			string tempDatabase = null;
+			string originalDatabase = null;
 
 			// On a non-tempdb connection, a leading ".." is removed and the rename runs inside
 			// tempdb; finally restores the database even if a rename fails.
@@ -657,13 +657,13 @@ namespace JalvaLor.Lib
 					tableName = tableName.Substring(2);
 				}
 
-				tempDatabase = Connection.Database;
+				originalDatabase = Connection.Database;
 				ChangeDatabase("tempdb");
 			}
 
 			try
 			{
-				foreach (KeyValuePair<string, string> pair in keyValuePair)
+				foreach (KeyValuePair<string, string> pair in columnRenames)
 				{
 					string renameQuery = "sp_RENAME '" + tableName.Replace("'", "''") + "." + pair.Key.Replace("'", "''") + "', '" + pair.Value.Replace("'", "''") + "' , 'COLUMN'";
 
@@ -673,9 +673,9 @@ namespace JalvaLor.Lib
 			finally
 			{
 				/// Switch back to the original database.
-				if (!string.IsNullOrEmpty(tempDatabase))
+				if (!string.IsNullOrEmpty(originalDatabase))
 				{
-					ChangeDatabase(tempDatabase);
+					ChangeDatabase(originalDatabase);
 				}
 			}
 		}
@@ -1083,11 +1083,11 @@ namespace JalvaLor.Lib
 		{
 			string connectString = Connection.ConnectionString;
 			string databaseName = Connection.Database;
-			string tempDatabase = "master";
+			string masterDatabase = "master";
 
 			// Plain text replace: every occurrence of the database name in the string changes,
 			// including in the server or user name.
-			Connection.ConnectionString = Connection.ConnectionString.Replace(databaseName, tempDatabase);
+			Connection.ConnectionString = Connection.ConnectionString.Replace(databaseName, masterDatabase);
 
 			try
 			{
@@ -1148,7 +1148,7 @@ namespace JalvaLor.Lib
 
 			for (int count = 0; count < dataTable.Columns.Count; count++)
 			{
-				sqlCommand.Parameters.Add("@v" + count + "",
+				sqlCommand.Parameters.Add("@v" + count,
 					ConvertToSqlDataType(dataTable.Columns[count].DataType.ToString()),
 					dataTable.Columns[count].MaxLength);
 			}
@@ -1214,10 +1214,10 @@ namespace JalvaLor.Lib
 
 			///
 			/// Existance checking command.
-			SqlCommand checkExistanceCommand = new SqlCommand("SELECT OBJECT_ID(N'" + (destinationDatabaseName + ".." + destinationTableName).Replace("'", "''") + "')", destinationConnection);
-			checkExistanceCommand.CommandTimeout = _commandTimeOut;
+			SqlCommand checkExistenceCommand = new SqlCommand("SELECT OBJECT_ID(N'" + (destinationDatabaseName + ".." + destinationTableName).Replace("'", "''") + "')", destinationConnection);
+			checkExistenceCommand.CommandTimeout = _commandTimeOut;
 
-			object tableObjectId = checkExistanceCommand.ExecuteScalar();
+			object tableObjectId = checkExistenceCommand.ExecuteScalar();
 
 			string selectQuery = "SELECT * FROM " + sourceTableName;
 
@@ -1271,9 +1271,9 @@ namespace JalvaLor.Lib
 					sourceCommand.Dispose();
 				}
 
-				if (checkExistanceCommand != null)
+				if (checkExistenceCommand != null)
 				{
-					checkExistanceCommand.Dispose();
+					checkExistenceCommand.Dispose();
 				}
 
 				if (sourceReader != null)

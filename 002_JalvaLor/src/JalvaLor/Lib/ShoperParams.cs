@@ -164,7 +164,7 @@ namespace JalvaLor.Lib
         #region Public methods
 
         /// <summary>
-        /// ShoperSystem class parameterized constructor.
+        /// ShoperParams class parameterized constructor.
         /// </summary>
         /// <param name="shoperType">Shoper system module type name.</param>
         public ShoperParams(ShoperType shoperType)
@@ -173,8 +173,8 @@ namespace JalvaLor.Lib
         }
 
         /// <summary>
-        /// Rewrites KEY=value in the settings file for this module type. A key that only appears
-        /// inside another key also matches, and every matching line is replaced. Returns false if
+        /// Rewrites KEY=value in the settings file for this module type. Every line that starts
+        /// with the key is replaced. Returns false if
         /// there is no file or if LibException is thrown. Other exceptions reach the caller.
         /// </summary>
         public bool Update(string key, string value, bool addIfnotFound)
@@ -302,46 +302,46 @@ namespace JalvaLor.Lib
                         // Lines with an empty value, or with more than one '=', give a length
                         // other than 2 and are skipped. A value containing '=' is therefore
                         // ignored.
-                        string[] strs = line.Split(delimiter,
+                        string[] parts = line.Split(delimiter,
                             StringSplitOptions.RemoveEmptyEntries);
 
-                        if (strs.Length == 2)
+                        if (parts.Length == 2)
                         {
-                            strs[0] = strs[0].Trim().ToUpper();
-                            strs[1] = strs[1].Trim();
+                            parts[0] = parts[0].Trim().ToUpper();
+                            parts[1] = parts[1].Trim();
 
-                            switch (strs[0])
+                            switch (parts[0])
                             {
                                 case "SHOPERAPPPATH":
                                     _shoperAppPath = IOFunction.ResolvePath(
-                                        IOFunction.ResolveNetworkPath(strs[1]));
+                                        IOFunction.ResolveNetworkPath(parts[1]));
                                     break;
                                 case "DBSHAREPATH":
                                     _shoperSharePath = IOFunction.ResolvePath(
-                                        IOFunction.ResolveNetworkPath(strs[1]));
+                                        IOFunction.ResolveNetworkPath(parts[1]));
                                     break;
                                 case "SERVERID":
-                                    _sqlServerName = strs[1];
+                                    _sqlServerName = parts[1];
                                     break;
                                 case "USER-INF2":
-                                    _sqlUserName = strs[1];
+                                    _sqlUserName = parts[1];
                                     break;
                                 case "PASSWORD":
-                                    _sqlPassword = ShoperType3Algorithm.Decrypt(strs[1]);
+                                    _sqlPassword = ShoperType3Algorithm.Decrypt(parts[1]);
                                     break;
                                 case "SQLWINDOWSAUTH":
-                                    if (String.IsNullOrEmpty(strs[1])) { break; }
+                                    if (String.IsNullOrEmpty(parts[1])) { break; }
                                     // Convert.ToBoolean throws FormatException on anything but
                                     // true or false, and that is not caught here.
-                                    _isWindowsAuthenticate = Convert.ToBoolean(strs[1]);
+                                    _isWindowsAuthenticate = Convert.ToBoolean(parts[1]);
                                     break;
                                 case "VASEC-DB":
-                                    _securityDBName = strs[1];
+                                    _securityDBName = parts[1];
                                     break;
                                 case "SETUPTYPE":
                                     // A non-numeric SETUPTYPE throws FormatException, which is not
                                     // caught here.
-                                    _setupType = Convert.ToInt32(strs[1]);
+                                    _setupType = Convert.ToInt32(parts[1]);
                                     break;
                             }
                         }
@@ -403,15 +403,15 @@ namespace JalvaLor.Lib
 
             if (!String.IsNullOrEmpty(user))
             {
-                char[] UNadminDelimiter = { ';' };
-                string[] UNadmin = user.Split(UNadminDelimiter,
+                char[] userDelimiter = { ';' };
+                string[] userParts = user.Split(userDelimiter,
                     StringSplitOptions.RemoveEmptyEntries);
 
                 // A value with two ';'-separated parts keeps the second part. Any other shape is
                 // used whole.
-                if (UNadmin.Length == 2)
+                if (userParts.Length == 2)
                 {
-                    user = UNadmin[1].Trim();
+                    user = userParts[1].Trim();
                 }
             }
 

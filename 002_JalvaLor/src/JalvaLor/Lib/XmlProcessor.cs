@@ -114,11 +114,11 @@ namespace JalvaLor.Lib
             // A table element without rows gives an empty table.
             if (tableList != null && tableList.Count > 0 && tableList[0].HasChildNodes)
             {
-                XmlNode tables = tableList[0];
+                XmlNode tableNode = tableList[0];
                 // Columns come from the first child of the table element, in its order; an element
                 // name that only a later row holds is added as a column when it is met.
-                XmlNode rows = tables.ChildNodes[0];
-                foreach (XmlNode colNode in rows.ChildNodes)
+                XmlNode firstRow = tableNode.ChildNodes[0];
+                foreach (XmlNode colNode in firstRow.ChildNodes)
                 {
                     // All columns are typed as string, so a round trip through
                     // ConvertDataTableToXML loses the original column types.
@@ -127,7 +127,7 @@ namespace JalvaLor.Lib
                 }
                 // Every child of the table element becomes a row, including any that do not use
                 // rowNodeName.
-                foreach (XmlNode rowNode in tables.ChildNodes)
+                foreach (XmlNode rowNode in tableNode.ChildNodes)
                 {
                     DataRow row = table.NewRow();
                     foreach (XmlNode colNode in rowNode.ChildNodes)
@@ -174,7 +174,7 @@ namespace JalvaLor.Lib
             {
                 //Construction of an attribute with a name & append it to the XML document
                 XmlAttribute attribute = xmlDom.CreateAttribute(attributeName);
-                attribute.InnerText = attributeValue.ToString();
+                attribute.InnerText = attributeValue;
                 parent.Attributes.Append(attribute);
                 return true;
             }
@@ -295,9 +295,9 @@ namespace JalvaLor.Lib
                     {
                         break;
                     }
-                    string coments = xml.Substring(xml.IndexOf("<!--"),
+                    string comment = xml.Substring(xml.IndexOf("<!--"),
                         (commentEnd - xml.IndexOf("<!--") + 3));
-                    xml = xml.Replace(coments, "");
+                    xml = xml.Replace(comment, "");
                 }
             }
 
@@ -804,10 +804,10 @@ namespace JalvaLor.Lib
                 XmlDocument sourceDom = CreateXmlDocument(sourceXml);
                 // ImportNode makes a deep copy owned by xmlDom; appending the source node directly
                 // would fail because it belongs to another document.
-                XmlNode ele = xmlDom.ImportNode(sourceDom.DocumentElement, true);
+                XmlNode importedNode = xmlDom.ImportNode(sourceDom.DocumentElement, true);
                 try
                 {
-                    parentElement.AppendChild(ele);
+                    parentElement.AppendChild(importedNode);
                 }
                 catch (InvalidOperationException ex)
                 {

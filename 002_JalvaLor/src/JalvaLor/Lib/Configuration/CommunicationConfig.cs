@@ -241,8 +241,8 @@ namespace JalvaLor.Lib.Configuration
             FtpConfig config = new FtpConfig();
             foreach (DataRow row in table.Rows)
             {
-                string value = Convert.ToString(row["Name"]);
-                switch (value)
+                string name = Convert.ToString(row["Name"]);
+                switch (name)
                 {
                     case "Server":
                         config.Server = Convert.ToString(row["Value"]);
@@ -278,8 +278,8 @@ namespace JalvaLor.Lib.Configuration
             SmtpConfig config = new SmtpConfig();
             foreach (DataRow row in table.Rows)
             {
-                string value = Convert.ToString(row["Name"]);
-                switch (value)
+                string name = Convert.ToString(row["Name"]);
+                switch (name)
                 {
                     case "Server":
                         config.Server = Convert.ToString(row["Value"]);
@@ -330,8 +330,8 @@ namespace JalvaLor.Lib.Configuration
             DirectCopyConfig config = new DirectCopyConfig();
             foreach (DataRow row in table.Rows)
             {
-                string temp = Convert.ToString(row["Name"]);
-                switch (temp)
+                string name = Convert.ToString(row["Name"]);
+                switch (name)
                 {
                     case "DestinationDir":
                         config.DestinationPath = Convert.ToString(row["Value"]);
@@ -346,8 +346,8 @@ namespace JalvaLor.Lib.Configuration
             BalloonTipConfig config = new BalloonTipConfig();
             foreach (DataRow row in table.Rows)
             {
-                string detail = Convert.ToString(row["Name"]);
-                switch (detail)
+                string name = Convert.ToString(row["Name"]);
+                switch (name)
                 {
                     case "Title":
                         config.Title = Convert.ToString(row["Value"]);
@@ -368,8 +368,8 @@ namespace JalvaLor.Lib.Configuration
             MessageBoxConfig config = new MessageBoxConfig();
             foreach (DataRow row in table.Rows)
             {
-                string detail = Convert.ToString(row["Name"]);
-                switch (detail)
+                string name = Convert.ToString(row["Name"]);
+                switch (name)
                 {
                     case "Title":
                         config.Title = Convert.ToString(row["Value"]);

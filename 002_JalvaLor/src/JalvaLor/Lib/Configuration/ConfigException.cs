@@ -62,7 +62,7 @@ namespace JalvaLor.Lib.Configuration
         /// Initializes a new instance of the <c>ConfigException</c> class
         /// with the specified error message and parameter name. The message
         /// and parameter name stored and are retrievable via the <c>Message</c>
-        /// and <c>ParameterName</c> property and the inherited <c>ToString()</c>
+        /// and <c>ParamName</c> property and the inherited <c>ToString()</c>
         /// method.
         /// </summary>
         /// <param name="message">
@@ -80,7 +80,7 @@ namespace JalvaLor.Lib.Configuration
         /// with the specified error message, parameter name, and a reference
         /// to the inner exception that was responsible for exception. These
         /// values are stored and are retrievable via the <c>Message</c>,
-        /// <c>ParameterName</c>, and <c>InnerException</c> property and the
+        /// <c>ParamName</c>, and <c>InnerException</c> property and the
         /// Inherited <c>ToString()</c> method.
         /// </summary>
         /// <param name="message">

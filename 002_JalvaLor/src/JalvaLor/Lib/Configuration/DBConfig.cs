@@ -67,7 +67,7 @@ namespace JalvaLor.Lib.Configuration
 
     #endregion Public Properties
 
-    #region IConfiguration Members
+    #region IConfig Members
 
     public ConfigType Type
     {
@@ -121,7 +121,7 @@ namespace JalvaLor.Lib.Configuration
       return true;
     }
 
-    #endregion IConfiguration Members
+    #endregion IConfig Members
 
   }
 }

@@ -78,7 +78,7 @@ namespace JalvaLor.Lib.Configuration
 
     #endregion Public Properties
 
-    #region IConfiguration Members
+    #region IConfig Members
 
     public ConfigType Type
     {
@@ -101,8 +101,7 @@ namespace JalvaLor.Lib.Configuration
         {
           string serverUri = strVal.Trim();
           bool isSecureMode = false;
-          // The same strVal is reused for every read; if a node is absent and GetNodeValue leaves
-          // the value unchanged, the field picks up the previous node's value.
+          // The same strVal is reused for every read; a node that is absent sets it to empty.
           XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode("//SETTING/USERNAME"), ref strVal);
           this._userName = XmlProcessor.XmlSpecialFree(strVal);
           XmlProcessor.GetNodeValue(xmlDoc.SelectSingleNode("//SETTING/PASSWORD"), ref strVal);
@@ -170,7 +169,7 @@ namespace JalvaLor.Lib.Configuration
 
       return true;
     }
-    #endregion IConfiguration Members
+    #endregion IConfig Members
 
     #region Public Methods
 

@@ -63,7 +63,7 @@ namespace JalvaLor.Lib.Configuration
 
     #endregion Public Properties
 
-    #region IConfiguration Members
+    #region IConfig Members
 
     public ConfigType Type
     {
@@ -106,7 +106,7 @@ namespace JalvaLor.Lib.Configuration
       return true;
     }
 
-    #endregion IConfiguration Members
+    #endregion IConfig Members
 
   }
 }

@@ -110,53 +110,49 @@ namespace JalvaLor.Lib.Configuration
         {
             if (_uriElementsDic != null && _uriElementsDic.Count > 0)
             {
-                string providerURL;
+                string elementValue;
                 StringBuilder sb = new StringBuilder();
                 Dictionary<string, string> uriElementsDic = new Dictionary<string, string>(_uriElementsDic);
 
-                if (uriElementsDic.TryGetValue("Provider Uri", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Provider Uri", out elementValue) && !string.IsNullOrEmpty(elementValue))
                 {
-                    if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !providerURL.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
+                    if (!elementValue.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !elementValue.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
                     {
                         sb.Append("http://");
                     }
 
-                    sb.Append(providerURL).Append("?");
+                    sb.Append(elementValue).Append("?");
 
                     uriElementsDic.Remove("Provider Uri");
-                    providerURL = null;
                 }
 
-                if (uriElementsDic.TryGetValue("Proxy Uri", out providerURL))
+                if (uriElementsDic.TryGetValue("Proxy Uri", out elementValue))
                 {
-                    if (!string.IsNullOrEmpty(providerURL))
+                    if (!string.IsNullOrEmpty(elementValue))
                     {
-                        if (!providerURL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !providerURL.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
+                        if (!elementValue.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) && !elementValue.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            providerURL = "http://" + providerURL;
+                            elementValue = "http://" + elementValue;
                         }
 
-                        _proxyUri = providerURL;
+                        _proxyUri = elementValue;
                     }
 
                     uriElementsDic.Remove("Proxy Uri");
-                    providerURL = null;
                 }
 
-                if (uriElementsDic.TryGetValue("Recipient Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Recipient Tag", out elementValue) && !string.IsNullOrEmpty(elementValue))
                 {
-                    sb.Append(providerURL).Append("=").Append(HttpConfig.HttpEncode(_mobileNumber));
+                    sb.Append(elementValue).Append("=").Append(HttpConfig.HttpEncode(_mobileNumber));
 
                     uriElementsDic.Remove("Recipient Tag");
-                    providerURL = null;
                 }
 
-                if (uriElementsDic.TryGetValue("Message Tag", out providerURL) && !string.IsNullOrEmpty(providerURL))
+                if (uriElementsDic.TryGetValue("Message Tag", out elementValue) && !string.IsNullOrEmpty(elementValue))
                 {
-                    sb.Append("&").Append(providerURL).Append("=").Append(HttpConfig.HttpEncode(_message));
+                    sb.Append("&").Append(elementValue).Append("=").Append(HttpConfig.HttpEncode(_message));
 
                     uriElementsDic.Remove("Message Tag");
-                    providerURL = null;
                 }
 
                 foreach (KeyValuePair<string, string> item in uriElementsDic)

@@ -80,7 +80,7 @@ namespace JalvaLor.Lib.Uploaders
 					{
 						// A fixed 8 KB chunk is used; the BufferSize setting checked in
 						// ValidateSettings does not size this buffer.
-						byte[] buffer = new byte[8192];
+						byte[] buffer = new byte[LibConstant.DEFAULTBUFFERSIZE];
 
 						while (fileStream.Position < fileStream.Length)
 						{
