@@ -288,10 +288,10 @@ namespace ShoperSync
         }
 
         /// <summary>
-        /// Converts an offical filter name to a sis template level name.
+        /// Converts a sis template level name to an official filter name.
         /// </summary>
         /// <param name="templateName">Template name to convert.</param>
-        /// <returns>Converted template level name.</returns>
+        /// <returns>Converted filter name.</returns>
         protected string GetFilterName(string templateName)
         {
             string returnValue = null;
@@ -309,7 +309,7 @@ namespace ShoperSync
         }
 
         /// <summary>
-        /// Converts a template level name to an offical filter name.
+        /// Converts an official filter name to a template level name.
         /// </summary>
         /// <param name="filterName">Filter name to convert.</param>
         /// <returns>Converted filter name.</returns>

@@ -271,11 +271,10 @@ namespace ShoperSync
                 //Set pagesize as cachevalue so that web service will not cache whole SqlTableSize again
                 this._session.CacheDetails.PageSize = this._session.CacheDetails.SqlTableSize;
                 
-                string sessionid;
+                string sessionXml;
                 try
                 {
-                    DataSet temp = this._service.GetData(this._userId, this._session.Serialize(), out sessionid);
-                    table = temp.Tables[0];
+                    table = this._service.GetData(this._userId, this._session.Serialize(), out sessionXml).Tables[0];
                 }
                 finally
                 {
@@ -410,14 +409,14 @@ namespace ShoperSync
 				this._session.Filter = null;
 			}
 
-            string sessionId = null;
-            DataSet result = this._service.GetData(this._userId, this._session.Serialize(), out sessionId);
+            string sessionXml = null;
+            DataSet result = this._service.GetData(this._userId, this._session.Serialize(), out sessionXml);
 			this._session.ReportTable = result.Tables["ReportTable"];
 			// The old header is kept when the service sends none.
 			this._session.HeaderTable = (result.Tables["HeaderTable"] != null) ? (result.Tables["HeaderTable"]) : (this._session.HeaderTable);
             // The returned session string is parsed, and the server's values replace the request
             // dates and options, so FromDate and ToDate may differ from what was asked.
-            WebSession session = new WebSession(sessionId);
+            WebSession session = new WebSession(sessionXml);
 			this._session.ReportTitle = session.ReportTitle;
 			this._session.CompanyCode = session.CompanyCode;
 			this._session.CompanyName = session.CompanyName;

@@ -38,7 +38,7 @@ namespace ShoperSync
             // callback for every HTTPS request in the AppDomain, and WebExtensionHandler assigns
             // it again when it is created.
             ServicePointManager.ServerCertificateValidationCallback =
-            new RemoteCertificateValidationCallback(TrustAllCertificateCallback);
+            new RemoteCertificateValidationCallback(ValidateServerCertificate);
             
             // Create Web Service 
             _webService = new IntegrationServiceWse(uri);
@@ -139,7 +139,7 @@ namespace ShoperSync
         /// <param name="chain">X509 chain</param>
         /// <param name="errors">Certificate errors</param>
         /// <returns>Returns true when the certificate has no policy errors</returns>
-        public static bool TrustAllCertificateCallback(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)
+        public static bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)
         {
             // A certificate is accepted only when SslPolicyErrors is None, so name mismatches and
             // chain errors are rejected.

@@ -28,7 +28,7 @@ namespace ShoperSync
             // Replaces the process-wide certificate callback with the same check SyncHandler uses,
             // so creating this handler affects every HTTPS call in the AppDomain.
             ServicePointManager.ServerCertificateValidationCallback =
-            new RemoteCertificateValidationCallback(SyncHandler.TrustAllCertificateCallback);
+            new RemoteCertificateValidationCallback(SyncHandler.ValidateServerCertificate);
 
             // Built-in credentials are used only when both values are null or empty. If just one
             // is given, it is sent as it is with the other one empty.

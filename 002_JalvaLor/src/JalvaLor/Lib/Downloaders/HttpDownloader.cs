@@ -44,9 +44,9 @@ namespace JalvaLor.Lib.Downloaders
             // unwrapped.
             try
             {
-                using (WebClient wceReq = GetWebRequest())
+                using (WebClient client = GetWebRequest())
                 {
-                    wceReq.DownloadFile(filePath, targetPath);
+                    client.DownloadFile(filePath, targetPath);
                 }
             }
             catch (UriFormatException UE)
@@ -75,19 +75,19 @@ namespace JalvaLor.Lib.Downloaders
 
         private WebClient GetWebRequest()
         {
-            WebClient wce = new WebClient();
+            WebClient client = new WebClient();
             // Credentials are sent only when both user name and password are set.
             if (!string.IsNullOrEmpty(_settings.UserName) && !string.IsNullOrEmpty(_settings.Password))
-                wce.Credentials = new NetworkCredential(_settings.UserName, _settings.Password);
+                client.Credentials = new NetworkCredential(_settings.UserName, _settings.Password);
 
             // Get the proxy, if any
             if (!String.IsNullOrEmpty(_settings.ProxyUri))
             {
                 // The second argument makes local addresses bypass the proxy.
                 WebProxy proxy = new WebProxy(_settings.ProxyUri, true);
-                wce.Proxy = proxy;
+                client.Proxy = proxy;
             }
-            return wce;
+            return client;
         }
 
 

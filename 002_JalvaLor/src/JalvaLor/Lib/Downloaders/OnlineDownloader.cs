@@ -37,13 +37,13 @@ namespace JalvaLor.Lib.Downloaders
             // exist.
             targetPath = IOFunction.ResolvePath(targetPath) + @"\" + fileName;
 
-            SyncHandler sh = new SyncHandler(_settings.ServerUri, _settings.UserName, _settings.Password, _settings.ProxyUri);
+            SyncHandler handler = new SyncHandler(_settings.ServerUri, _settings.UserName, _settings.Password, _settings.ProxyUri);
 
             string checksum = null;
 
             // FileMode.Create overwrites any existing file with the same name, once the download
             // has succeeded.
-            byte[] bufContent = sh.DownloadFile(fileName, ref checksum);
+            byte[] bufContent = handler.DownloadFile(fileName, ref checksum);
             using (System.IO.FileStream file = new System.IO.FileStream(targetPath, System.IO.FileMode.Create))
             {
                 file.Write(bufContent, 0, bufContent.Length);
@@ -68,10 +68,10 @@ namespace JalvaLor.Lib.Downloaders
             {
                 // Uses the unresolved targetPath, so this matches the file written above only when
                 // ResolvePath returns its input unchanged.
-                string downloadedfile = targetPath + @"\" + fileName;
+                string downloadedFile = targetPath + @"\" + fileName;
 
                 if (zipVerify && string.Equals(Path.GetExtension(fileName), ".ZIP", StringComparison.InvariantCultureIgnoreCase))
-                    if (!Zipper.VerifyZip(downloadedfile)) // corrupted, integrity check fails
+                    if (!Zipper.VerifyZip(downloadedFile)) // corrupted, integrity check fails
                         throw new LibException("The archive file downloaded was corrupted.");
 
                 // A failed server-side delete is ignored, because the local file is already in
@@ -79,8 +79,8 @@ namespace JalvaLor.Lib.Downloaders
                 if (sourceDelete)
                     try
                     {
-                        SyncHandler sh = new SyncHandler(_settings.ServerUri, _settings.UserName, _settings.Password, _settings.ProxyUri);
-                        sh.DeleteFile(fileName);
+                        SyncHandler handler = new SyncHandler(_settings.ServerUri, _settings.UserName, _settings.Password, _settings.ProxyUri);
+                        handler.DeleteFile(fileName);
                     }
                     catch
                     {

@@ -74,10 +74,10 @@ namespace JalvaLor.Lib.Downloaders
                     // FileMode.Create overwrites an existing target file of the same name.
                     using (FileStream wFile = new FileStream(targetPath, FileMode.Create))
                     {
-                        int y = 0;
-                        while ((y = rFile.Read(contents, 0, contents.Length)) > 0)
+                        int bytesRead = 0;
+                        while ((bytesRead = rFile.Read(contents, 0, contents.Length)) > 0)
                         {
-                            wFile.Write(contents, 0, y);
+                            wFile.Write(contents, 0, bytesRead);
                         }
                     }
                 }

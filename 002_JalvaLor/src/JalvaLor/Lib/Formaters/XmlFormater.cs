@@ -61,7 +61,7 @@ namespace JalvaLor.Lib.Formaters
                         // becomes ITEMCODE; two columns that differ only by spaces or case give
                         // duplicate element names.
                         string nodeName = schemaTable.Rows[i]["ColumnName"].ToString().Replace(" ", "");
-                        string nodeValue = string.Empty; ;
+                        string nodeValue = string.Empty;
                         // DBNull and empty strings both skip formatting and are written as an
                         // empty element.
                         if (!string.IsNullOrEmpty(reader.GetValue(i).ToString()))
@@ -78,8 +78,8 @@ namespace JalvaLor.Lib.Formaters
                                     // Integers go through decimal so that UInt64 values above
                                     // long.MaxValue still parse; "F0" writes them without
                                     // separators, e.g. 1234567.
-                                    decimal o1 = decimal.Parse(reader.GetValue(i).ToString());
-                                    nodeValue = o1.ToString("F0", CultureInfo.InvariantCulture);
+                                    decimal integerValue = decimal.Parse(reader.GetValue(i).ToString());
+                                    nodeValue = integerValue.ToString("F0", CultureInfo.InvariantCulture);
                                     break;
                                 case "System.Double":
                                 case "System.Decimal":
@@ -87,15 +87,14 @@ namespace JalvaLor.Lib.Formaters
                                     // Decimal and single values are parsed as double and written
                                     // with two invariant decimals, e.g. 12.345 becomes "12.35";
                                     // extra precision beyond that is lost.
-                                    double o2 = double.Parse(reader.GetValue(i).ToString());
-                                    nodeValue = o2.ToString("F", CultureInfo.InvariantCulture);
+                                    double numericValue = double.Parse(reader.GetValue(i).ToString());
+                                    nodeValue = numericValue.ToString("F", CultureInfo.InvariantCulture);
                                     break;
                                 case "System.DateTime":
-                                    DateTime o3 = new DateTime();
                                     // Parsing and ToString both use the current culture, so the
                                     // date text depends on the machine's regional settings.
-                                    o3 = DateTime.Parse(reader.GetValue(i).ToString());
-                                    nodeValue = o3.ToString();
+                                    DateTime dateValue = DateTime.Parse(reader.GetValue(i).ToString());
+                                    nodeValue = dateValue.ToString();
                                     break;
                                 default:
                                     // Only text-like and other non-numeric values pass through

@@ -33,7 +33,7 @@ namespace JalvaLor.Lib.Uploaders
             ValidateSettings();
             try
             {
-                using (WebClient cln = GetWebRequest())
+                using (WebClient client = GetWebRequest())
                 {
                     // ASCII encoding turns any character outside 0-127 into '?', so non-English
                     // message text does not reach the gateway intact.
@@ -41,7 +41,7 @@ namespace JalvaLor.Lib.Uploaders
                     byte[] resp;
                     // WebException is not caught below, so HTTP and connection failures reach the
                     // caller unwrapped.
-                    resp = cln.UploadData(_settings.Uri, data);
+                    resp = client.UploadData(_settings.Uri, data);
                     return Encoding.ASCII.GetString(resp);
                 }
             }
@@ -70,7 +70,7 @@ namespace JalvaLor.Lib.Uploaders
 
         private WebClient GetWebRequest()
         {
-            WebClient cln = new WebClient();
+            WebClient client = new WebClient();
             // This is a process-wide setting, so every later request in the application also stops
             // sending the Expect: 100-continue header.
             System.Net.ServicePointManager.Expect100Continue = false;
@@ -78,9 +78,9 @@ namespace JalvaLor.Lib.Uploaders
                 {
                     // The true argument lets local addresses skip the proxy.
                     WebProxy proxyObject = new WebProxy(_settings.ProxyUri, true);
-                    cln.Proxy = proxyObject;
+                    client.Proxy = proxyObject;
                 }
-            return cln;
+            return client;
         }
 
         private bool ValidateSettings()
