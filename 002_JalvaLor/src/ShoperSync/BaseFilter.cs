@@ -312,7 +312,7 @@ namespace ShoperSync
         /// Converts an official filter name to a template level name.
         /// </summary>
         /// <param name="filterName">Filter name to convert.</param>
-        /// <returns>Converted filter name.</returns>
+        /// <returns>Converted template level name.</returns>
         protected string GetTemplateName(string filterName)
         {
             string returnValue = null;
